@@ -1,0 +1,8 @@
+namespace Telvonex.BodyWornCamera.Recording
+{
+    public enum MediaFileType
+    {
+        MatroskaFile,
+        MetadataXml
+    }
+}

@@ -1,0 +1,11 @@
+namespace Telvonex.BodyWornCamera.Recording
+{
+    public enum MediaStatus
+    {
+        NotAvailable,
+        Unknown,
+        Error,
+        OK,
+        Complete
+    }
+}

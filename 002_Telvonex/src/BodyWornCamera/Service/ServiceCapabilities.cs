@@ -1,0 +1,11 @@
+using System;
+
+namespace Telvonex.BodyWornCamera.Service
+{
+    [Flags]
+    public enum ServiceCapabilities
+    {
+        None = 0,
+        RetentionTimeConfiguration = 1
+    }
+}

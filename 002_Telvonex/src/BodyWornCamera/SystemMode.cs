@@ -1,0 +1,10 @@
+namespace Telvonex.BodyWornCamera
+{
+    public enum SystemMode
+    {
+        Unknown,
+        Unset,
+        UserCentric,
+        DeviceCentric
+    }
+}

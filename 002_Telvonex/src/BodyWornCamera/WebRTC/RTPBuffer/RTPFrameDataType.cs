@@ -1,0 +1,11 @@
+namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
+{
+    public enum RTPFrameDataType
+    {
+        RTPFrame,
+
+        Stop,
+
+        Error
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Net.Security;
+using System.Runtime.Serialization;
+using System.Security.Permissions;
+
+namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.CgiClient.Network
+{
+    [Serializable]
+    public class TrustException: ConnectionException
+    {
+        public TrustException(): base("Could not establish trust relationship for the SSL/TLS secure channel.")
+        {
+        }
+
+        public TrustException(SslPolicyErrors sslPolicyErrors): base("Could not establish trust relationship for the SSL/TLS secure channel.")
+        {
+            this.SslPolicyErrors = sslPolicyErrors;
+        }
+
+        public SslPolicyErrors SslPolicyErrors { get; private set; }
+
+        [SecurityPermissionAttribute(SecurityAction.Demand, SerializationFormatter = true)]
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+
+            if (info != null)
+                info.AddValue("SslPolicyErrors", this.SslPolicyErrors);
+        }
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.EventCloudData
+{
+    public enum LiveStreamEventType
+    {
+        StreamStart,
+        StreamStop,
+        StreamResume,
+        PeerConnected,
+        PeerDisconnected,
+        Positioning,
+        Unknown
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.JsonParsing.CloudEvents
+{
+    internal interface IEventTypeParserService
+    {
+        Receive.EventType Parse(string messageString);
+    }
+}

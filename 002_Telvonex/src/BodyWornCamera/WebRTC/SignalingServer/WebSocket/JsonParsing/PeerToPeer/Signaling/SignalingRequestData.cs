@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using System.Runtime.Serialization;
+
+namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.JsonParsing.PeerToPeer.Signaling
+{
+	internal class SignalingRequestData<T>
+	{
+		[JsonProperty("apiVersion")]
+		public string ApiVersion { get; set; }
+
+		[JsonProperty("sessionId")]
+		public string SessionId { get; set; }
+
+		[JsonProperty("method")]
+		public string Method { get; set; }
+
+		[JsonProperty("type")]
+		public string Type { get; set; }
+
+		[JsonProperty("context")]
+		public string Context { get; set; }
+
+		[JsonProperty("id")]
+		public string Id { get; set; }
+
+		[DataMember(Name = "params")]
+		public T Params { get; set; }
+	}
+}

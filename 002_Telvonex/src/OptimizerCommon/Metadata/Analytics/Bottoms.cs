@@ -1,0 +1,10 @@
+namespace Telvonex.OptimizerCommon.Metadata.Analytics
+{
+    using System.Xml.Serialization;
+
+    public class Bottoms
+    {
+        [XmlElement(Namespace = "http://www.onvif.org/ver10/schema")]
+        public ColorDescriptor Color { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvonex.OptimizerCommon.Metadata.Analytics
+{
+    public class ColorCluster
+    {
+        public Color Color { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvonex.OptimizerCommon.Metadata.Analytics
+{
+    public class HumanBody
+    {
+        public Clothing Clothing { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telvonex.DeviceDiscovery.Bonjour {
+
+  internal enum ApiMode {
+    Vapix,
+    Onvif,
+    MediaUriDevice,
+    VirtualDevice,
+  }
+}

@@ -1,0 +1,6 @@
+namespace Telvonex.DeviceDiscovery.Bonjour.Discovery.MDNS.Parser {
+  internal interface IBonjourParser {
+
+    DeviceData Parse(byte[] data);
+  }
+}

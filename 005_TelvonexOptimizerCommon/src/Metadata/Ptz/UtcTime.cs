@@ -1,0 +1,6 @@
+namespace Telvonex.OptimizerCommon.Metadata.Ptz
+{
+    public class UtcTime
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Telvonex.OptimizerCommon.Metadata.Ptz
+{
+    public class Vector2D
+    {
+        [XmlAttribute(AttributeName = "x")]
+        public double X { get; set; }
+
+        [XmlAttribute(AttributeName = "y")]
+        public double Y { get; set; }
+
+        [XmlAttribute(AttributeName = "space")]
+        public string Space { get; set; }
+    }
+}

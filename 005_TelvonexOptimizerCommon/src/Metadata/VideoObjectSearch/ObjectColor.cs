@@ -1,0 +1,10 @@
+namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
+{
+    public enum ObjectColor
+    {
+        Any,
+        Vehicle,
+        ClothingUpper,
+        ClothingLower,
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Telvonex.OptimizerCommon.Persistence.DeviceData
+{
+	public interface IDeviceData<T>
+	{
+		DateTime TimestampUtc
+		{
+			get;
+		}
+		T Value
+		{
+			get;
+		}
+	}
+}

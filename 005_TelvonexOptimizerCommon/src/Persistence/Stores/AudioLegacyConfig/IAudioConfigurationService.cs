@@ -1,0 +1,7 @@
+namespace Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig
+{
+    public interface IAudioConfigurationService
+    {
+        bool IsConfigurationVersionCorrect();
+    }
+}

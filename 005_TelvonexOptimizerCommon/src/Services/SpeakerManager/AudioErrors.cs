@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace Telvonex.OptimizerCommon.Services.SpeakerManager
+{
+    [Localizable(false)]
+    public class AudioErrors
+    {
+        // Do not turn these constants into resource strings,
+        // since it needs to be consistent between different local installation
+        public static readonly string AccessDenied = "Access denied.";
+        public static readonly string FullStorage = "The remote server returned an error: (413) Request Entity Too Large.";
+        public static readonly string NoConnection = "Unable to establish connection.";
+        public static readonly string EmptyMediaClipBug = "Failed to parse media clip information";      
+    }
+}

@@ -1,0 +1,56 @@
+/*
+ * A double-buffered control that paints a horizontal fill proportional to Progress. Setting a new
+ * value triggers a repaint. OnPaint fills the background, draws a light gray border and then fills
+ * from the left edge with ForeColor.
+ */
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Telvonex.OptimizerCommon.UI.Controls
+{
+    /// <summary>
+    /// Simple progress bar.
+    /// </summary>
+    public class TelvonexProgressBar : Control
+    {
+        private double progress;
+
+        /// <summary>
+        /// Gets or sets the current progress that is displayed.
+        /// </summary>
+        public double Progress
+        {
+            get => this.progress; set
+            {
+                // Equal values are skipped, so repeated reports of the same progress cause no
+                // repaint.
+                if (value != this.progress)
+                {
+                    this.progress = value;
+                    Invalidate();
+                }
+            }
+        }
+
+        public TelvonexProgressBar()
+        {
+            this.DoubleBuffered = true;
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Graphics graphics = e.Graphics;
+            graphics.FillRectangle(new SolidBrush(this.BackColor), e.ClipRectangle);
+            Rectangle borderRectangle = e.ClipRectangle;
+            // DrawRectangle covers one pixel beyond its width and height, so shrinking by one
+            // keeps the right and bottom edges visible.
+            borderRectangle.Size -= new Size(1, 1);
+            graphics.DrawRectangle(new Pen(Color.LightGray), borderRectangle);
+
+            Rectangle result = e.ClipRectangle;
+            // Progress is a fraction: 0.5 on a 200-pixel area fills 100 pixels.
+            result.Width = (int)(this.Progress * e.ClipRectangle.Width);
+            graphics.FillRectangle(new SolidBrush(this.ForeColor), result);
+        }
+    }
+}

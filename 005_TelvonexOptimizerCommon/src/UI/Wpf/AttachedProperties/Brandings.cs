@@ -1,0 +1,8 @@
+namespace Telvonex.OptimizerCommon.UI.Wpf.AttachedProperties
+{
+    public enum Brandings
+    {
+        Blue,
+        Yellow
+    }
+}

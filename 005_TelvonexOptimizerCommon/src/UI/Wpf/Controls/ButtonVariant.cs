@@ -1,0 +1,9 @@
+namespace Telvonex.OptimizerCommon.UI.Wpf.Controls
+{
+    public enum ButtonVariant
+    {
+        Primary,
+        Secondary,
+        Link
+    }
+}

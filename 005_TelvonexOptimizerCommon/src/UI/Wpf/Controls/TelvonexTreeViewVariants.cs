@@ -1,0 +1,8 @@
+namespace Telvonex.OptimizerCommon.UI.Wpf.Controls
+{
+    public enum TelvonexTreeViewVariants
+    {
+        Folder,
+        Tab
+    }
+}

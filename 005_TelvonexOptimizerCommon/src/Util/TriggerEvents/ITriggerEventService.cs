@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Telvonex.OptimizerCommon.Util.TriggerEvents
+{
+    public interface ITriggerEventService
+    {
+        IEnumerable<TriggerEvent> GetTriggerEvents();
+
+        void TriggerEvent(TriggerEvent triggerEvent);
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+
+namespace Telvonex.OptimizerCommon.Vapix.FeatureFlags
+{
+    /// <summary>
+    /// Get response data
+    /// </summary>
+    [Localizable(false)]
+    [DataContract]
+    internal class GetResponseData
+    {
+        [JsonConstructor]
+        public GetResponseData(Dictionary<string, bool> flagValues)
+        {
+            FlagValues = flagValues;
+        }
+
+        /// <summary>
+        /// FlagName - flagValue collection
+        /// </summary>
+        [DataMember(Name = "flagValues")]
+        public Dictionary<string, bool> FlagValues { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Telvonex.OptimizerCommon.Vapix.PackageManagement
+{
+    public class PackageInfo
+    {
+        public string Id { get; set; }
+        public string VersionName { get; set; }
+        public int Generation { get; set; }
+        public State State { get; set; }
+        public string MainPage { get; set; }
+    }
+}

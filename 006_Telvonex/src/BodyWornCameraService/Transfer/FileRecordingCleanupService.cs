@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using Telvonex.ApplicationTracking;
+using Telvonex.BodyWornCamera;
+using Telvonex.LoggerRegistryConfig;
+
+namespace Telvonex.BodyWornCameraService.Transfer
+{
+    /// <summary>
+    /// Cleanup of tranfered files.
+    /// Removes recording folders older than the configured retention time.
+    /// </summary>
+    internal class FileRecordingCleanupService : IFileRecordingCleanupService
+    {
+        private static bool tracked;
+
+        public void CleanUp(SystemSettings systemSettings)
+        {
+            try
+            {
+                Log.Debug("CleanupTransferedFiles started");
+                if (!string.IsNullOrEmpty(systemSettings.OffloadFolder))
+                {
+                    if (Directory.Exists(systemSettings.OffloadFolder))
+                    {
+                        var di = new DirectoryInfo(systemSettings.OffloadFolder);
+                        var diArr = di.GetDirectories(Constants.RecordingFolderPrefix + "*");
+
+                        foreach (var dri in diArr)
+                        {
+                            //if directory is older than offloadRetentionTimeDays remove directory
+                            if (dri.CreationTime.AddDays(systemSettings.OffloadRetentionTimeDays) < DateTime.Now)
+                            {
+                                Directory.Delete(dri.FullName, true);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        Log.Debug("Transfer file directory does not exists");
+                    }
+                }
+                Log.Debug("CleanupTransferedFiles finished");
+            }
+            catch (Exception e)
+            {
+                if (!tracked)
+                {
+                    TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", e);
+                    tracked = true;
+                }
+            }
+
+        }
+    }
+}

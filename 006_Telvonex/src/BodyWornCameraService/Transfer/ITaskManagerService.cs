@@ -1,0 +1,17 @@
+/*
+ * Wraps VMS remote retrieval tasks: start a session, retrieve a device's footage for a time span,
+ * and clean up old tasks.
+ */
+using System;
+using System.Threading.Tasks;
+using VideoOS.Platform.SDK.RemoteRetrievalTasks;
+
+namespace Telvonex.BodyWornCameraService.Transfer
+{
+    internal interface ITaskManagerService
+    {
+        void StartRetreiveSession();
+        RetrievalTask Retrieve(Guid deviceId, DateTime start, DateTime end);
+        Task CleanupOldTasksAsync();
+    }
+}

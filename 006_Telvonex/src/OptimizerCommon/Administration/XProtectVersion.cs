@@ -1,0 +1,15 @@
+namespace Telvonex.OptimizerCommon.Administration
+{
+    public class XProtectVersion
+    {
+        public XProtectVersion(string value, string niceName)
+        {
+            Value = value;
+            NiceName = niceName;
+        }
+
+        public string Value { get; private set; }
+
+        public string NiceName { get; private set; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Telvonex.OptimizerCommon.Administration
+{
+    [System.ComponentModel.Localizable(false)]
+    internal class XProtectVersions
+    {
+        public static readonly XProtectVersion Version2016 = new XProtectVersion("10.0", "2016");
+        public static readonly XProtectVersion Version2016R2 = new XProtectVersion("10.1", "2016 R2");
+        public static readonly XProtectVersion Version2016R3 = new XProtectVersion("10.2", "2016 R3");
+        public static readonly XProtectVersion Version2017R1 = new XProtectVersion("11.1", "2017 R1");
+        public static readonly XProtectVersion Version2017R2 = new XProtectVersion("11.2", "2017 R2");
+        public static readonly XProtectVersion Version2017R3 = new XProtectVersion("11.3", "2017 R3");
+        public static readonly XProtectVersion Version2018R1 = new XProtectVersion("12.1", "2018 R1");
+        public static readonly XProtectVersion Version2018R2 = new XProtectVersion("12.2", "2018 R2");
+        public static readonly XProtectVersion Version2018R3 = new XProtectVersion("12.3", "2018 R3");
+        public static readonly XProtectVersion Version2019R1 = new XProtectVersion("13.1", "2019 R1");
+        public static readonly XProtectVersion Version2019R2 = new XProtectVersion("13.2", "2019 R2");
+        public static readonly XProtectVersion Version2019R3 = new XProtectVersion("13.3", "2019 R3");
+        public static readonly XProtectVersion Version2020R1 = new XProtectVersion("20.1", "2020 R1");
+        public static readonly XProtectVersion Version2020R2 = new XProtectVersion("20.2", "2020 R2");
+        public static readonly XProtectVersion Version2022R2 = new XProtectVersion("22.2", "2022 R2");
+        public static readonly XProtectVersion Version2022R3 = new XProtectVersion("22.3", "2022 R3");
+    }
+}

@@ -1,0 +1,4 @@
+namespace RecordingTransferDriver.DriverFramework
+{
+    public delegate void NewImageNeededEventHandler(object sender, NewImageNeededEventArgs e);
+}

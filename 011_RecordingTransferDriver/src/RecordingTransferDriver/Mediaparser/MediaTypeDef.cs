@@ -1,0 +1,12 @@
+namespace RecordingTransferDriver.Mediaparser
+{
+    public class MediaTypeDef
+    {
+        public enum MediaType
+        {
+            MediaData = 0,
+            EndOfStream = 1,
+            Error = 2,
+        };
+    }
+}
