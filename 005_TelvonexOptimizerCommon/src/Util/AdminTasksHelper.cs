@@ -32,7 +32,7 @@ namespace Telvonex.OptimizerCommon.Util
             get
             {
                 return new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-                    + @"\Northwind Systems\Northwind Optimizer\AdminTask.log");
+                    + @"\Telvonex Communications\TELVONEX Optimizer\AdminTask.log");
             }
         }
 

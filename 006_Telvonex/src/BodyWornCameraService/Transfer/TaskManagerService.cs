@@ -1,6 +1,6 @@
 using Telvonex.ApplicationTracking;
 using Telvonex.BodyWornCameraService.Management;
-using Telvonex.Core.Logging;
+using Telvonex.LoggerRegistryConfig;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 
 namespace Telvonex.OptimizerCommon.Util
 {
-    class RegistryService : IRegistryService
+    public class RegistryService : IRegistryService
     {
         private string baseKeyPath;
 
