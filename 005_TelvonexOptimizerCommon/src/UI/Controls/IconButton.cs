@@ -109,7 +109,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 
             if (isHover)
             {
-                if (ClientControl.Instance.Theme.ThemeType == ThemeType.DarkTheme)
+                if (ClientControl.Instance.Theme.ThemeType == ThemeType.Dark)
                 {
                     // The factor is 1.3 on the dark theme and 0.7 otherwise.
                     return Image.AdjustBrightness(1.3);

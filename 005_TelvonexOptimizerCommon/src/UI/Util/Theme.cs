@@ -135,7 +135,7 @@ namespace Telvonex.OptimizerCommon.UI.Util
         /// For example, with factor 1.5 the value 200 becomes 300, which is clamped to 255, while
         /// 100 becomes 150.
         /// </summary>
-        public static Image AdjustBrightness(Image image, double factor)
+        public static Image AdjustBrightness(this Image image, double factor)
         {
             // Works on a copy, so the caller's image is left unchanged.
             Bitmap bmp = new Bitmap(image);
@@ -186,7 +186,7 @@ namespace Telvonex.OptimizerCommon.UI.Util
         /// preserves anti-aliased edges. The image must be a Bitmap, or the cast throws. It is
         /// changed in place and returned as the same object.
         /// </summary>
-        public static Image Colorize(Image image, Color color)
+        public static Image Colorize(this Image image, Color color)
         {
             Bitmap bmp = (Bitmap) image;
             for (int x = 0; x < bmp.Width; x++)
@@ -210,7 +210,7 @@ namespace Telvonex.OptimizerCommon.UI.Util
         /// Recolours only pixels close to srcColor, again in place on a Bitmap. Closeness is the
         /// sum of the absolute channel differences divided by 765, giving a value from 0 to 1.
         /// </summary>
-        public static Image Colorize(Image image, Color srcColor, Color destColor, float treshold)
+        public static Image Colorize(this Image image, Color srcColor, Color destColor, float treshold)
         {
             Bitmap bmp = (Bitmap) image;
             for (int x = 0; x < bmp.Width; x++)
