@@ -38,6 +38,7 @@ namespace Telvonex.OptimizerCommon.Network
             if (assembly == null)
             {
                 Log.Error("Could not get assembly for SettingsSection - could not enable unsafe headers");
+                return;
             }
 
             // Use the assembly in order to get the internal type for the internal class
@@ -45,6 +46,7 @@ namespace Telvonex.OptimizerCommon.Network
             if (settingsSectionType == null)
             {
                 Log.Error("Could not get SettingsSectionInternal type - could not enable unsafe headers");
+                return;
             }
 
             // Use the internal static property to get an instance of the internal settings class.
@@ -54,6 +56,7 @@ namespace Telvonex.OptimizerCommon.Network
             if (anInstance == null)
             {
                 Log.Error("Could not get instance of Section - could not enable unsafe headers");
+                return;
             }
 
             // Locate the private field on the instance that controls this type of override
@@ -62,6 +65,7 @@ namespace Telvonex.OptimizerCommon.Network
             if (aUseUnsafeHeaderParsing == null)
             {
                 Log.Error("Could not get field info - could not enable unsafe headers");
+                return;
             }
 
             // Set the value on the instance to be true!

@@ -37,18 +37,17 @@ namespace Telvonex.OptimizerCommon.Vapix.Applications
                 return new List<ApplicationInfo>();
             }
 
-            using (var memStream = new MemoryStream(Encoding.Unicode.GetBytes(response)))
+            using (var reader = new StringReader(response))
             {
                 try
                 {
                     var xmlSerializer = new XmlSerializer(typeof(ApplicationListResponse));
-                    var applicationListResponse = (ApplicationListResponse)xmlSerializer.Deserialize(memStream);
+                    var applicationListResponse = (ApplicationListResponse)xmlSerializer.Deserialize(reader);
                     return applicationListResponse.ApplicationsList;
                 }
                 catch (InvalidOperationException e)
                 {
-                    var resp = Encoding.Unicode.GetString(memStream.ToArray());
-                    throw new InvalidOperationException(e.Message + " '" + resp.Substring(0, Math.Min(200, resp.Length)) + "...'", e);
+                    throw new InvalidOperationException(e.Message + " '" + response.Substring(0, Math.Min(200, response.Length)) + "...'", e);
                 }
             }
         }

@@ -1,6 +1,4 @@
 using Telvonex.OptimizerCommon.Network;
-using Telvonex.OptimizerCommon.Vapix.Data;
-using Telvonex.OptimizerCommon.Vapix.Transactions;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;

@@ -7,8 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Telvonex.OptimizerCommon.Network;
-using Telvonex.OptimizerCommon.Vapix.Exceptions;
-using Telvonex.OptimizerCommon.Vapix.Widgets.JsonSerialization;
 using Newtonsoft.Json;
 
 namespace Telvonex.OptimizerCommon.Vapix.Widgets

@@ -7,6 +7,8 @@ namespace Telvonex.OptimizerCommon.Metadata.Analytics
     /// </summary>
     public enum ObjectType
     {
+        Unknown,
+
         None,
 
         /// <summary>

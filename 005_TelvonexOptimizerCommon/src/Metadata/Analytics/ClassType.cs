@@ -9,6 +9,8 @@ namespace Telvonex.OptimizerCommon.Metadata.Analytics
     /// </summary>
     public enum ClassType
     {
+        Unknown,
+
         None,
 
         [XmlEnum(Name = "Animal")]
