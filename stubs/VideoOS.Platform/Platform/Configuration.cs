@@ -1,0 +1,42 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using VideoOS.Platform.StandIn;
+
+namespace VideoOS.Platform
+{
+    /// <summary>The site's items (by FQID and kind) and the plug-in stores of the management server.</summary>
+    public class Configuration
+    {
+        private Configuration()
+        {
+        }
+
+        public static Configuration Instance { get; } = new Configuration();
+
+        public FQID ServerFQID => Site.ManagementServerFqid;
+
+        private static VmsSite Site => VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+
+        public List<Item> GetItemsByKind(Guid kind) => Site.GetItemsByKind(kind);
+
+        public Item GetItem(FQID fqid) => Site.GetItem(fqid);
+
+        public XmlNode GetOptionsConfiguration(Guid pluginId, bool userPrivate) => Site.GetOptions(pluginId, userPrivate);
+
+        public void SaveOptionsConfiguration(Guid pluginId, bool userPrivate, XmlNode configuration) => Site.SaveOptions(pluginId, userPrivate, configuration);
+
+        public Item GetItemConfiguration(Guid pluginId, Guid kind, Guid itemId) => Site.GetPluginItem(pluginId, kind, itemId);
+
+        public List<Item> GetItemConfigurations(Guid pluginId, Item parent, Guid kind) => Site.GetPluginItems(pluginId, kind);
+
+        public void SaveItemConfiguration(Guid pluginId, Item item) => Site.SavePluginItem(pluginId, item);
+
+        public void DeleteItemConfiguration(Guid pluginId, Item item) => Site.DeletePluginItem(pluginId, item);
+
+        public void RefreshConfiguration(Guid kind)
+        {
+        }
+    }
+}

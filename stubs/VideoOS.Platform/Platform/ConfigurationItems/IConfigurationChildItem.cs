@@ -1,0 +1,8 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+namespace VideoOS.Platform.ConfigurationItems
+{
+    public interface IConfigurationChildItem
+    {
+        string ParentPath { get; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+namespace VideoOS.Platform.ConfigurationItems
+{
+    public interface IConfigurationItem
+    {
+        string Path { get; }
+        string Name { get; }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+namespace VideoOS.Platform.ConfigurationItems
+{
+    public class Speaker : DeviceItem
+    {
+        public Speaker(FQID fqid)
+            : base(fqid)
+        {
+        }
+    }
+}

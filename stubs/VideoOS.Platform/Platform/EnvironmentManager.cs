@@ -1,0 +1,92 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using VideoOS.Platform.Messaging;
+using VideoOS.Platform.StandIn;
+
+namespace VideoOS.Platform
+{
+    /// <summary>The process's view of the site it is logged in to, and its message bus.</summary>
+    public class EnvironmentManager
+    {
+        private readonly List<Registration> receivers = new List<Registration>();
+
+        private EnvironmentManager()
+        {
+        }
+
+        public static EnvironmentManager Instance { get; } = new EnvironmentManager();
+
+        public EnvironmentType EnvironmentType { get; set; } = EnvironmentType.Standalone;
+
+        public bool SmartClientInOfflineMode { get; set; }
+
+        public bool ApplicationLoggedOn { get; internal set; }
+
+        public string EnvironmentProduct => "VMS SDK " + VmsSite.ProductVersion;
+
+        public FQID MasterSite => VmsSite.Current?.ManagementServerFqid;
+
+        public FQID CurrentSite => MasterSite;
+
+        public LicenseInformation SystemLicense => new LicenseInformation(VmsSite.Current == null ? 0 : (int)ServerType.Corporate);
+
+        public object RegisterReceiver(MessageReceiver messageReceiver, MessageIdFilter messageIdFilter)
+        {
+            var registration = new Registration(messageReceiver, messageIdFilter);
+            lock (receivers)
+            {
+                receivers.Add(registration);
+            }
+
+            return registration;
+        }
+
+        public void UnRegisterReceiver(object registration)
+        {
+            lock (receivers)
+            {
+                receivers.Remove(registration as Registration);
+            }
+        }
+
+        public void PostMessage(Message message)
+        {
+            PostMessage(message, null, null);
+        }
+
+        public void PostMessage(Message message, FQID destination)
+        {
+            PostMessage(message, destination, null);
+        }
+
+        /// <summary>Delivers the message, on another thread, to every receiver registered for its id.</summary>
+        public void PostMessage(Message message, FQID destination, FQID sender)
+        {
+            List<Registration> targets;
+            lock (receivers)
+            {
+                targets = receivers.Where(r => r.Filter == null || r.Filter.MessageId == message.MessageId).ToList();
+            }
+
+            foreach (var target in targets)
+            {
+                Task.Run(() => target.Receiver(message, destination, sender));
+            }
+        }
+
+        private class Registration
+        {
+            public Registration(MessageReceiver receiver, MessageIdFilter filter)
+            {
+                Receiver = receiver;
+                Filter = filter;
+            }
+
+            public MessageReceiver Receiver { get; }
+            public MessageIdFilter Filter { get; }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+namespace VideoOS.Platform.Messaging
+{
+    public static class MessageId
+    {
+        public static class Control
+        {
+            public const string DriverCommand = "Control.DriverCommand";
+            public const string DriverResponse = "Control.DriverResponse";
+        }
+    }
+}

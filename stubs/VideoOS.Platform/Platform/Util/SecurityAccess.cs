@@ -1,0 +1,22 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+using System;
+using System.Linq;
+using VideoOS.Platform.StandIn;
+
+namespace VideoOS.Platform.Util
+{
+    public static class SecurityAccess
+    {
+        public static readonly Guid AdministratorRoleId = new Guid("1b3c2f3a-2ae0-4a3c-9a4a-6c5d0a5b0f01");
+
+        /// <summary>True when the role (by id) lists the user identity among its users.</summary>
+        public static bool IsMember(ServerId serverId, string userIdentity, string roleId)
+        {
+            var site = VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            var role = site.Find("Role[" + roleId + "]") ?? site.ItemsOfType("Role").FirstOrDefault(r =>
+                r.Properties.Any(p => p.Key == "Id" && string.Equals(p.Value, roleId, StringComparison.OrdinalIgnoreCase)));
+            var users = role?.Properties.FirstOrDefault(p => p.Key == "Users")?.Value ?? string.Empty;
+            return users.Split(';').Contains(userIdentity);
+        }
+    }
+}
