@@ -3,7 +3,7 @@ namespace Telvonex.OptimizerCommon
     /// <summary>
     /// Values of possible settings of notification
     /// </summary>
-    internal enum NotificationSetting
+    public enum NotificationSetting
     {
         /// <summary>
         /// Notification setting is not set
