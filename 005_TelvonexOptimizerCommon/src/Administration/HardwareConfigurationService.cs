@@ -173,7 +173,7 @@ namespace Telvonex.OptimizerCommon.Administration
                 }
                 else if (deviceFqid.Kind == Kind.Metadata)
                 {
-                    deviceConfigurationItem = new Metadata(deviceFqid);
+                    deviceConfigurationItem = new VideoOS.Platform.ConfigurationItems.Metadata(deviceFqid);
                 }
                 else
                 {

@@ -1,4 +1,3 @@
-using Telvonex.Application.Common.Services;
 using Telvonex.LoggerRegistryConfig;
 using System;
 using System.Collections.Generic;

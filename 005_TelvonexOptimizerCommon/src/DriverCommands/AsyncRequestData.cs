@@ -5,7 +5,6 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 	using System.Diagnostics.CodeAnalysis;
 	using System.Threading;
 	using System.Threading.Tasks;
-	using Telvonex.ApplicationTracking;
 
 	[Localizable(false)]
 	internal class AsyncRequestData : IDisposable
