@@ -109,7 +109,7 @@ namespace VideoOS.Platform.StandIn
                 new[] { "AddHardware", "DeleteHardware" },
                 P("Id", RecordingServerId.Id.ToString()), P("Name", RecordingServerId.ServerHostname),
                 P("HostName", RecordingServerId.ServerHostname), P("PortNumber", RecordingServerId.Serverport.ToString())));
-            Add(Folder(rs + "/HardwareFolder", rs, "HardwareFolder", "Hardware"));
+            Add(Folder(rs + "/HardwareFolder", rs, "HardwareFolder", "Hardware", new[] { "DeleteHardware" }));
             Add(Folder(rs + "/HardwareDriverFolder", rs, "HardwareDriverFolder", "Hardware drivers"));
             Add(Folder(rs + "/StorageFolder", rs, "StorageFolder", "Storages"));
             Add(Folder("Storage[" + Guid.NewGuid() + "]", rs + "/StorageFolder", "Storage", "Local default"));
