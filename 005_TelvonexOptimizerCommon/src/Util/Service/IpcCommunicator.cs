@@ -3,7 +3,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
-using System.Security.AccessControl;
 using System.Security.Principal;
 
 namespace Telvonex.OptimizerCommon.Util.Service
@@ -74,17 +73,13 @@ namespace Telvonex.OptimizerCommon.Util.Service
                 ipcProps["name"] = portName;
                 ipcProps["portName"] = portName;
 
-                var everyOneSid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                var currentUserSid = WindowsIdentity.GetCurrent().User;
+                // Mono's IpcChannel has no constructor taking a security descriptor: the group
+                // allowed to connect is given by name, and the channel is registered unsecured.
+                ipcProps["authorizedGroup"] = restrictToCurrentUser ? WindowsIdentity.GetCurrent().Name : GetAuthorizedGroupName();
 
-                SecurityIdentifier sidToAuthorize = restrictToCurrentUser ? currentUserSid : everyOneSid;
+                serverChannel = new IpcChannel(ipcProps, null, provider);
 
-                // Create new access control list
-                var descriptor = CreateSecurityDescriptorFromSid(sidToAuthorize);
-
-                serverChannel = new IpcChannel(ipcProps, null, provider, descriptor);
-
-                ChannelServices.RegisterChannel(serverChannel, true);
+                ChannelServices.RegisterChannel(serverChannel, false);
 
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(TRemoteObjectImpl), remoteObjectName, WellKnownObjectMode.Singleton);
             }
@@ -103,7 +98,7 @@ namespace Telvonex.OptimizerCommon.Util.Service
             {
                 // Setup IPC client
                 IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel = new IpcChannel();
-                ChannelServices.RegisterChannel(IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel, true);
+                ChannelServices.RegisterChannel(IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel, false);
             }
 
             string externalInterfacePath = $"ipc://{portName}/{remoteObjectName}";
@@ -125,21 +120,10 @@ namespace Telvonex.OptimizerCommon.Util.Service
             }
         }
 
-        private CommonSecurityDescriptor CreateSecurityDescriptorFromSid(SecurityIdentifier sid)
+        private string GetAuthorizedGroupName()
         {
-            var discretionaryAcl = new DiscretionaryAcl(false, false, 1);
-
-            var securityDescriptor = new CommonSecurityDescriptor(false, false,
-                    ControlFlags.DiscretionaryAclPresent,
-                    null, null, null, discretionaryAcl);
-
-            securityDescriptor.DiscretionaryAcl.AddAccess(
-                    AccessControlType.Allow,
-                    sid,
-                    0x1f01ff,
-                    InheritanceFlags.None,
-                    PropagationFlags.None);
-            return securityDescriptor;
+            return (new SecurityIdentifier(WellKnownSidType.WorldSid, null)
+                .Translate(typeof(NTAccount)) as NTAccount).Value;
         }
     }
 }
