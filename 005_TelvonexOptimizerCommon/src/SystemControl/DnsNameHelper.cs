@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Telvonex.ApplicationTracking.Abstractions;
 
 namespace Telvonex.OptimizerCommon.SystemControl
 {

@@ -35,6 +35,10 @@ namespace Telvonex.OptimizerCommon.SystemControl
         /// <summary>
         /// The moduling running on the server side is the metadata processor.
         /// </summary>
-        MetadataProcessor
+        MetadataProcessor,
+        /// <summary>
+        /// The moduling running on the server side is another tool.
+        /// </summary>
+        OtherTool
     }
 }

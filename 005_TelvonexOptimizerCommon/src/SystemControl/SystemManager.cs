@@ -1,4 +1,3 @@
-using Telvonex.ApplicationTracking.Abstractions;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.SystemControl.Communication;
 using Telvonex.OptimizerCommon.SystemControl.Communication.Hello;

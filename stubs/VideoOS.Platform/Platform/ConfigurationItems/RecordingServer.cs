@@ -1,0 +1,23 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
+using System.Linq;
+using VideoOS.ConfigurationAPI;
+
+namespace VideoOS.Platform.ConfigurationItems
+{
+    public class RecordingServer
+    {
+        internal RecordingServer(ConfigurationItem item)
+        {
+            string Value(string key) => item.Properties.FirstOrDefault(p => p.Key == key)?.Value;
+            Id = Value("Id");
+            DisplayName = item.DisplayName;
+            HostName = Value("HostName");
+            Enabled = item.EnableProperty?.Enabled ?? true;
+        }
+
+        public string Id { get; }
+        public string DisplayName { get; }
+        public string HostName { get; }
+        public bool Enabled { get; }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Telvonex.OptimizerCommon.SystemControl;
+using Telvonex.OptimizerCommon.SystemControl.Communication;
+using Telvonex.OptimizerCommon.SystemControl.Communication.Hello;
+using VideoOS.Platform;
+using VideoOS.Platform.Messaging;
+using Xunit;
+
+namespace Telvonex.Tests.OptimizerCommon
+{
+    public class SystemControlTests
+    {
+        internal static void LoginToStandInSite()
+        {
+            System.Environment.SetEnvironmentVariable("VMS_USER", "operator");
+            System.Environment.SetEnvironmentVariable("VMS_PASSWORD", "secret");
+            var uri = new Uri("http://127.0.0.1:8081/");
+            var credentials = new CredentialCache { { uri, "Basic", new NetworkCredential("operator", "secret") } };
+            VideoOS.Platform.SDK.Environment.Initialize();
+            VideoOS.Platform.SDK.Environment.AddServer(false, uri, credentials, true);
+            VideoOS.Platform.SDK.Environment.Login(uri, Guid.NewGuid(), "tests", "1.0", "Telvonex", true);
+        }
+
+        [Fact]
+        public async Task SystemManagerListsMachinesWithTheirServicesSessionsAndModules()
+        {
+            LoginToStandInSite();
+            var version = new Version(2, 3, 4);
+            SystemManager.Init(() => new Module(ModuleType.BodyWornExtension, version, status: "Running"));
+            try
+            {
+                var machines = await SystemManager.Instance.RequestMachineListAsync(TimeSpan.FromSeconds(1));
+
+                var thisMachine = machines.Single(m => m.HostName == Dns.GetHostName());
+                Assert.Contains(thisMachine.ServiceList.Values, s => s.ServerType == "XPCORS");
+                Assert.Single(thisMachine.SessionList);
+                var module = Assert.Single(thisMachine.ModuleList.Values);
+                Assert.Equal(ModuleType.BodyWornExtension, module.Type);
+                Assert.Equal(version, module.Version);
+                Assert.Contains(machines, m => m.ServiceList.Values.Any(s => s.ServerType == "XPCO"));
+                Assert.Equal(1, SystemManager.Instance.ConnectionCount);
+            }
+            finally
+            {
+                SystemManager.Release();
+            }
+
+            Assert.Throws<InvalidOperationException>(() => SystemManager.Instance);
+        }
+
+        [Fact]
+        public async Task HelloRequestOfAnotherCommunicatorIsAnsweredBySystemManager()
+        {
+            LoginToStandInSite();
+            SystemManager.Init(() => new Module(ModuleType.MetadataProcessor, new Version(5, 0), status: "Idle"));
+            var requester = Communicator.GetInstance(new ServerId("XPCO", "other-site", 80, Guid.NewGuid()));
+            var helloService = new HelloMessageServiceV2();
+            var answer = new TaskCompletionSource<HelloMessageData>();
+            MessageReceiver receiver = (message, destination, sender) =>
+            {
+                answer.TrySetResult(helloService.ParseMessage(message));
+                return null;
+            };
+            requester.AddFilter(helloService.ResponseMessageId, receiver);
+            try
+            {
+                requester.TransmitMessage(helloService.CreateRequest(ModuleType.OtherTool, new Version(1, 0)));
+
+                Assert.Same(answer.Task, await Task.WhenAny(answer.Task, Task.Delay(5000)));
+                Assert.Equal(ModuleType.MetadataProcessor, answer.Task.Result.KnownModuleType);
+                Assert.Equal(new Version(5, 0), answer.Task.Result.ModuleVersion);
+                Assert.Equal("Idle", answer.Task.Result.Status);
+            }
+            finally
+            {
+                requester.RemoveFilter(helloService.ResponseMessageId, receiver);
+                SystemManager.Release();
+            }
+        }
+    }
+}
