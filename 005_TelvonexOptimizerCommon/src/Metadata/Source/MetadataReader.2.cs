@@ -1,5 +1,4 @@
 using Telvonex.OptimizerCommon.Util.Data;
-using Telvonex.OptimizerCommon.VmsExtension.Interception;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -10,10 +9,8 @@ using VideoOS.Platform;
 
 namespace Telvonex.OptimizerCommon.Metadata.Source
 {
-    public abstract class MetadataReader : IMetadataReader
+    public abstract partial class MetadataReader : IMetadataReader
     {
-        public abstract SearchedRangeCollection SearchedRanges { get; }
-
         public event EventHandler<MetadataEventArgs> OnMetadata;
 
         public event EventHandler<MetadataProgressEventArgs> OnProgress;
@@ -49,14 +46,11 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
                 searchedRanges[pair.Key.DeviceId] = await pair.Value;
             }
 
+            SearchCompleted?.Invoke(this, new SearchCompletedEventArgs(!ct.IsCancellationRequested, searchedRanges));
             return searchedRanges;
         }
 
-        protected abstract Task<TimeRangeCollection> ReadDeviceMetadataAsync(DeviceParameters deviceParameters,
-                                                                             bool ascendingOrder, object cookie,
-                                                                             CancellationToken ct);
-
-        protected void FireMetadataEvent(MetadataEventArgs args)
+        private void ReportMetadata(MetadataEventArgs args)
         {
             OnMetadata?.Invoke(this, args);
             if (OnProgress != null && deviceTimeRanges.TryGetValue(args.Device, out TimeRangeCollection searchIntervalSum))
@@ -87,6 +81,7 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
             {
                 lastProgressValue = min;
                 OnProgress?.Invoke(this, new MetadataProgressEventArgs(lastProgressValue));
+                SearchedRangeChanged?.Invoke(this, new MetadataProgressEventArgs(lastProgressValue));
             }
         }
 

@@ -1,0 +1,4 @@
+namespace Telvonex.OptimizerCommon.Metadata.EventSearch
+{
+    public delegate void MatchEventHandler(object sender, MatchEventArgs e);
+}
