@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.SystemControl;
 using Telvonex.OptimizerCommon.SystemControl.Communication;
 using Telvonex.OptimizerCommon.SystemControl.Communication.Hello;
+using Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage;
 using VideoOS.Platform;
 using VideoOS.Platform.Messaging;
 using Xunit;
@@ -37,7 +39,7 @@ namespace Telvonex.Tests.OptimizerCommon
 
                 var thisMachine = machines.Single(m => m.HostName == Dns.GetHostName());
                 Assert.Contains(thisMachine.ServiceList.Values, s => s.ServerType == "XPCORS");
-                Assert.Single(thisMachine.SessionList);
+                Assert.Contains(thisMachine.SessionList.Values, s => s.Type == "XPCORS");
                 var module = Assert.Single(thisMachine.ModuleList.Values);
                 Assert.Equal(ModuleType.BodyWornExtension, module.Type);
                 Assert.Equal(version, module.Version);
@@ -79,6 +81,56 @@ namespace Telvonex.Tests.OptimizerCommon
             {
                 requester.RemoveFilter(helloService.ResponseMessageId, receiver);
                 SystemManager.Release();
+            }
+        }
+    
+        [Fact]
+        public async Task SimpleMessageServerAnswersClientInPartsWithErrorsAndCancellation()
+        {
+            LoginToStandInSite();
+            var eventServer = new KnownEndPointService().FindFqidForKnownEndPoint(KnownEndpoint.EventServer);
+            var cancelled = new TaskCompletionSource<bool>();
+            using (var server = new SimpleMessageServer<List<string>>("Tests.SimpleMessage"))
+            {
+                server.OnMessageReceived += (s, e) =>
+                {
+                    switch (e.Data[0])
+                    {
+                        case "fail":
+                            server.SendError(new InvalidOperationException("no such word"), e.Cookie, "NotFound");
+                            break;
+                        case "wait":
+                            e.CancellationToken.Register(() => cancelled.TrySetResult(true));
+                            break;
+                        default:
+                            server.SendResponse(e.Data.Select(w => w.ToUpperInvariant()).ToList(), e.Cookie, 0, false);
+                            server.SendResponse(new List<string> { e.Data.Count.ToString() }, e.Cookie, 1, true);
+                            break;
+                    }
+                };
+
+                var client = new SimpleMessageClient<List<string>>("Tests.SimpleMessage");
+                var responses = new List<string>();
+                client.OnResponseReceived += (s, e) => { lock (responses) { responses.AddRange(e.Data); } };
+
+                await client.SendMessageAsync(new List<string> { "a", "b" }, new[] { eventServer }, true, 10, null, CancellationToken.None);
+                Assert.Equal(new[] { "2", "A", "B" }, responses.OrderBy(r => r));
+
+                var error = await Assert.ThrowsAsync<SimpleMessageException>(() =>
+                    client.SendMessageAsync(new List<string> { "fail" }, new[] { eventServer }, true, 10, null, CancellationToken.None));
+                Assert.Equal("no such word", error.Message);
+                Assert.Equal("NotFound", error.ErrorData.ErrorCode);
+
+                await Assert.ThrowsAsync<TimeoutException>(() =>
+                    client.SendMessageAsync(new List<string> { "wait" }, new[] { eventServer }, true, 1, null, CancellationToken.None));
+
+                using (var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(500)))
+                {
+                    await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+                        client.SendMessageAsync(new List<string> { "wait" }, new[] { eventServer }, true, 10, null, cts.Token));
+                }
+
+                Assert.Same(cancelled.Task, await Task.WhenAny(cancelled.Task, Task.Delay(5000)));
             }
         }
     }

@@ -18,6 +18,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication
         private readonly Dictionary<string, MessageFilterInfo> messageFilterMap = new Dictionary<string, MessageFilterInfo>();
 
         public event EventHandler OnConnectedStateChanged;
+        public ServerId ServerId => serverId;
         public bool IsConnected => MessageCommunication != null && MessageCommunication.IsConnected;
 
 

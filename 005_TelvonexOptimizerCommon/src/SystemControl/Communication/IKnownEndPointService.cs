@@ -9,6 +9,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication
     }
     public enum KnownEndpoint
     {
-        EventServer
+        EventServer,
+        SecureRecordingServer
     }
 }

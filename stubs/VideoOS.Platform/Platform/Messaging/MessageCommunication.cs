@@ -8,9 +8,11 @@ using System.Threading.Tasks;
 namespace VideoOS.Platform.Messaging
 {
     /// <summary>
-    /// A connection to the event server of one site. A transmitted message reaches, on another thread,
-    /// every communication filter registered for its id in this process whose end point it is sent
-    /// to (all of them when no destination is given). The event server itself answers WhoAreOnline.
+    /// A connection to the event server of one site. The end points online are this process and, as
+    /// the services of the stand-in's site run in this process too, the site's event server and
+    /// recording server. A transmitted message reaches, on another thread, every communication
+    /// filter registered for its id in this process when it is sent to one of these end points (or
+    /// to none). The event server itself answers WhoAreOnline.
     /// </summary>
     public class MessageCommunication
     {
@@ -22,6 +24,13 @@ namespace VideoOS.Platform.Messaging
         internal MessageCommunication(ServerId serverId)
         {
             ServerId = serverId;
+            Online.Add(new EndPointIdentityData(MessageCommunicationManager.EndPointFQID, System.Environment.UserName));
+            Online.Add(new EndPointIdentityData(EndPoint("XPES", serverId.ServerHostname, 22331), "Event Server"));
+            var recordingServerId = StandIn.VmsSite.Current?.RecordingServerId;
+            if (recordingServerId != null)
+            {
+                Online.Add(new EndPointIdentityData(EndPoint("XPCORS", recordingServerId.ServerHostname, recordingServerId.Serverport), "Recording Server"));
+            }
         }
 
         /// <summary>The stand-in's connection never drops: raised by nothing.</summary>
@@ -30,6 +39,8 @@ namespace VideoOS.Platform.Messaging
         public bool IsConnected => true;
 
         internal ServerId ServerId { get; }
+
+        internal Collection<EndPointIdentityData> Online { get; } = new Collection<EndPointIdentityData>();
 
         public object RegisterCommunicationFilter(MessageReceiver messageReceiver, CommunicationIdFilter communicationIdFilter)
         {
@@ -54,20 +65,19 @@ namespace VideoOS.Platform.Messaging
         {
             if (message.MessageId == WhoAreOnlineRequest)
             {
-                var online = new Collection<EndPointIdentityData>
-                {
-                    new EndPointIdentityData(MessageCommunicationManager.EndPointFQID, System.Environment.UserName),
-                };
-                Deliver(new Message(WhoAreOnlineResponse, online), sender, null);
+                Deliver(new Message(WhoAreOnlineResponse, new Collection<EndPointIdentityData>(Online.ToList())), sender, null);
                 return;
             }
 
             Deliver(message, destinationEndpoint, sender);
         }
 
-        private static void Deliver(Message message, FQID destination, FQID sender)
+        private static FQID EndPoint(string serverType, string hostName, int port) =>
+            new FQID(new ServerId(serverType, hostName, port, Guid.NewGuid()), Guid.Empty, Guid.NewGuid(), FolderType.No, Guid.Empty);
+
+        private void Deliver(Message message, FQID destination, FQID sender)
         {
-            if (destination != null && !destination.Equals(MessageCommunicationManager.EndPointFQID))
+            if (destination != null && !Online.Any(e => e.EndPointFQID.Equals(destination)))
             {
                 return;
             }
