@@ -202,12 +202,13 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager.Pro.AampApiService
         {
             if (ex is SocketException || ex is TimeoutException || ex is HttpRequestException)
             {
-                var authenException = ex?.InnerException?.InnerException as AuthenticationException;
+                // .NET Framework wraps the cause in a WebException; Mono's handler gives it directly.
+                var authenException = ex?.InnerException?.InnerException as AuthenticationException ?? ex?.InnerException as AuthenticationException;
                 if (authenException != null)
                 {
                     throw new AampApiException(authenException.Message, AampApiErrorType.Certificate, 0, certificateInfo);
                 }
-                if (ex?.InnerException?.InnerException is SocketException)
+                if (ex?.InnerException?.InnerException is SocketException || ex?.InnerException is SocketException)
                 {
                     throw new AampApiException("Could not reach the server", AampApiErrorType.NoConnection, 0, null);
                 }
