@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.SystemControl;
 using Telvonex.OptimizerCommon.SystemControl.Communication;
 using Telvonex.OptimizerCommon.SystemControl.Communication.Hello;
+using Telvonex.OptimizerCommon.SystemControl.Communication.SecureConnection;
 using Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage;
 using VideoOS.Platform;
 using VideoOS.Platform.Messaging;
@@ -131,6 +132,51 @@ namespace Telvonex.Tests.OptimizerCommon
                 }
 
                 Assert.Same(cancelled.Task, await Task.WhenAny(cancelled.Task, Task.Delay(5000)));
+            }
+        }
+    
+        private class Authorizer : IAuthorizer
+        {
+            public List<AuthorizationRequest> Requests { get; } = new List<AuthorizationRequest>();
+
+            public Task<AuthorizationResponse> RequestAsync(AuthorizationRequest request, CancellationToken ct = default)
+            {
+                Requests.Add(request);
+                return Task.FromResult(Requests.Count > 1
+                    ? new AuthorizationResponse(false)
+                    : new AuthorizationResponse(true, new ConnectionInfo("https://127.0.0.1:8443/", "access-" + request.UserName, "PUBLIC-KEY", request.ExpireTimeUtc)));
+            }
+        }
+
+        [Fact]
+        public async Task SecureConnectionServerAuthorizesTheClientWithItsIdentityToken()
+        {
+            LoginToStandInSite();
+            var authorizer = new Authorizer();
+            EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
+            try
+            {
+                using (new SecureConnectionServer("Tests.SecureConnection", authorizer))
+                {
+                    var client = new SecureConnectionClient("Tests.SecureConnection");
+
+                    var connection = await client.AuthorizeAsync(KnownEndpoint.SecureRecordingServer);
+
+                    Assert.Equal("https://127.0.0.1:8443/", connection.Address);
+                    Assert.Equal("access-operator", connection.AccessToken);
+                    Assert.Equal("PUBLIC-KEY", connection.PublicCertificateKey);
+                    var request = Assert.Single(authorizer.Requests);
+                    Assert.Equal(VideoOS.Platform.Login.LoginSettingsCache.GetLoginSettings(EnvironmentManager.Instance.MasterSite).UserIdentity, request.UserSid);
+                    Assert.False(request.SecureOnly);
+                    Assert.True(request.ExpireTimeUtc > DateTime.UtcNow);
+
+                    var denied = await Assert.ThrowsAsync<SimpleMessageException>(() => client.AuthorizeAsync(KnownEndpoint.EventServer));
+                    Assert.Equal(nameof(SecureConnectionError.AccessDenied), denied.ErrorData.ErrorCode);
+                }
+            }
+            finally
+            {
+                EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
             }
         }
     }

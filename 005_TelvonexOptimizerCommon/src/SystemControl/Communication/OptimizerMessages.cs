@@ -12,6 +12,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication
         public static readonly string DewarpLiveStarted = "MineNo.Dewarp.LiveStarted";
 
         public static readonly string VideoObjectQuery = "Optimizer.VideoObjectQuery.v1";
+        public static readonly string DeviceDiscovery = "Optimizer.DeviceDiscovery.v1";
 
         public static readonly string OpenListManagerCommand = "Optimizer.OpenLpListManager.v1";
         public static readonly string OpenListManagerCommandV2 = "Optimizer.OpenLpListManager.v2";

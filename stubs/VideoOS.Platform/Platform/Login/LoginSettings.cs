@@ -22,5 +22,6 @@ namespace VideoOS.Platform.Login
         public string Token { get; }
         public bool IsOAuthIdentity => false;
         public bool IsBasicUser { get; set; }
+        public IdentityTokenCache IdentityTokenCache => new IdentityTokenCache(this);
     }
 }

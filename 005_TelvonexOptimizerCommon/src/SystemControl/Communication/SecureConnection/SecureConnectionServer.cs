@@ -1,6 +1,7 @@
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.SystemControl.Communication.ServiceDiscovery;
+using IdentityModel;
 using IdentityModel.Client;
 using System;
 using System.Collections.Generic;

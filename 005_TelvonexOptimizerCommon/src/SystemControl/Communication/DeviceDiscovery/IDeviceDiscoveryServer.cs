@@ -1,0 +1,11 @@
+using System;
+
+namespace Telvonex.OptimizerCommon.SystemControl.Communication.DeviceDiscovery
+{
+    /// <summary>
+    /// Answers device discovery requests of <see cref="DeviceDiscoveryClient"/> until disposed.
+    /// </summary>
+    public interface IDeviceDiscoveryServer : IDisposable
+    {
+    }
+}
