@@ -117,10 +117,10 @@ namespace Telvonex.Tests.OptimizerCommon
                 await client.SendMessageAsync(new List<string> { "a", "b" }, new[] { eventServer }, true, 10, null, CancellationToken.None);
                 Assert.Equal(new[] { "2", "A", "B" }, responses.OrderBy(r => r));
 
-                var error = await Assert.ThrowsAsync<SimpleMessageException>(() =>
+                var error = await Assert.ThrowsAsync<SimpleMessageClientException>(() =>
                     client.SendMessageAsync(new List<string> { "fail" }, new[] { eventServer }, true, 10, null, CancellationToken.None));
                 Assert.Equal("no such word", error.Message);
-                Assert.Equal("NotFound", error.ErrorData.ErrorCode);
+                Assert.Equal("NotFound", Assert.Single(error.SourceErrors.Values).ErrorCode);
 
                 await Assert.ThrowsAsync<TimeoutException>(() =>
                     client.SendMessageAsync(new List<string> { "wait" }, new[] { eventServer }, true, 1, null, CancellationToken.None));
@@ -170,8 +170,8 @@ namespace Telvonex.Tests.OptimizerCommon
                     Assert.False(request.SecureOnly);
                     Assert.True(request.ExpireTimeUtc > DateTime.UtcNow);
 
-                    var denied = await Assert.ThrowsAsync<SimpleMessageException>(() => client.AuthorizeAsync(KnownEndpoint.EventServer));
-                    Assert.Equal(nameof(SecureConnectionError.AccessDenied), denied.ErrorData.ErrorCode);
+                    var denied = await Assert.ThrowsAsync<SimpleMessageClientException>(() => client.AuthorizeAsync(KnownEndpoint.EventServer));
+                    Assert.Equal(nameof(SecureConnectionError.AccessDenied), Assert.Single(denied.SourceErrors.Values).ErrorCode);
                 }
             }
             finally

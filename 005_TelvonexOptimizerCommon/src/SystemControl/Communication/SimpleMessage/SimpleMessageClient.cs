@@ -13,7 +13,8 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
     /// <summary>
     /// The client side of <see cref="SimpleMessageServer{T}"/>: sends one request to end points and
     /// raises <see cref="OnResponseReceived"/> for each response part until every end point (or the
-    /// first, when not waiting for all) has sent its last part or an error.
+    /// first, when not waiting for all) has sent its last part or an error. Without end points the
+    /// request goes to all, and responses are taken until the timeout.
     /// </summary>
     internal class SimpleMessageClient<T>
     {
@@ -40,11 +41,12 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
 
         public event EventHandler<DataReceivedEventArgs<T>> OnResponseReceived;
 
-        public async Task SendMessageAsync(T data, FQID[] endPoints, bool waitAll, int timeoutSec, string cookie, CancellationToken ct)
+        public async Task SendMessageAsync(T data, IEnumerable<FQID> endPoints, bool waitAll, int timeoutSec, string cookie, CancellationToken ct)
         {
             cookie = cookie ?? Guid.NewGuid().ToString();
             var sources = new ConcurrentDictionary<FQID, SourceInfo>();
-            var expectedSources = waitAll ? endPoints.Length : 1;
+            var destinations = endPoints?.ToList() ?? new List<FQID> { null };
+            var expectedSources = endPoints == null ? int.MaxValue : waitAll ? destinations.Count : 1;
             var completed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
             MessageReceiver receiver = (message, destination, source) =>
@@ -87,29 +89,32 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
             communicator.AddFilter(messageId, receiver);
             try
             {
-                Transmit(new SimpleMessageHeader(SimpleMessageOrigin.Client, SimpleMessageSignal.Data, cookie, payloadCoder.EncodePayload(data)), endPoints);
+                Transmit(new SimpleMessageHeader(SimpleMessageOrigin.Client, SimpleMessageSignal.Data, cookie, payloadCoder.EncodePayload(data)), destinations);
 
                 var timeout = timeoutSec > int.MaxValue / 1000 ? Timeout.InfiniteTimeSpan : TimeSpan.FromSeconds(timeoutSec);
                 using (ct.Register(() => completed.TrySetCanceled()))
                 {
-                    if (await Task.WhenAny(completed.Task, Task.Delay(timeout)) != completed.Task)
+                    if (await Task.WhenAny(completed.Task, Task.Delay(timeout)) != completed.Task && endPoints != null)
                     {
                         throw new TimeoutException($"No complete response to {messageId} within {timeoutSec} s");
                     }
 
-                    await completed.Task;
+                    if (completed.Task.IsCompleted || ct.IsCancellationRequested)
+                    {
+                        await completed.Task;
+                    }
                 }
 
-                var error = sources.Values.Select(s => s.ErrorData).FirstOrDefault(e => e != null);
-                if (error != null)
+                var errors = sources.Where(s => s.Value.ErrorData != null).ToDictionary(s => s.Key, s => s.Value.ErrorData);
+                if (errors.Any())
                 {
-                    throw new SimpleMessageException(error);
+                    throw new SimpleMessageClientException(errors);
                 }
             }
             catch (OperationCanceledException)
             {
                 Log.Debug($"SimpleMessageClient - request {cookie} on {messageId} cancelled");
-                Transmit(new SimpleMessageHeader(SimpleMessageOrigin.Client, SimpleMessageSignal.Cancel, cookie), endPoints);
+                Transmit(new SimpleMessageHeader(SimpleMessageOrigin.Client, SimpleMessageSignal.Cancel, cookie), destinations);
                 throw;
             }
             finally
