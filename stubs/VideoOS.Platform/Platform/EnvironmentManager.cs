@@ -33,6 +33,26 @@ namespace VideoOS.Platform
 
         public LicenseInformation SystemLicense => new LicenseInformation(VmsSite.Current == null ? 0 : (int)ServerType.Corporate);
 
+        /// <summary>The site items this process is logged in to (the master site).</summary>
+        public List<Item> GetSiteItems()
+        {
+            var site = VmsSite.Current;
+            return site == null ? new List<Item>() : new List<Item> { new Item(site.ManagementServerFqid, site.ManagementServerId.ServerHostname) };
+        }
+
+        /// <summary>The site that a server or device of the given FQID belongs to, or null.</summary>
+        public Item GetSiteItem(FQID fqid)
+        {
+            var site = VmsSite.Current;
+            if (site == null || fqid?.ServerId == null
+                || !(fqid.ServerId.Equals(site.ManagementServerId) || fqid.ServerId.Equals(site.RecordingServerId)))
+            {
+                return null;
+            }
+
+            return GetSiteItems()[0];
+        }
+
         public object RegisterReceiver(MessageReceiver messageReceiver, MessageIdFilter messageIdFilter)
         {
             var registration = new Registration(messageReceiver, messageIdFilter);
