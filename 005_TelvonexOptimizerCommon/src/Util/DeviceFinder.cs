@@ -248,7 +248,7 @@ namespace Telvonex.OptimizerCommon.Util
                 securityOptions,
                 item,
                 device.DetailsRequestCallback,
-                onlyCamera1: true);
+                deviceDetailsLoaded: true);
         }
 
         private Device Device_OnDeviceDetailsRequest(object sender, EventArgs e)
@@ -320,7 +320,7 @@ namespace Telvonex.OptimizerCommon.Util
                                            securityOptions,
                                            item,
                                            new DeviceDetailsEventHandler(Device_OnDeviceDetailsRequest),
-                                           onlyCamera1: false);
+                                           deviceDetailsLoaded: false);
                 deviceList.Add(device);
             }
             else if (isInterconnected)

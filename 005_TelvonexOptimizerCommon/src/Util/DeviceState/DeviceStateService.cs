@@ -174,7 +174,7 @@ namespace Telvonex.OptimizerCommon.Util.DeviceState
                     if (communicationFilter != null)
                     {
                         messageCommunication?.UnRegisterCommunicationFilter(communicationFilter);
-                        messageCommunication = null;
+                        communicationFilter = null;
                     }
                 }
             }

@@ -12,12 +12,16 @@ namespace VideoOS.Platform.Messaging
     /// the services of the stand-in's site run in this process too, the site's event server and
     /// recording server. A transmitted message reaches, on another thread, every communication
     /// filter registered for its id in this process when it is sent to one of these end points (or
-    /// to none). The event server itself answers WhoAreOnline.
+    /// to none). The event server itself answers WhoAreOnline, and ProvideCurrentStateRequest with
+    /// every hardware and device of the site as responding.
     /// </summary>
     public class MessageCommunication
     {
         public const string WhoAreOnlineRequest = "System.Messaging.WhoAreOnlineRequest";
         public const string WhoAreOnlineResponse = "System.Messaging.WhoAreOnlineResponse";
+        private const string ProvideCurrentStateRequest = "MessageCommunication.ProvideCurrentStateRequest";
+        private const string ProvideCurrentStateResponse = "MessageCommunication.ProvideCurrentStateResponse";
+        private static readonly Guid[] StateKinds = { Kind.Hardware, Kind.Camera, Kind.Microphone, Kind.Speaker, Kind.Metadata, Kind.Input, Kind.Output };
 
         private readonly List<Filter> filters = new List<Filter>();
 
@@ -66,6 +70,17 @@ namespace VideoOS.Platform.Messaging
             if (message.MessageId == WhoAreOnlineRequest)
             {
                 Deliver(new Message(WhoAreOnlineResponse, new Collection<EndPointIdentityData>(Online.ToList())), sender, null);
+                return;
+            }
+
+            if (message.MessageId == ProvideCurrentStateRequest)
+            {
+                var site = StandIn.VmsSite.Current;
+                var states = new Collection<ItemState>(site == null ? new List<ItemState>() : StateKinds
+                    .SelectMany(kind => site.GetItemsByKind(kind))
+                    .Select(item => new ItemState { FQID = item.FQID, State = "Responding" })
+                    .ToList());
+                Deliver(new Message(ProvideCurrentStateResponse, states), sender, null);
                 return;
             }
 

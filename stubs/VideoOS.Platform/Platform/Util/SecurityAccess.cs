@@ -18,5 +18,17 @@ namespace VideoOS.Platform.Util
             var users = role?.Properties.FirstOrDefault(p => p.Key == "Users")?.Value ?? string.Empty;
             return users.Split(';').Contains(userIdentity);
         }
+
+        /// <summary>The stand-in grants every action to members of the administrators role only.</summary>
+        public static void CheckPermission(Guid kind, string securityActionId)
+        {
+            var site = VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            if (!IsMember(site.ManagementServerId, site.UserIdentity, AdministratorRoleId.ToString()))
+            {
+                throw new NotAuthorizedMIPException("No permission for " + securityActionId);
+            }
+        }
+
+        public static void CheckPermission(Item item, string securityActionId) => CheckPermission(item.FQID.Kind, securityActionId);
     }
 }
