@@ -18,23 +18,23 @@ namespace Telvonex.ApplicationTracking
         static ITracker tracker = new NullTracker(null);
         static TelemetryClient telemetryClient = null;
         static TelemetryProxy telemetryProxy = null;
+        // The configuration Init builds the client from; Enabled and DeveloperMode act on it.
+        static TelemetryConfiguration telemetryConfiguration = new TelemetryConfiguration();
 
         public static bool Enabled
         {
-            // Uses TelemetryConfiguration.Active, but Init builds the client from a new
-            // TelemetryConfiguration, so these settings may not reach that client.
-            get { return !TelemetryConfiguration.Active.DisableTelemetry; }
+            get { return !telemetryConfiguration.DisableTelemetry; }
             set
             {
-                TelemetryConfiguration.Active.DisableTelemetry = !value;
+                telemetryConfiguration.DisableTelemetry = !value;
                 Log.Info("Telemetry was {0}", value ? "enabled" : "disabled");
             }
         }
 
         public static bool? DeveloperMode
         {
-            get { return TelemetryConfiguration.Active.TelemetryChannel.DeveloperMode; }
-            set { TelemetryConfiguration.Active.TelemetryChannel.DeveloperMode = value; }
+            get { return telemetryConfiguration.TelemetryChannel.DeveloperMode; }
+            set { telemetryConfiguration.TelemetryChannel.DeveloperMode = value; }
         }
 
         public static ITracker Instance
@@ -59,12 +59,14 @@ namespace Telvonex.ApplicationTracking
                 // The client we use to actually post telemetry data
                 if (telemetryClient == null)
                 {
+                    telemetryConfiguration.ConnectionString = trackerConfiguration.ConnectionString;
+
                     // The relay has to be running before the client is created, so the channel
                     // endpoint points at it.
                     if (webProxy != null)
                         SetupWebProxy(webProxy);
 
-                    telemetryClient = new TelemetryClient(new TelemetryConfiguration() { ConnectionString = trackerConfiguration.ConnectionString });                   
+                    telemetryClient = new TelemetryClient(telemetryConfiguration);                   
                     
                     telemetryClient.Context.Session.Id = Guid.NewGuid().ToString();
                     telemetryClient.Context.Device.OperatingSystem =  Environment.OSVersion.ToString();
@@ -106,7 +108,7 @@ namespace Telvonex.ApplicationTracking
 
                 // A relay failure is only logged; telemetry then goes straight to the default
                 // endpoint without the proxy.
-                TelemetryConfiguration.Active.TelemetryChannel.EndpointAddress = telemetryProxy.EndPoint;
+                telemetryConfiguration.TelemetryChannel.EndpointAddress = telemetryProxy.EndPoint;
             }
             catch (Exception ex)
             {
