@@ -25,6 +25,11 @@ namespace Telvonex.DeviceDiscovery.Bonjour {
     ParamCgi      = 3,
 
     /// <summary>
+    /// The device's HTTP API (param.cgi) responded: the name its callers use for <see cref="ParamCgi"/>.
+    /// </summary>
+    HttpApi       = ParamCgi,
+
+    /// <summary>
     /// Device API discovery service has responded.
     /// </summary>
     ApiDiscovery  = 4,

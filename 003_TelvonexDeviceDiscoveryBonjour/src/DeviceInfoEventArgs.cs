@@ -1,0 +1,11 @@
+namespace Telvonex.DeviceDiscovery.Bonjour {
+  using System;
+
+  public class DeviceInfoEventArgs : EventArgs {
+    public DeviceInfoEventArgs(DeviceInfo device) {
+      this.Device = device;
+    }
+
+    public DeviceInfo Device { get; }
+  }
+}
