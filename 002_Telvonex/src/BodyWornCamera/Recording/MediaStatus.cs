@@ -6,6 +6,8 @@ namespace Telvonex.BodyWornCamera.Recording
         Unknown,
         Error,
         OK,
-        Complete
+        Complete,
+        Pending,
+        Transferring
     }
 }

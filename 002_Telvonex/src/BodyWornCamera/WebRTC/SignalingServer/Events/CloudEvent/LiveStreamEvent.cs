@@ -1,0 +1,30 @@
+using Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.EventCloudData;
+
+namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events.CloudEvent
+{
+    /// <summary>
+    /// A live-stream event of a camera: the camera (the WebRTC target), the stream session, and
+    /// the user who wears the camera.
+    /// </summary>
+    public class LiveStreamEvent
+    {
+        public LiveStreamEvent(LiveStreamEventType eventType, string subject, string sessionId, string bearerId, string bearerName)
+        {
+            EventType = eventType;
+            LiveTargetId = subject;
+            LiveSessionId = sessionId;
+            DeviceId = bearerId;
+            DeviceName = bearerName;
+        }
+
+        public LiveStreamEventType EventType { get; }
+
+        public string LiveTargetId { get; }
+
+        public string LiveSessionId { get; }
+
+        public string DeviceId { get; }
+
+        public string DeviceName { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Telvonex.BodyWornCamera.WebRTC
+{
+    public enum WebRTCConnectionStatus
+    {
+        Stopped,
+        Connecting,
+        Connected,
+        Disconnected,
+        Error
+    }
+}
