@@ -12,6 +12,7 @@ namespace Telvonex.BodyWornCamera
         NotAuthorized = 4,
         ServerNotFound = 5,
         InvalidServerAddress = 6,
-        UntrustedCertificate = 7
+        UntrustedCertificate = 7,
+        RemoteSystemVersionError = 8
     }
 }

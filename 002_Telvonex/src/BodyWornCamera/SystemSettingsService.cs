@@ -5,7 +5,9 @@
  */
 using Telvonex.OptimizerCommon.Persistence;
 using Telvonex.OptimizerCommon.Util;
+using System;
 using System.Collections.Generic;
+using Telvonex.LoggerRegistryConfig;
 using System.IO;
 
 namespace Telvonex.BodyWornCamera
@@ -23,7 +25,15 @@ namespace Telvonex.BodyWornCamera
                 // finds the file and upgrades the mode to UserCentric.
                 Save(freshSettings);
 
-                FilePermissionService.SetFullControlForLocalUserGroup(Constants.SettingsFile);
+                try
+                {
+                    FilePermissionService.SetFullControlForLocalUserGroup(Constants.SettingsFile);
+                }
+                catch (PlatformNotSupportedException ex)
+                {
+                    // No file access rules on this platform: the file keeps its default access.
+                    Log.Warn("Could not set access rules on " + Constants.SettingsFile, ex);
+                }
             }
             else
             {

@@ -100,7 +100,7 @@ namespace Telvonex.BodyWornCameraManager
 
             switch (state.ServiceStatus)
             {
-                case ServiceStatus.NotRunning:
+                case ServiceStatus.Stopped:
                     this.UpdateNotificationIcon(Resources.ServiceStopped);
                     toolTipText = string.Format(Resources.TooltipServiceNotRunning, Constants.ProductName);
                     break;
@@ -161,7 +161,7 @@ namespace Telvonex.BodyWornCameraManager
                     }
 
                     break;
-                case ServiceStatus.Running:
+                case ServiceStatus.Ready:
                     if (state.IsTransferring)
                     {
                         this.UpdateNotificationIcon(Resources.ServiceTransferring);
@@ -222,7 +222,7 @@ namespace Telvonex.BodyWornCameraManager
             }
 
             this.setupToolStripMenuItem.Enabled = this.serviceControl != null;
-            this.settingsToolStripMenuItem.Enabled = (state.ServiceStatus == ServiceStatus.Running ||
+            this.settingsToolStripMenuItem.Enabled = (state.ServiceStatus == ServiceStatus.Ready ||
                                                       state.ServiceStatus == ServiceStatus.Failed);
             this.showErrorInformationToolStripMenuItem.Visible = state.ServiceStatus == ServiceStatus.Failed;
         }
@@ -251,7 +251,7 @@ namespace Telvonex.BodyWornCameraManager
         {
             if (!this.serviceManager.IsRunning)
             {
-                this.SetServiceState(new ServiceState(ServiceStatus.NotRunning));
+                this.SetServiceState(new ServiceState(ServiceStatus.Stopped));
                 return;
             }
 
@@ -337,7 +337,7 @@ namespace Telvonex.BodyWornCameraManager
 
             if (!this.serviceManager.IsRunning)
             {
-                this.SetServiceState(new ServiceState(ServiceStatus.NotRunning));
+                this.SetServiceState(new ServiceState(ServiceStatus.Stopped));
                 this.serviceControl = null;
                 return;
             }

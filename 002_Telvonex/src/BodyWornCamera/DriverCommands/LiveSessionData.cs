@@ -32,6 +32,8 @@ namespace Telvonex.BodyWornCamera.DriverCommands
         Stop,
         Resume,
         Disconnected,
-        Connected
+        Connected,
+        PushToTalk,
+        HeartBeat
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Telvonex.LoggerRegistryConfig;
 using System.IO;
 using Telvonex.OptimizerCommon.Persistence;
 using Telvonex.OptimizerCommon.Util;
@@ -54,7 +56,15 @@ namespace Telvonex.BodyWornCamera.Persistance
             {
                 Directory.CreateDirectory(Constants.ApplicationDataDirectory);
                 itemDataStore.Save(new ItemCollection<T>());
-                FilePermissionService.SetFullControlForLocalUserGroup(dbFile);
+                try
+                {
+                    FilePermissionService.SetFullControlForLocalUserGroup(dbFile);
+                }
+                catch (PlatformNotSupportedException ex)
+                {
+                    // No file access rules on this platform: the file keeps its default access.
+                    Log.Warn("Could not set access rules on " + dbFile, ex);
+                }
             }
         }
     }

@@ -7,11 +7,9 @@
  */
 using Telvonex.BodyWornCamera.Recording;
 using Telvonex.BodyWornCamera.Network;
-using Telvonex.BodyWornCamera.SystemManagement;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
 using Telvonex.BodyWornCamera.Service.Dev;
-using Telvonex.BodyWornCamera.Service.Http;
 using Telvonex.BodyWornCamera.Service;
 using Telvonex.BodyWornCamera.User;
 using Telvonex.BodyWornCameraService.Swift;
@@ -46,19 +44,19 @@ namespace Telvonex.BodyWornCameraService.Dev
         {
             switch (command)
             {
-                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.AddUser:
+                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.AddNewUser:
                     AddUser();
                     return;
-                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.LogVmsSource:
+                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.LogSources:
                     LogSourceAsync().Wait();
                     return;
                 case Telvonex.BodyWornCamera.Service.Dev.DevCommand.TriggerTransferError:
                     TriggerTransferErrorAsync().Wait();
                     return;
-                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.EnableRecordingFlush:
+                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.StartRecordingFlush:
                     EnableRecordingFlush(true);
                     return;
-                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.DisableRecordingFlush:
+                case Telvonex.BodyWornCamera.Service.Dev.DevCommand.StopRecordingFlush:
                     EnableRecordingFlush(false);
                     return;
                 case Telvonex.BodyWornCamera.Service.Dev.DevCommand.RemoveAllHardware:
@@ -82,7 +80,7 @@ namespace Telvonex.BodyWornCameraService.Dev
         private void RemoveEvidenceLockAndBookmarks(IEnumerable<SourceId> sourdceIds)
         {
             IEvidenceLockService evidenceLockService = new EvidenceLockService();
-            IBookmarkService bookmarkService = new BookmarkService(SystemMode.SystemModeNormal);
+            IBookmarkService bookmarkService = new BookmarkService(SystemMode.UserCentric);
             foreach (var sourdceId in sourdceIds)
             {
                 // Neither returned task is awaited. EvidenceLockService does all its work before

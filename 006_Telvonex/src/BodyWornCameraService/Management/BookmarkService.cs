@@ -113,7 +113,7 @@ namespace Telvonex.BodyWornCameraService.Management
                 header += "[" + category + "] ";
             }
 
-            if (this.systemMode == SystemMode.On && !string.IsNullOrEmpty(user))
+            if (this.systemMode == SystemMode.DeviceCentric && !string.IsNullOrEmpty(user))
             {
                 header += user;
             }

@@ -8,7 +8,6 @@ using Telvonex.BodyWornCamera.Recording;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Telvonex.BodyWornCamera.Presets;
 using Telvonex.BodyWornCameraService.Persistence;
 using VideoOS.Common.Proxy.Server.WCF;
 using VideoOS.Platform;

@@ -91,15 +91,15 @@ namespace Telvonex.BodyWornCameraService.Service
                 if (!this.vmsConnection.IsLoggedIn)
                 {
                     errorState = this.vmsConnection.IsAuhenticationError ?
-                        new ServiceState(ServiceStatus.AuthenticationError) :
-                        new ServiceState(ServiceStatus.VmsConnectionError);
+                        new ServiceState(ServiceStatus.NotReady) :
+                        new ServiceState(ServiceStatus.NoConnection);
                 }
                 else if (!this.IsHttpListenerError(out errorState) &&
                     !this.IsSwiftError(out errorState) &&
                     !this.IsVmsError(out errorState) &&
                     !this.IsSignalingServerError(out errorState))
                 {
-                    errorState = new ServiceState(ServiceStatus.Running);
+                    errorState = new ServiceState(ServiceStatus.Ready);
                 }
 
                 // Check if files are pending transfer.
@@ -173,7 +173,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 ServiceCapabilities serviceCapabilities = ServiceCapabilities.None;
                 if (SystemInfoHelper.GetServerType() == ServerType.TelvonexProtect)
                 {
-                    serviceCapabilities |= ServiceCapabilities.WiretapCase;
+                    serviceCapabilities |= ServiceCapabilities.RetentionTimeConfiguration;
                 }
 
                 return serviceCapabilities;
@@ -411,7 +411,7 @@ namespace Telvonex.BodyWornCameraService.Service
             }
             else if (this.swiftHttpListener.Error == SwiftHttpListenerError.SslConfiguration)
             {
-                errorState = new ServiceState(ServiceStatus.AuthenticationError);
+                errorState = new ServiceState(ServiceStatus.NotReady);
             }
             else if (this.swiftHttpListener.Error == SwiftHttpListenerError.PortBlock)
             {
@@ -614,7 +614,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 connectionInfo.ServerAddressUri.Port > 0 ? connectionInfo.ServerAddressUri.Port : 443,
                 new NetworkCredential(connectionInfo.UserName, connectionInfo.Password),
                 systemSettings.SystemMode,
-                CertificateValidationMode.PublicKey,
+                CertificateValidationMode.AllowPublicKey,
                 connectionInfo.TrustedCertificatePublicKey);
 
             SignalingServerState.SignalingServerConnectionInfo serverStatusInfo = await this.signalingServerConnection.StartAsync();
@@ -637,14 +637,14 @@ namespace Telvonex.BodyWornCameraService.Service
                 case SignalingServerState.SignalingServerStatus.WrongVersion:
                     return new LoginInfo(LoginResult.RemoteSystemVersionError);
 
-                case SignalingServerState.SignalingServerStatus.WrongCredentials:
+                case SignalingServerState.SignalingServerStatus.AccessDenied:
                     return new LoginInfo(LoginResult.InvalidCredentials);
 
-                case SignalingServerState.SignalingServerStatus.PublicKeyMismatch:
-                    return new LoginInfo(LoginResult.PublicKeyMismatch, serverStatusInfo.CertificateInfo);
+                case SignalingServerState.SignalingServerStatus.TrustFailure:
+                    return new LoginInfo(LoginResult.UntrustedCertificate, serverStatusInfo.CertificateInfo);
 
-                case SignalingServerState.SignalingServerStatus.FailedToConnect:
-                    return new LoginInfo(LoginResult.Failure);
+                case SignalingServerState.SignalingServerStatus.NoContact:
+                    return new LoginInfo(LoginResult.Error);
 
                 default:
                     throw new InvalidOperationException($"Unknown signaling server status: {serverStatusInfo}");

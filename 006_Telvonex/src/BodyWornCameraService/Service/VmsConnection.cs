@@ -94,7 +94,7 @@ namespace Telvonex.BodyWornCameraService.Service
             if (!(vmsConnectionInfo is XProtectConnectionInfo xProtectConnectionInfo) ||
                 string.IsNullOrEmpty(xProtectConnectionInfo.Password))
             {
-                return new LoginInfo(LoginResult.RequiredAuthInformationMissing, null);
+                return new LoginInfo(LoginResult.NoCredentials, null);
             }
 
             try
@@ -123,7 +123,7 @@ namespace Telvonex.BodyWornCameraService.Service
             }
             catch (Exception exception)
             {
-                loginResult = LoginResult.UnknownError;
+                loginResult = LoginResult.Error;
 
                 TrackerFactory.Instance.TrackError("VMS Login Error", exception);
             }
@@ -236,7 +236,7 @@ namespace Telvonex.BodyWornCameraService.Service
                         IsAuhenticationError = loginResult == LoginResult.InvalidCredentials ||
                                                loginResult == LoginResult.NotAuthorized;
 
-                        if (loginResult != LoginResult.Timeout)
+                        if (loginResult != LoginResult.ServerNotFound)
                         {
                             break;
                         }
@@ -353,16 +353,16 @@ namespace Telvonex.BodyWornCameraService.Service
                     return LoginResult.NotAuthorized;
                 case ServerNotFoundMIPException _:
                     Log.Error("VMS login error: Server not found", ex);
-                    return LoginResult.Timeout;
+                    return LoginResult.ServerNotFound;
                 case TimeoutException _:
                     Log.Error("VMS login error: Timeout", ex);
-                    return LoginResult.Timeout;
+                    return LoginResult.ServerNotFound;
                 case UriFormatException _:
                     Log.Error("VMS login error: Invalid URL", ex);
-                    return LoginResult.MalformedUrl;
+                    return LoginResult.InvalidServerAddress;
                 default:
                     TrackerFactory.Instance.TrackError("Unknown VMS Login Exception", ex);
-                    return LoginResult.UnknownError;
+                    return LoginResult.Error;
             }
         }
     }

@@ -115,12 +115,12 @@ namespace Telvonex.BodyWornCameraService.Swift
             this.evidenceLockService = new EvidenceLockService();
             this.systemSettings = systemSettings;
 
-            if (systemSettings.SystemMode == SystemMode.Undefined)
+            if (systemSettings.SystemMode == SystemMode.Unset)
             {
                 Log.Info("System mode is not set, defaulting to UserCentric mode.");
                 this.systemSettings.SystemMode = SystemMode.UserCentric;
             }
-            else if (systemSettings.SystemMode == SystemMode.Unconfigured)
+            else if (systemSettings.SystemMode == SystemMode.Unknown)
             {
                 throw new Exception("System mode must be set");
             }
@@ -200,11 +200,11 @@ namespace Telvonex.BodyWornCameraService.Swift
             var userName = HttpUtility.UrlDecode(swiftMetadataDto.ContainerDto.UserName);
             var IsActive = swiftMetadataDto.ContainerDto.IsActive;
 
-            bodyWornUserStore.SetItem(userId, new BodyWornUser(userName, isActive: IsActive));
+            bodyWornUserStore.SetItem(userId, new BodyWornUser(userName, isEnabled: IsActive));
 
             Log.Debug($"User management callback - User: {userName} (Active: {IsActive})");
 
-            if (systemSettings.SystemMode == SystemMode.Device)
+            if (systemSettings.SystemMode == SystemMode.DeviceCentric)
             {
                 // Do not add hardware/camera in this mode, device only mode
                 return SetSuccessfulResponseDto("User Management - OK");
@@ -245,7 +245,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             var deviceName = HttpUtility.UrlDecode(swiftMetadataDto.ContainerDto.UserName);
             var IsActive = swiftMetadataDto.ContainerDto.IsActive;
 
-            bodyWornDeviceStore.SetItem(deviceId, new BodyWornDevice(deviceName, isActive: IsActive));
+            bodyWornDeviceStore.SetItem(deviceId, new BodyWornDevice(deviceName, isEnabled: IsActive));
 
             Log.Debug($"Device management callback - DeviceId: {deviceId} (Active: {IsActive})");
 
@@ -471,7 +471,7 @@ namespace Telvonex.BodyWornCameraService.Swift
                     return SetFailedResponseDto("Unsupported media: " + swiftMetadataDto.ObjectDto.ContentType + " RecordingId: " + recordingContainerId, HttpStatusCode.InternalServerError);
                 }
 
-                var mediaClip = recordingData.GetMediaClip(MediaTypeFlag.Video | MediaTypeFlag.Thumbnail, swiftMetadataDto.ObjectDto.StartTimeIso);
+                var mediaClip = recordingData.GetMediaClip(MediaTypeFlag.Video | MediaTypeFlag.Audio, swiftMetadataDto.ObjectDto.StartTimeIso);
                 if (mediaClip == null)
                 {
                     var hasUploadLock = await uploadMediaClipSemaphore.WaitAsync(transferLimitTimeout);
@@ -512,10 +512,10 @@ namespace Telvonex.BodyWornCameraService.Swift
                         // Retry transfer when new data is added to the same recording
                         recordingDataStore.SetStatus(mediaClip, MediaTypeFlag.Video, MediaStatus.Pending);
                     }
-                    if(mediaClip.MediaTypes.HasFlag(MediaTypeFlag.Thumbnail))
+                    if(mediaClip.MediaTypes.HasFlag(MediaTypeFlag.Audio))
                     {
                         // Retry transfer when new data is added to the same recording
-                        recordingDataStore.SetStatus(mediaClip, MediaTypeFlag.Thumbnail, MediaStatus.Pending);
+                        recordingDataStore.SetStatus(mediaClip, MediaTypeFlag.Audio, MediaStatus.Pending);
                     }
                 }
                 var hasTransferLock = await transferMediaClipSemaphore.WaitAsync(transferLimitTimeout);
@@ -533,7 +533,7 @@ namespace Telvonex.BodyWornCameraService.Swift
                     // Transfer file to media database
                     await GetRecordingTransferer(recordingData.IsCorrupt).TransferMediaClipAsync(
                         recordingData.RecordingInfo.SourceId, recordingId,
-                        swiftMetadataDto.ObjectDto.StartTimeIso, MediaTypeFlag.Video | MediaTypeFlag.Thumbnail);
+                        swiftMetadataDto.ObjectDto.StartTimeIso, MediaTypeFlag.Video | MediaTypeFlag.Audio);
 
                     try
                     {
@@ -854,7 +854,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             var fileSize = await SaveFileStreamAsync(fileName, swiftMetadataDto.ObjectDto.RequestStream);
             FilePermissionService.SetFullControlForEveryone(Constants.MediaData);
 
-            var mediaClip = new MediaClip(recordingData.Id, MediaFileType.Video, MediaTypeFlag.Video | MediaTypeFlag.Thumbnail, swiftMetadataDto.ObjectDto.StartTimeIso, swiftMetadataDto.ObjectDto.StopTimeIso, fileSize / 1024d / 1024d, fileName);
+            var mediaClip = new MediaClip(recordingData.Id, MediaFileType.MatroskaFile, MediaTypeFlag.Video | MediaTypeFlag.Audio, swiftMetadataDto.ObjectDto.StartTimeIso, swiftMetadataDto.ObjectDto.StopTimeIso, fileSize / 1024d / 1024d, fileName);
             recordingData = await recordingDataStore.AddMediaClipAsync(recordingData.Id, mediaClip);
 
             return mediaClip;
@@ -891,7 +891,7 @@ namespace Telvonex.BodyWornCameraService.Swift
                 // Clips with 0 milliseconds duration is invalid
                 stopTime = startTime.AddMilliseconds(1);
             }
-            var mediaClip = new MediaClip(recordingData.Id, MediaFileType.Metadata, MediaTypeFlag.Metadata, startTime, stopTime, 0, fileName);
+            var mediaClip = new MediaClip(recordingData.Id, MediaFileType.MetadataXml, MediaTypeFlag.Metadata, startTime, stopTime, 0, fileName);
             recordingData = await recordingDataStore.AddMediaClipAsync(recordingData.Id, mediaClip);
 
             return mediaClip;

@@ -78,11 +78,11 @@ namespace Telvonex.BodyWornCameraService.Transfer
                 InitDataLocation(folder);
 
                 string targetFile;
-                if (mediaClip.MediaFileType == MediaFileType.Mkv)
+                if (mediaClip.MediaFileType == MediaFileType.MatroskaFile)
                 {
                     targetFile = GetUniqueMediaFileName(folder, "VideoFile", "mkv");
                 }
-                else if (mediaClip.MediaFileType == MediaFileType.Json)
+                else if (mediaClip.MediaFileType == MediaFileType.MetadataXml)
                 {
                     targetFile = GetUniqueMediaFileName(folder, "Metadata", "dat");
                 }

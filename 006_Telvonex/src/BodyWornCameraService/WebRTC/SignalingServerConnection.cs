@@ -78,7 +78,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             signalingServerWebSocketCloudEvents.Start();
             var state = await startCompletionSource.Task;
 
-            if (state.Status != SignalingServerStatus.Authenticated)
+            if (state.Status != SignalingServerStatus.Connected)
             {
                 signalingServerWebSocketCloudEvents.Stop();
             }
@@ -128,7 +128,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             IUserSourceIdFactory factory = new UserSourceIdFactory();
             SourceId sourceId;
 
-            if(systemMode == SystemMode.MultiDevice)
+            if(systemMode == SystemMode.DeviceCentric)
             {
                 sourceId = factory.CreateNew(e.StreamEvent.DeviceId, 0);
             }
@@ -149,7 +149,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             IUserSourceIdFactory factory = new UserSourceIdFactory();
             SourceId sourceId;
 
-            if (systemMode == SystemMode.MultiDevice)
+            if (systemMode == SystemMode.DeviceCentric)
             {
                 sourceId = factory.CreateNew(e.DeviceId, 0);
             }
@@ -165,11 +165,11 @@ namespace Telvonex.BodyWornCameraService.WebRTC
 
         void SessionCounter(LiveStreamEventType type)
         {
-            if(type == LiveStreamEventType.LiveStreamStart)
+            if(type == LiveStreamEventType.StreamStart)
             {
                 currentSimultaneousSessions++;
             }
-            else if (type == LiveStreamEventType.LiveStreamEnd)
+            else if (type == LiveStreamEventType.StreamStop)
             {
                 currentSimultaneousSessions = Math.Max(0, currentSimultaneousSessions - 1);
             }
@@ -253,14 +253,20 @@ namespace Telvonex.BodyWornCameraService.WebRTC
         {
             LiveSessionType sessionType = default(LiveSessionType);
 
-            if (eventType == LiveStreamEventType.LiveStreamStart)
-                sessionType = LiveSessionType.LiveSessionStart;
-            else if(eventType == LiveStreamEventType.LiveStreamEnd)
-                sessionType = LiveSessionType.LiveSessionClose;
+            if (eventType == LiveStreamEventType.StreamStart)
+                sessionType = LiveSessionType.Start;
+            else if(eventType == LiveStreamEventType.StreamStop)
+                sessionType = LiveSessionType.Stop;
             else if(eventType == LiveStreamEventType.Push2Talk)
-                sessionType = LiveSessionType.LiveSessionPushToTalk;
+                sessionType = LiveSessionType.PushToTalk;
             else if (eventType == LiveStreamEventType.HeartBeat)
-                sessionType = LiveSessionType.LiveSessionHeartBeat;
+                sessionType = LiveSessionType.HeartBeat;
+            else if (eventType == LiveStreamEventType.StreamResume)
+                sessionType = LiveSessionType.Resume;
+            else if (eventType == LiveStreamEventType.PeerConnected)
+                sessionType = LiveSessionType.Connected;
+            else if (eventType == LiveStreamEventType.PeerDisconnected)
+                sessionType = LiveSessionType.Disconnected;
             return sessionType;
         }
 
@@ -269,13 +275,13 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             LoggerRegistryConfig.Log.Debug("SignalingServerWebSocketCloudEvents_OnEventClientState" +
                 $" {e.SignalingServerConnectionInfo.Status}");
 
-            if (e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Authenticating || 
-                e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Undefined)
+            if (e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Starting || 
+                e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Idle)
             {
                 return;
             }
 
-            var connected = e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Authenticated;
+            var connected = e.SignalingServerConnectionInfo.Status == SignalingServerStatus.Connected;
 
             if (connected != IsConnected)
             {

@@ -176,7 +176,7 @@ namespace RecordingTransferDriver.DriverFramework
             {
                 throw new Exception("Can't set transfer error since no current clip");
             }
-            recordingDataStore.SetStatus(playbackData.CurrentMediaClip, playbackData.MediaType, MediaStatus.TransferFailed);
+            recordingDataStore.SetStatus(playbackData.CurrentMediaClip, playbackData.MediaType, MediaStatus.Error);
         }
 
         public override bool MoveTo(Guid playbackId, DateTime requestedTime, MoveCriteria moveCriteria)

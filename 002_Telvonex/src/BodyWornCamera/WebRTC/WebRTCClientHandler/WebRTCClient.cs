@@ -83,7 +83,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.WebRTCClientHandler
                     MediaStreamStatusEnum.RecvOnly);
                 peer.addTrack(videoTrack);
 
-                var audioTrack = new MediaStreamTrack(new VideoFormat(VideoCodecsEnum.H264, 100, 90000, null),
+                var audioTrack = new MediaStreamTrack(new AudioFormat(101, "MPEG4-GENERIC", 48000, 2, null),
                     MediaStreamStatusEnum.RecvOnly);
                 peer.addTrack(audioTrack);
 

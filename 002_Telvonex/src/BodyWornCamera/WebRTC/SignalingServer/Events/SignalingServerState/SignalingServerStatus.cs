@@ -38,6 +38,10 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events.SignalingServerS
         /// <summary>
         /// The signaling server certificate is untrusted or corrupt.
         /// </summary>
-        TrustFailure
+        TrustFailure,
+        /// <summary>
+        /// The signaling server's version is not supported.
+        /// </summary>
+        WrongVersion
     }
 }

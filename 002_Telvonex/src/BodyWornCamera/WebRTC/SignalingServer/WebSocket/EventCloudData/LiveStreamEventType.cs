@@ -8,6 +8,8 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.EventCloudDat
         PeerConnected,
         PeerDisconnected,
         Positioning,
-        Unknown
+        Unknown,
+        Push2Talk,
+        HeartBeat
     }
 }
