@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Runtime.Remoting.Channels;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Service;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
@@ -23,6 +24,9 @@ namespace Telvonex.Tests.BodyWornCamera
                 try
                 {
                     Assert.Equal("ready", service.StandardOutput.ReadLine());
+                    // Each IpcCommunicator type registers its own client channel under the one
+                    // name "ipc"; another test's client channel is taken down first.
+                    UnregisterClientChannel();
                     var control = new ServiceControlIpcCommunicator().SetupClient();
 
                     var state = control.State;
@@ -50,9 +54,19 @@ namespace Telvonex.Tests.BodyWornCamera
                 }
                 finally
                 {
+                    UnregisterClientChannel();
                     service.StandardInput.Close();
                     service.WaitForExit(10000);
                 }
+            }
+        }
+
+        private static void UnregisterClientChannel()
+        {
+            var channel = ChannelServices.GetChannel("ipc");
+            if (channel != null)
+            {
+                ChannelServices.UnregisterChannel(channel);
             }
         }
     }
