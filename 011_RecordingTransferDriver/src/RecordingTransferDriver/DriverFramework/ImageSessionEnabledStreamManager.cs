@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using VideoOS.Platform.DriverFramework.Data;
-using VideoOS.Platform.DriverFramework.Diagnostics;
 using VideoOS.Platform.DriverFramework.Managers;
 using VideoOS.Platform.DriverFramework;
 using System.IO;

@@ -44,7 +44,7 @@ namespace RecordingTransferDriver.DriverFramework
             catch (Exception exception)
             {
                 DriverLog.Error("Create Exception: ", exception);
-                TrackerFactory.Instance.TrackException(exception);
+                TrackerFactory.Instance.TrackError("Create Error", exception);
                 throw;
             }
         }
@@ -66,7 +66,7 @@ namespace RecordingTransferDriver.DriverFramework
             catch (Exception exception)
             {
                 DriverLog.Error("Destroy Exception: ", exception);
-                TrackerFactory.Instance.TrackException(exception);
+                TrackerFactory.Instance.TrackError("Destroy Error", exception);
             }
         }
 
@@ -171,12 +171,12 @@ namespace RecordingTransferDriver.DriverFramework
 
         internal static void SetTransferError(IRecordingDataStore recordingDataStore, PlaybackData playbackData)
         {
-            DriverLog.Debug(playbackData.MediaType.ToString() + " SetError " + (playbackData.CurrentMediaClip).ToString() + " ", playbackData);
             if (playbackData.CurrentMediaClip == null)
             {
                 throw new Exception("Can't set transfer error since no current clip");
             }
-            recordingDataStore.SetStatus(playbackData.CurrentMediaClip, playbackData.MediaType, MediaStatus.TransferFailed);
+            DriverLog.Debug(playbackData.MediaType.ToString() + " SetError " + (playbackData.CurrentMediaClip).ToString() + " ", playbackData);
+            recordingDataStore.SetStatus(playbackData.CurrentMediaClip, playbackData.MediaType, MediaStatus.Error);
         }
 
         public override bool MoveTo(Guid playbackId, DateTime requestedTime, MoveCriteria moveCriteria)
@@ -225,7 +225,10 @@ namespace RecordingTransferDriver.DriverFramework
                 DriverLog.Error("Move To Exception: ", exception);
                 TrackerFactory.Instance.TrackError("Move To Error", exception, $"RequestedTime = {requestedTime}");
                 var playbackData = playbackManagerData[playbackId];
-                SetTransferError(recordingDataStore, playbackData);
+                if (playbackData.CurrentMediaClip != null)
+                {
+                    SetTransferError(recordingDataStore, playbackData);
+                }
                 return false;
             }
         }
@@ -266,7 +269,7 @@ namespace RecordingTransferDriver.DriverFramework
             catch (Exception exception)
             {
                 DriverLog.Error("GetSequences Exception: ", exception);
-                TrackerFactory.Instance.TrackException(exception);
+                TrackerFactory.Instance.TrackError("GetSequences Error", exception);
                 throw;
             }
         }

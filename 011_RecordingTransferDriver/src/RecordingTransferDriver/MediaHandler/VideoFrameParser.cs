@@ -37,7 +37,7 @@ namespace RecordingTransferDriver.MediaHandler
                 throw new Exception("Error reading video data");
             }
 
-            if (currentFrameTime >= playbackData.CurrentMediaClip.EndTimeUtc)
+            if (playbackData.CurrentPosition >= playbackData.CurrentMediaClip.EndTimeUtc)
             {   // if next clip (gop) is starting on same time as we set out to stop
                 DriverLog.Debug($"Close stream over time ", playbackData);
                 return null;

@@ -1,7 +1,6 @@
 using System;
 
 using Telvonex.BodyWornCamera.DriverCommands;
-using Telvonex.BodyWornCamera.Models;
 using RecordingTransferDriver.Util;
 
 using VideoOS.Platform.DriverFramework.Managers;

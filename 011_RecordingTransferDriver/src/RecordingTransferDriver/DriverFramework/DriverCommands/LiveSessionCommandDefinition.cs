@@ -2,7 +2,6 @@ using System;
 
 using Telvonex.BodyWornCamera.DriverCommands;
 using VideoOS.Platform.DriverFramework.Managers;
-using Telvonex.BodyWornCamera.Models;
 using RecordingTransferDriver.Util;
 
 namespace RecordingTransferDriver.DriverFramework.DriverCommands

@@ -39,7 +39,7 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
 
             if (rtpData != null)
             {
-                if (rtpData.Type == RTPFrameDataType.Data)
+                if (rtpData.Type == RTPFrameDataType.RTPFrame)
                 {
                     if (rtpData.Time <= previousRtpTime)
                     {

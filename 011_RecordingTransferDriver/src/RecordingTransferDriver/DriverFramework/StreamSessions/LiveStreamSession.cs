@@ -26,7 +26,7 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
             catch (Exception e)
             {
                 DriverLog.Error("GetLiveFrame Exception: " + e?.ToString());
-                TrackerFactory.Instance.TrackException(e);
+                TrackerFactory.Instance.TrackError("GetLiveFrame Error", e);
                 throw new ConnectionLostException(e.Message + e.StackTrace);
             }
         }

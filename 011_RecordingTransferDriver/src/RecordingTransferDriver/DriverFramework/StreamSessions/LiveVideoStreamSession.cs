@@ -1,6 +1,5 @@
 using System;
 using Telvonex.BodyWornCamera.WebRTC.RTPBuffer;
-using Telvonex.BodyWornCamera.WebRTC.RTPTime;
 using RecordingTransferDriver.Util;
 using VideoOS.Platform.DriverFramework.Data;
 
@@ -49,7 +48,7 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
 
             if (rtpData != null)
             {
-                if (rtpData.Type is RTPFrameDataType.Play)
+                if (rtpData.Type is RTPFrameDataType.RTPFrame)
                 {
                     DateTime utcTime = rtpData.UtcTime;
                     if (rtpData.IsSyncFrame == true)

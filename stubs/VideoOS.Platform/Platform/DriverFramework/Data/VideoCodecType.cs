@@ -1,0 +1,8 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: the driver framework, only the members the driver calls.
+namespace VideoOS.Platform.DriverFramework.Data
+{
+    public enum VideoCodecType
+    {
+        JPEG = 1
+    }
+}
