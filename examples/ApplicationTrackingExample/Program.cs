@@ -9,10 +9,11 @@ using System.Threading.Tasks;
 using Telvonex.ApplicationTracking;
 
 // Sends telemetry to the ingestion endpoint named by the setting TrackerConnectionString (App.config)
-// and prints what a local listener at that endpoint receives.
+// and prints what a local listener at that endpoint receives. With a web proxy address as argument,
+// telemetry goes to the local relay instead, which sends it on through that proxy.
 class Program
 {
-    static void Main()
+    static void Main(string[] args)
     {
         var configuration = new TrackerConfiguration(ConfigurationManager.AppSettings["TrackerConnectionString"]);
         var listener = new HttpListener();
@@ -31,7 +32,7 @@ class Program
             }
         }) { IsBackground = true }.Start();
 
-        TrackerFactory.Init(configuration, "Example", "user-1");
+        TrackerFactory.Init(configuration, "Example", "user-1", null, args.Length > 0 ? new WebProxy(args[0]) : null);
         TrackerFactory.DeveloperMode = true;
         var tracker = TrackerFactory.Instance;
         tracker.TrackEvent("Started");

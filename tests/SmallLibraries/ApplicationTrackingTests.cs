@@ -123,5 +123,45 @@ namespace Telvonex.Tests.SmallLibraries
         {
             Assert.Throws<ArgumentException>(() => new TrackerConfiguration("IngestionEndpoint=http://127.0.0.1:1/"));
         }
+
+        /// <summary>
+        /// The tracker is process-wide, so the tracker with a web proxy is set up in an app domain of
+        /// its own. The local relay sends the telemetry on through the proxy (here a listener that
+        /// reads the request's first line).
+        /// </summary>
+        [Fact]
+        public void WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var firstLine = Task.Run(() =>
+            {
+                using (var client = proxy.AcceptTcpClient())
+                    return new StreamReader(client.GetStream()).ReadLine();
+            });
+
+            var domain = AppDomain.CreateDomain("tracker with web proxy", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            domain.DoCallBack(TrackerWithWebProxy.InitAndTrack);
+
+            Assert.True(firstLine.Wait(10000));
+            Assert.StartsWith("CONNECT ", firstLine.Result);
+            proxy.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Runs in the test's own app domain (apart from ApplicationTrackingTests, whose static constructor
+    /// sets up the tracker without proxy).
+    /// </summary>
+    internal static class TrackerWithWebProxy
+    {
+        public static void InitAndTrack()
+        {
+            TrackerFactory.Init(new TrackerConfiguration("InstrumentationKey=11111111-2222-3333-4444-555555555555;IngestionEndpoint=http://127.0.0.1:1/"),
+                "Relay", null, null, new WebProxy((string)AppDomain.CurrentDomain.GetData("proxy")));
+            TrackerFactory.DeveloperMode = true;
+            TrackerFactory.Instance.TrackEvent("Relayed");
+        }
     }
 }
