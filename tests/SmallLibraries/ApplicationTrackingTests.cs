@@ -130,7 +130,7 @@ namespace Telvonex.Tests.SmallLibraries
         /// reads the request's first line).
         /// </summary>
         [Fact]
-        public void WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
+        public async Task WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
         {
             var proxy = new TcpListener(IPAddress.Loopback, 0);
             proxy.Start();
@@ -144,8 +144,8 @@ namespace Telvonex.Tests.SmallLibraries
             domain.SetData("proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
             domain.DoCallBack(TrackerWithWebProxy.InitAndTrack);
 
-            Assert.True(firstLine.Wait(10000));
-            Assert.StartsWith("CONNECT ", firstLine.Result);
+            Assert.Same(firstLine, await Task.WhenAny(firstLine, Task.Delay(10000)));
+            Assert.StartsWith("CONNECT ", await firstLine);
             proxy.Stop();
         }
     }

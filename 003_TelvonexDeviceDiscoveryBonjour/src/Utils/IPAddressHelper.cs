@@ -9,11 +9,14 @@ namespace Telvonex.DeviceDiscovery.Bonjour.Utils {
   internal class IPAddressHelper : IIPAddressHelper {
     private readonly Func<NetworkInterface, bool> interfaceFilter;
 
-    /// <param name="interfaceFilter">The interfaces to discover on; by default every interface that is
-    /// up, supports multicast and is not the loopback.</param>
+    /// <param name="interfaceFilter">The interfaces to discover on; by default the one that the
+    /// environment variable DEVICE_DISCOVERY_INTERFACE names (e.g. lo), else every interface that is up,
+    /// supports multicast and is not the loopback.</param>
     public IPAddressHelper(Func<NetworkInterface, bool> interfaceFilter = null) {
-      this.interfaceFilter = interfaceFilter ?? (nic => nic.OperationalStatus == OperationalStatus.Up
-        && nic.SupportsMulticast && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+      var onlyInterface = Environment.GetEnvironmentVariable("DEVICE_DISCOVERY_INTERFACE");
+      this.interfaceFilter = interfaceFilter ?? (!string.IsNullOrEmpty(onlyInterface)
+        ? (Func<NetworkInterface, bool>)(nic => nic.Name == onlyInterface)
+        : nic => nic.OperationalStatus == OperationalStatus.Up && nic.SupportsMulticast && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback);
     }
 
     public bool IsLinkLocal(IPAddress address) {
