@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Makaretu.Dns;
 using Telvonex.DeviceDiscovery.Bonjour;
+using Telvonex.DeviceDiscovery.Bonjour.DeviceCache;
 using Telvonex.DeviceDiscovery.Bonjour.Discovery.MDNS.Parser;
 using Telvonex.DeviceDiscovery.Bonjour.Protocol;
 using Telvonex.DeviceDiscovery.Bonjour.Utils;
@@ -115,6 +116,25 @@ namespace Telvonex.Tests.SmallLibraries
             var query = new Message();
             query.Questions.Add(new Question { Name = "_http._tcp.local", Type = DnsType.PTR });
             Assert.Null(parser.Parse(query.ToByteArray()));
+        }
+
+        [Fact]
+        public void CacheKeepsEarlierValuesThatALaterAnnouncementLacks()
+        {
+            var cache = new DiscoveredDeviceCache();
+            cache.AddOrUpdate(new DiscoveryId("00408C1A2B3C"), new DiscoveryDevice
+            {
+                Id = "00408C1A2B3C", VapixApiType = VapixApiType.ApiDiscovery, SerialNumber = "B8A44F0001", DomainName = "cam-7.local",
+                HttpPort = 80, Ipv4Address = IPAddress.Loopback, IpV4networkInterfaceAddress = IPAddress.Loopback,
+            }, out var isNew);
+            // Same device (MAC in other case) on the same interface; a MAC-like serial does not replace the serial.
+            var later = new DiscoveryDevice { Id = "00408c1a2b3c", VapixApiType = VapixApiType.HttpApi, SerialNumber = "00408C1A2B3C", IpV4networkInterfaceAddress = IPAddress.Loopback };
+
+            Assert.False(cache.AddOrUpdate(new DiscoveryId("00408c1a2b3c"), later, out var isNewAgain));
+            Assert.Equal((true, false), (isNew, isNewAgain));
+            Assert.Equal((VapixApiType.ApiDiscovery, "B8A44F0001", "cam-7.local", 80, IPAddress.Loopback),
+                (later.VapixApiType, later.SerialNumber, later.DomainName, later.HttpPort, later.Ipv4Address));
+            Assert.Single(cache.GetDevices());
         }
     }
 }
