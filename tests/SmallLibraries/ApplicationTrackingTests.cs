@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.ApplicationTracking;
@@ -13,18 +14,84 @@ using Xunit;
 namespace Telvonex.Tests.SmallLibraries
 {
     /// <summary>
-    /// The tracker is process-wide, so one local ingestion endpoint (a listener on 127.0.0.1 that the
-    /// connection string points at) serves all tests.
+    /// The tracker is process-wide (one per app domain), so these tests set it up in app domains of
+    /// their own, leaving the test process's tracker to the tests of its users.
     /// </summary>
     public class ApplicationTrackingTests
+    {
+        private static readonly AppDomain trackingDomain = AppDomain.CreateDomain("tracking tests", null, AppDomain.CurrentDomain.SetupInformation);
+
+        private static void RunInTrackingDomain(string scenario)
+        {
+            trackingDomain.SetData("scenario", scenario);
+            trackingDomain.DoCallBack(TrackingScenarios.Run);
+        }
+
+        [Fact]
+        public void InitSendsEventsErrorsExceptionsAndRequests() => RunInTrackingDomain(nameof(TrackingScenarios.InitSendsEventsErrorsExceptionsAndRequests));
+
+        [Fact]
+        public void DisabledTrackerSendsNothing() => RunInTrackingDomain(nameof(TrackingScenarios.DisabledTrackerSendsNothing));
+
+        [Fact]
+        public void TrackReportsAFaultedTask() => RunInTrackingDomain(nameof(TrackingScenarios.TrackReportsAFaultedTask));
+
+        [Fact]
+        public void ConnectionStringWithoutInstrumentationKeyIsRefused()
+        {
+            Assert.Throws<ArgumentException>(() => new TrackerConfiguration("IngestionEndpoint=http://127.0.0.1:1/"));
+        }
+
+        /// <summary>
+        /// Init with a web proxy, in an app domain of its own: the local relay sends the telemetry on
+        /// through the proxy (here a listener that reads the request's first line).
+        /// </summary>
+        [Fact]
+        public async Task WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var firstLine = Task.Run(() =>
+            {
+                using (var client = proxy.AcceptTcpClient())
+                    return new StreamReader(client.GetStream()).ReadLine();
+            });
+
+            var domain = AppDomain.CreateDomain("tracker with web proxy", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.SetData("proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            domain.DoCallBack(TrackerWithWebProxy.InitAndTrack);
+
+            Assert.Same(firstLine, await Task.WhenAny(firstLine, Task.Delay(10000)));
+            Assert.StartsWith("CONNECT ", await firstLine);
+            proxy.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Runs in the tracking tests' app domain: one local ingestion endpoint (a listener on 127.0.0.1
+    /// that the connection string points at) serves all of them.
+    /// </summary>
+    internal static class TrackingScenarios
     {
         private static readonly List<string> received = new List<string>();
         private static readonly string connectionString = StartIngestionEndpoint();
 
-        static ApplicationTrackingTests()
+        static TrackingScenarios()
         {
-            TrackerFactory.Init(new TrackerConfiguration(connectionString), "Tests", "user-1", typeof(ApplicationTrackingTests).Assembly);
+            TrackerFactory.Init(new TrackerConfiguration(connectionString), "Tests", "user-1", typeof(TrackingScenarios).Assembly);
             TrackerFactory.DeveloperMode = true; // every item is sent at once
+        }
+
+        public static void Run()
+        {
+            try
+            {
+                typeof(TrackingScenarios).GetMethod((string)AppDomain.CurrentDomain.GetData("scenario")).Invoke(null, null);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw new Exception(ex.InnerException.Message); // xunit's exceptions do not cross app domains
+            }
         }
 
         private static string StartIngestionEndpoint()
@@ -68,8 +135,7 @@ namespace Telvonex.Tests.SmallLibraries
             return null;
         }
 
-        [Fact]
-        public void InitSendsEventsErrorsExceptionsAndRequests()
+        public static void InitSendsEventsErrorsExceptionsAndRequests()
         {
             var tracker = TrackerFactory.Instance;
 
@@ -90,8 +156,7 @@ namespace Telvonex.Tests.SmallLibraries
             Assert.Contains("RequestData", WaitFor("Tests: Transfer"));
         }
 
-        [Fact]
-        public void DisabledTrackerSendsNothing()
+        public static void DisabledTrackerSendsNothing()
         {
             TrackerFactory.Enabled = false;
             try
@@ -108,8 +173,7 @@ namespace Telvonex.Tests.SmallLibraries
             lock (received) Assert.DoesNotContain(received, r => r.Contains("While disabled"));
         }
 
-        [Fact]
-        public void TrackReportsAFaultedTask()
+        public static void TrackReportsAFaultedTask()
         {
             Task.Run(() => throw new TimeoutException("camera did not answer")).Track(TrackerFactory.Instance, "Camera poll");
 
@@ -117,42 +181,10 @@ namespace Telvonex.Tests.SmallLibraries
             Assert.NotNull(error);
             Assert.Contains("camera did not answer", error);
         }
-
-        [Fact]
-        public void ConnectionStringWithoutInstrumentationKeyIsRefused()
-        {
-            Assert.Throws<ArgumentException>(() => new TrackerConfiguration("IngestionEndpoint=http://127.0.0.1:1/"));
-        }
-
-        /// <summary>
-        /// The tracker is process-wide, so the tracker with a web proxy is set up in an app domain of
-        /// its own. The local relay sends the telemetry on through the proxy (here a listener that
-        /// reads the request's first line).
-        /// </summary>
-        [Fact]
-        public async Task WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
-        {
-            var proxy = new TcpListener(IPAddress.Loopback, 0);
-            proxy.Start();
-            var firstLine = Task.Run(() =>
-            {
-                using (var client = proxy.AcceptTcpClient())
-                    return new StreamReader(client.GetStream()).ReadLine();
-            });
-
-            var domain = AppDomain.CreateDomain("tracker with web proxy", null, AppDomain.CurrentDomain.SetupInformation);
-            domain.SetData("proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
-            domain.DoCallBack(TrackerWithWebProxy.InitAndTrack);
-
-            Assert.Same(firstLine, await Task.WhenAny(firstLine, Task.Delay(10000)));
-            Assert.StartsWith("CONNECT ", await firstLine);
-            proxy.Stop();
-        }
     }
 
     /// <summary>
-    /// Runs in the test's own app domain (apart from ApplicationTrackingTests, whose static constructor
-    /// sets up the tracker without proxy).
+    /// Runs in the web proxy test's app domain.
     /// </summary>
     internal static class TrackerWithWebProxy
     {
