@@ -103,6 +103,30 @@ namespace Telvonex.Tests.SmallLibraries
         }
 
         [Fact]
+        public async Task RefreshEndsWhenTheDeviceIsReportedAnew()
+        {
+            var (discovery, reported) = LoopbackDiscovery();
+            var announcement = Announcement("_http._tcp.local", 80, TimeSpan.FromMinutes(2));
+            DeviceInfo device;
+            using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+            {
+                var discovering = discovery.GetDevicesAsync(cts.Token);
+                device = AnnounceUntilReported(reported, announcement);
+                cts.Cancel();
+                await Task.WhenAny(discovering, Task.Delay(5000));
+            }
+
+            using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+            {
+                var refreshing = discovery.RefreshDeviceAsync(device, cts.Token);
+
+                Assert.Equal(device.Id, AnnounceUntilReported(reported, announcement).Id);
+                Assert.Same(refreshing, await Task.WhenAny(refreshing, Task.Delay(5000)));
+                Assert.False(cts.IsCancellationRequested);
+            }
+        }
+
+        [Fact]
         public void ParsesAnAnnouncementIntoDeviceData()
         {
             var parser = new BonjourParser();
