@@ -31,6 +31,9 @@ namespace Telvonex.Tests.RecordingTransferDriver
 
         public PlaybackTests()
         {
+            // The host's tracker reports errors; a debug tracker that another test's code started
+            // would rethrow them instead.
+            Telvonex.ApplicationTracking.TrackerFactory.Instance.ThrowOnError = false;
             Directory.CreateDirectory(folder);
         }
 
