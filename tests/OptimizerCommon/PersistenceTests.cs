@@ -5,6 +5,8 @@ using System.Runtime.Serialization;
 using Telvonex.OptimizerCommon.Persistence;
 using Telvonex.OptimizerCommon.Persistence.Stores;
 using Telvonex.OptimizerCommon.Persistence.Stores.AudioEdgeConfig;
+using Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig;
+using VideoOS.Platform;
 using Xunit;
 
 namespace Telvonex.Tests.OptimizerCommon
@@ -68,6 +70,16 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.Equal("Lobby", reread.GetZonesForCamera("camera-7").Single().Name);
             reread.RemoveCameraFromZone(zone, "camera-7");
             Assert.Empty(new AudioEdgeConfigurationService().GetCamerasForZone(zone));
+
+            var speaker = new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Speaker);
+            var legacy = new AudioConfiguration();
+            legacy.FolderToAudioGroupMap[Guid.NewGuid()] = new AudioGroup { Name = "Hall", SpeakerList = { speaker }, ZoneList = { new Zone { Name = "Stage", Leader = speaker } } };
+            new AudioConfigurationService().Save(legacy);
+            var readOnly = new AudioConfigurationServiceReadOnly(EnvironmentManager.Instance.MasterSite.ServerId).Load();
+            var group = readOnly.FolderToAudioGroupMap.Values.Single();
+            Assert.Equal(speaker, group.SpeakerList.Single());
+            Assert.Equal(speaker, group.ZoneList.Single().Leader);
+            Assert.True(new AudioConfigurationService().IsConfigurationVersionCorrect());
         }
     }
 }

@@ -3,6 +3,7 @@ using System;
 
 namespace VideoOS.Platform
 {
+    [Serializable]
     public class FQID
     {
         public FQID()

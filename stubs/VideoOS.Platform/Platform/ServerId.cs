@@ -3,6 +3,7 @@ using System;
 
 namespace VideoOS.Platform
 {
+    [Serializable]
     public class ServerId
     {
         public ServerId(string serverType, string serverHostname, int serverport, Guid id)
