@@ -1,7 +1,5 @@
-using Telvonex.Application.Common.Utility;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
-using Telvonex.OptimizerCommon.Administration.MipSdk.ConfigurationServiceHelpers;
 using Telvonex.OptimizerCommon.Util;
 using System;
 using System.ComponentModel;
@@ -152,7 +150,7 @@ namespace Telvonex.OptimizerCommon.Administration
         /// <returns></returns>
         public Property[] GetDeviceSettings(FQID device)
         {
-            deviceConfigurationItems.PopulateConfigurationItems(device, getDeviceSettings: true);
+            deviceConfigurationItems.PopulateConfigurationItems(device, fillDeviceSettings: true);
 
             var deviceChannel =
                 deviceConfigurationItems.DeviceConfigurationItem.Properties.FirstOrDefault(p => p.Key == "Channel")?.Value;
