@@ -1,4 +1,3 @@
-using Telvonex.Application.Common.Services;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Telvonex.Application.Common.Services;
 using System;
 using System.ComponentModel;
 using System.Linq;

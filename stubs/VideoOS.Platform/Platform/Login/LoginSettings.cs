@@ -23,5 +23,6 @@ namespace VideoOS.Platform.Login
         public bool IsOAuthIdentity => false;
         public bool IsBasicUser { get; set; }
         public IdentityTokenCache IdentityTokenCache => new IdentityTokenCache(this);
+        public UserInformation UserInformation => new UserInformation(NetworkCredential?.UserName);
     }
 }
