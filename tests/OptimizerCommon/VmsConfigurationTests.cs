@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.DriverCommands;
+using Telvonex.OptimizerCommon.Network;
 using VideoOS.Platform;
 using VideoOS.Platform.Messaging;
 using Xunit;
@@ -46,6 +47,26 @@ namespace Telvonex.Tests.OptimizerCommon
 
             recordingServers.DeleteHardware(service.GetHardwareById(new Guid(hardware.Properties.Single(p => p.Key == "Id").Value)));
             Assert.False(recordingServers.TryGetHardwareById(recordingServer, hardware.Properties.Single(p => p.Key == "Id").Value, out _));
+        }
+
+        [Fact]
+        public async Task CameraConnectionIsBuiltFromTheVmsConfiguration()
+        {
+            using (var camera = new FakeCamera())
+            {
+                camera.On("telvonex-cgi/param.cgi", q => "root.Brand.ProdShortName=BWC\n");
+                var recordingServer = new ConfigApiUtilityService().GetAllRecordingServers().Single();
+                var hardware = new RecordingServerConfigurationService(Site).AddHardware(recordingServer, $"http://127.0.0.1:{camera.Port}/", "HardwareDriver[1]", "service", "s3cret");
+                var hardwareId = hardware.Properties.Single(p => p.Key == "Id").Value;
+                var cameraFqid = Configuration.Instance.GetItemsByKind(Kind.Camera).Single(c => c.FQID.ParentId.ToString() == hardwareId).FQID;
+
+                var device = NetworkDeviceFactory.Create(cameraFqid);
+
+                Assert.Equal(("127.0.0.1", camera.Port, "service", "s3cret"), (device.Host, device.HttpPort, device.UserName, device.Password));
+                Assert.Equal(SecurityOptions.None, device.SecurityOptions);
+                Assert.Equal("root.Brand.ProdShortName=BWC\n", await new DeviceDriver(device).SendGetCommandAsync("telvonex-cgi/param.cgi", "action=list"));
+                Assert.False(new HardwareConfigurationService(Site).IsTelvonexDevice(hardware));
+            }
         }
 
         [Fact]

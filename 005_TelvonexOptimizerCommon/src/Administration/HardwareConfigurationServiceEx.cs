@@ -15,7 +15,7 @@ namespace Telvonex.OptimizerCommon.Administration
     /// because it uses a different approach when invoking requests to the configuration API.
     /// </summary>
     [Localizable(false)]
-    public class HardwareConfigurationServiceEx : IHardwareConfigurationService
+    public class HardwareConfigurationServiceEx
     {
         private readonly DeviceConfigurationItems deviceConfigurationItems;
 

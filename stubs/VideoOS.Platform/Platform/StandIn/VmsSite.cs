@@ -212,7 +212,9 @@ namespace VideoOS.Platform.StandIn
                 settings.Children = new[]
                 {
                     Folder("HardwareDriverSettings[" + id + "]/Settings", settings.Path, "HardwareDriverSettings", "Settings",
-                        P("hardware/ProductID/" + driver.DisplayName, driver.DisplayName), P("hardware/HTTPSPort", "443"))
+                        P("hardware/ProductID/" + id, driver.DisplayName), P("hardware/HTTPSEnabled/" + id, "No"),
+                        P("hardware/HTTPSPort/" + id, "443"), P("hardware/AuthenticationType/" + id, "Basic"),
+                        P("hardware/HTTPSValidateCertificate/" + id, "No"), P("hardware/HTTPSValidateHostname/" + id, "No"))
                 };
                 foreach (var kind in new[] { "Camera", "Metadata", "Speaker" })
                 {
