@@ -1,43 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.Metadata;
 using Telvonex.OptimizerCommon.Metadata.EventSearch;
 using Telvonex.OptimizerCommon.Metadata.Source;
 using Telvonex.OptimizerCommon.Util.Data;
 using VideoOS.Platform;
+using VideoOS.Platform.StandIn;
 using Xunit;
 
 namespace Telvonex.Tests.OptimizerCommon
 {
     public class EventSearchTests
     {
-        /// <summary>Hands on recorded metadata packets of one device, as a reader of the VMS would.</summary>
-        private class PacketReader : IMetadataReader
-        {
-            private readonly IEnumerable<(DateTime Time, string Xml)> packets;
-
-            public PacketReader(IEnumerable<(DateTime, string)> packets) => this.packets = packets;
-
-            public event EventHandler<MetadataEventArgs> OnMetadata;
-
-            public SearchedRangeCollection SearchedRanges { get; } = new SearchedRangeCollection();
-
-            public Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, CancellationToken ct = default)
-            {
-                var device = searchParameters.DeviceParameters.Single();
-                foreach (var packet in packets)
-                {
-                    OnMetadata?.Invoke(this, new MetadataEventArgs(packet.Time, device.Device, packet.Xml, searchParameters.Cookie));
-                }
-
-                SearchedRanges[device.DeviceId] = device.TimeRanges;
-                return Task.FromResult(SearchedRanges);
-            }
-        }
-
         private static string Packet(string topic, string source, params (string Name, string Value)[] data) =>
             "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\" xmlns:wsnt=\"http://docs.oasis-open.org/wsn/b-2\">" +
             "<tt:Event><wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">" + topic + "</wsnt:Topic>" +
@@ -59,7 +35,16 @@ namespace Telvonex.Tests.OptimizerCommon
                 (start.AddSeconds(4), "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\"><tt:Event>"),
             };
             var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Gate camera metadata");
-            var searcher = new EventSearcher(new PacketReader(packets));
+            foreach (var packet in packets)
+            {
+                MetadataRecording.Record(device.FQID.ObjectId, packet.Item1, packet.Item2);
+            }
+
+            MetadataRecording.Record(device.FQID.ObjectId, start.AddMinutes(2), Packet("tns1:LicensePlate/Read", "Gate 1", ("Plate", "ABC999"), ("Speed", "45")));
+            var reader = new MetadataPlaybackReader();
+            var progress = new List<double>();
+            reader.OnProgress += (s, e) => progress.Add(e.Progress);
+            var searcher = new EventSearcher(reader);
             searcher.EventRules.Add(new EventRule("plates", "tns1:LicensePlate/Read",
                 sourceConditions: new[] { new StringCondition("Camera", "gate", partialMatch: true, ignoreCase: true) },
                 dataConditions: new ICondition[] { new StringCondition("Plate", "ABC"), new NumericCondition("Speed", 40, 50) }));
@@ -76,6 +61,8 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.Equal(2, deviceReport.MatchCount);
             Assert.Equal(4, deviceReport.EventCount);
             Assert.Equal(1, searcher.MetadataContents[new DeviceId(device)].ErrorCount);
+            Assert.Equal(start.AddMinutes(1), deviceReport.SearchedRanges.To);
+            Assert.Equal(1, progress.Last());
         }
     }
 }

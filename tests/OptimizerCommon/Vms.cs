@@ -11,8 +11,8 @@ namespace Telvonex.Tests.OptimizerCommon
     internal static class Vms
     {
         public const string User = "operator";
-        public const string Password = "pa55word";
-        public static readonly Uri Server = new Uri("http://localhost:8081/");
+        public const string Password = "secret";
+        public static readonly Uri Server = new Uri("http://127.0.0.1:8081/");
 
         public static void Login()
         {
