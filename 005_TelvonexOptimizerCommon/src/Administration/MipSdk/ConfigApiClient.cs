@@ -18,8 +18,6 @@ namespace Telvonex.OptimizerCommon.Administration.MipSdk
 
         public int Serverport { get; set; }
 
-        public bool Connected => client != null;
-
         /// <summary>
         /// Opens the service with the cached login of <see cref="ServerAddress"/>.
         /// </summary>

@@ -17,6 +17,5 @@ namespace VideoOS.Platform.Messaging
         public string MessageId { get; }
         public object Data { get; set; }
         public string Reason { get; set; }
-        public object RelatedFQID { get; set; }
     }
 }
