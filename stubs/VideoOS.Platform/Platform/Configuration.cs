@@ -23,6 +23,8 @@ namespace VideoOS.Platform
 
         public Item GetItem(FQID fqid) => Site.GetItem(fqid);
 
+        public Item GetItem(Guid objectId, Guid kind) => Site.GetItemsByKind(kind).Find(i => i.FQID.ObjectId == objectId);
+
         public XmlNode GetOptionsConfiguration(Guid pluginId, bool userPrivate) => Site.GetOptions(pluginId, userPrivate);
 
         public void SaveOptionsConfiguration(Guid pluginId, bool userPrivate, XmlNode configuration) => Site.SaveOptions(pluginId, userPrivate, configuration);

@@ -221,8 +221,8 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager
             }
 
             var reservationRequestData = new ReservationRequestData(
-                mode: "create",
-                speakerIds: new List<string> { proAudioTarget.Id },
+                method: "create",
+                targetIds: new List<string> { proAudioTarget.Id },
                 reservationId: Guid.Empty);
             var body = JsonConvert.SerializeObject(reservationRequestData);
 
@@ -270,8 +270,8 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager
             try
             {
                 var requestData = new ReservationRequestData(
-                    mode: "remove",
-                    speakerIds: null,
+                    method: "remove",
+                    targetIds: null,
                     reservationId: reservation.Id);
                 var body = JsonConvert.SerializeObject(requestData);
 
