@@ -4,9 +4,6 @@ using System.Runtime.Serialization;
 
 namespace Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig
 {
-    /// <summary>
-    /// The audio groups of a site, by the id of the speaker folder each group stands for.
-    /// </summary>
     [DataContract]
     public class AudioConfiguration
     {
@@ -15,6 +12,7 @@ namespace Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig
         [DataMember]
         public Version Version { get; set; } = CurrentVersion;
 
+        /// <summary>The audio group of each VMS folder, by folder id.</summary>
         [DataMember]
         public Dictionary<Guid, AudioGroup> FolderToAudioGroupMap { get; set; } = new Dictionary<Guid, AudioGroup>();
     }

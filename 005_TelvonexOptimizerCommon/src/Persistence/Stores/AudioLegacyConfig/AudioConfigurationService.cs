@@ -1,22 +1,25 @@
 using System;
+using System.ComponentModel;
 
 namespace Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig
 {
     /// <summary>
-    /// The audio groups of the site the application is logged in to, stored in the VMS.
+    /// The legacy audio groups of this site, stored in the VMS.
     /// </summary>
+    [Localizable(false)]
     public class AudioConfigurationService : MilestoneObjectStoreService<AudioConfiguration>, IAudioConfigurationService
     {
-        internal static readonly Guid StoreId = new Guid("9C4E2B71-5D3A-4F86-A1E0-7B2C9D4F6A13");
+        internal static readonly Guid StoreId = new Guid("3A7F52D8-6B0E-4C19-8E25-9D4C7B1A6F03");
 
         public AudioConfigurationService()
-            : base(StoreId, false, "AudioConfiguration")
+            : base(StoreId, false, name: nameof(AudioConfiguration))
         {
         }
 
         public bool IsConfigurationVersionCorrect()
         {
-            return Load().Version == AudioConfiguration.CurrentVersion;
+            var version = Load().Version;
+            return version <= AudioConfiguration.CurrentVersion && version.Major == AudioConfiguration.CurrentVersion.Major;
         }
     }
 }
