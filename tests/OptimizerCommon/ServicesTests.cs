@@ -3,8 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
+using Telvonex.OptimizerCommon.Administration;
+using Telvonex.OptimizerCommon.Persistence.Stores.AudioEdgeConfig;
+using Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig;
+using Telvonex.OptimizerCommon.Persistence.Stores.AudioProConfig;
+using Telvonex.OptimizerCommon.Services.SpeakerManager;
 using Telvonex.OptimizerCommon.Services.SpeakerManager.Pro.AampApiService;
+using VideoOS.Platform;
 using Xunit;
 
 namespace Telvonex.Tests.OptimizerCommon
@@ -65,6 +72,96 @@ namespace Telvonex.Tests.OptimizerCommon
             port.Stop();
             var noServer = await Assert.ThrowsAsync<AampApiException>(() => new AampApiService(Operator, "00", closed).GetServerInfoAsync());
             Assert.Equal(AampApiErrorType.NoConnection, noServer.ErrorType);
+        }
+    
+        /// <summary>Logs in to the stand-in site and adds one device (camera, metadata and speaker) on the recording server.</summary>
+        private static (Item Camera, Item Speaker) SiteWithSpeakerAndCamera()
+        {
+            Vms.Login();
+            var recordingServer = new ConfigApiUtilityService().GetAllRecordingServers().First();
+            var hardware = new RecordingServerConfigurationService(EnvironmentManager.Instance.MasterSite.ServerId)
+                .AddHardware(recordingServer, "http://127.0.0.1:1/", "HardwareDriver[1]", "root", "pass");
+            Item Device(Guid kind) => Configuration.Instance.GetItemsByKind(kind).Last();
+            return (Device(Kind.Camera), Device(Kind.Speaker));
+        }
+
+        [Fact]
+        public async Task ProClientTargetsZonesOfTheAudioManagerWithTheirCamerasAndClips()
+        {
+            var (camera, speaker) = SiteWithSpeakerAndCamera();
+            var config = new AudioProConfigurationService();
+            config.AddOrUpdateSite(new AudioProSite("site-1", "Main", new List<Guid> { speaker.FQID.ObjectId }));
+            var zone = new AudioProZone("zone-1", "Lobby", "site-1");
+            config.Zones = new List<AudioProZone> { zone, new AudioProZone("dev-2", "Door", "site-1") };
+            config.AddCameraToZone(zone, camera.FQID.ObjectId.ToString());
+            config.AudioFiles = new List<AudioProAudioFile> { new AudioProAudioFile("clip-7", "Closing") };
+
+            var client = ProAudioTargetClient.Instance;
+
+            var lobby = Assert.Single(client.GetAudioTargetsForCamera(camera.FQID.ObjectId));
+            Assert.Equal("Lobby", lobby.Name);
+            Assert.False(lobby.IsStandalone);
+            Assert.True(client.GetAllAudioTargets().Single(t => t.Id == "dev-2").IsStandalone);
+            var clip = Assert.Single(await client.ListMediaClipsAsync(lobby));
+            Assert.Equal(("clip-7", "Closing"), (clip.ClipId, clip.Name));
+        }
+
+        [Fact]
+        public async Task EdgeClientTalksToTheZonePagingSpeaker()
+        {
+            var (camera, speaker) = SiteWithSpeakerAndCamera();
+            var config = new AudioEdgeConfigurationService();
+            var zone = new AudioEdgeZone("zone-e", "Yard", false, speaker.FQID.ObjectId, false);
+            zone.TransmitPagingSources.Add(speaker.FQID.ObjectId);
+            config.UpdateZoneList(new List<AudioEdgeZone> { zone, new AudioEdgeZone("zone-x", "Unpaged", false, Guid.NewGuid(), false) });
+            config.AddCameraToZone(zone, camera.FQID.ObjectId.ToString());
+
+            using (var client = new EdgeAudioTargetClient())
+            {
+                var yard = Assert.Single(client.GetAllAudioTargets());
+                Assert.Equal(speaker.FQID, Assert.Single(yard.Speakers));
+                Assert.Equal(camera.FQID, Assert.Single(yard.Cameras));
+                Assert.True(yard.IsAccessible);
+
+                var meterEvents = 0;
+                client.OnAudioMeterChanged += (s, e) => Interlocked.Increment(ref meterEvents);
+                using (var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(500)))
+                {
+                    await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.TalkAsync(yard, cts.Token));
+                }
+
+                Assert.True(meterEvents > 0);
+            }
+        }
+
+        [Fact]
+        public void LegacyClientTargetsAudioGroupsAndTheirZones()
+        {
+            var (camera, speaker) = SiteWithSpeakerAndCamera();
+            var group = new AudioGroup
+            {
+                Id = new FQID(speaker.FQID.ServerId, Guid.Empty, Guid.NewGuid(), FolderType.UserDefined, Kind.Speaker),
+                Name = "Floor 1",
+                SpeakerList = new List<FQID> { speaker.FQID },
+                CameraList = new List<FQID> { camera.FQID },
+                ZoneList = new List<Zone> { new Zone { IdGuid = Guid.NewGuid(), Name = "Corridor", Leader = speaker.FQID, SpeakerList = new List<FQID>(), CameraList = new List<FQID>(), ZoneList = new List<Zone>() } },
+            };
+            var store = new AudioConfigurationService();
+            var configuration = store.Load();
+            configuration.FolderToAudioGroupMap[group.Id.ObjectId] = group;
+            store.Save(configuration);
+
+            using (var client = new LegacyAudioTargetClient())
+            {
+                var targets = client.GetAllAudioTargets();
+
+                var floor = targets.Single(t => t.Name == "Floor 1");
+                Assert.Equal(new[] { speaker.FQID, speaker.FQID }, floor.Speakers);
+                Assert.True(floor.IsAccessible);
+                var hall = targets.Single(t => t.Name == "Corridor");
+                Assert.True(hall.IsStandalone);
+                Assert.Equal("Floor 1", Assert.Single(client.GetAudioTargetsForCamera(camera.FQID.ObjectId)).Name);
+            }
         }
     }
 }

@@ -17,21 +17,10 @@ namespace Telvonex.Tests.OptimizerCommon
 {
     public class SystemControlTests
     {
-        internal static void LoginToStandInSite()
-        {
-            System.Environment.SetEnvironmentVariable("VMS_USER", "operator");
-            System.Environment.SetEnvironmentVariable("VMS_PASSWORD", "secret");
-            var uri = new Uri("http://127.0.0.1:8081/");
-            var credentials = new CredentialCache { { uri, "Basic", new NetworkCredential("operator", "secret") } };
-            VideoOS.Platform.SDK.Environment.Initialize();
-            VideoOS.Platform.SDK.Environment.AddServer(false, uri, credentials, true);
-            VideoOS.Platform.SDK.Environment.Login(uri, Guid.NewGuid(), "tests", "1.0", "Telvonex", true);
-        }
-
         [Fact]
         public async Task SystemManagerListsMachinesWithTheirServicesSessionsAndModules()
         {
-            LoginToStandInSite();
+            Vms.Login();
             var version = new Version(2, 3, 4);
             SystemManager.Init(() => new Module(ModuleType.BodyWornExtension, version, status: "Running"));
             try
@@ -58,7 +47,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task HelloRequestOfAnotherCommunicatorIsAnsweredBySystemManager()
         {
-            LoginToStandInSite();
+            Vms.Login();
             SystemManager.Init(() => new Module(ModuleType.MetadataProcessor, new Version(5, 0), status: "Idle"));
             var requester = Communicator.GetInstance(new ServerId("XPCO", "other-site", 80, Guid.NewGuid()));
             var helloService = new HelloMessageServiceV2();
@@ -88,7 +77,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task SimpleMessageServerAnswersClientInPartsWithErrorsAndCancellation()
         {
-            LoginToStandInSite();
+            Vms.Login();
             var eventServer = new KnownEndPointService().FindFqidForKnownEndPoint(KnownEndpoint.EventServer);
             var cancelled = new TaskCompletionSource<bool>();
             using (var server = new SimpleMessageServer<List<string>>("Tests.SimpleMessage"))
@@ -151,7 +140,16 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task SecureConnectionServerAuthorizesTheClientWithItsIdentityToken()
         {
-            LoginToStandInSite();
+            // A site of its own: its identity provider serves on the management server's address,
+            // so a free port is taken rather than the shared one.
+            Vms.Login();
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var server = new Uri("http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/");
+            probe.Stop();
+            VideoOS.Platform.SDK.Environment.Logout();
+            VideoOS.Platform.SDK.Environment.AddServer(false, server, VideoOS.Platform.Login.Util.BuildCredentialCache(server, Vms.User, Vms.Password, "Basic"), false);
+            VideoOS.Platform.SDK.Environment.Login(server, Guid.NewGuid(), "Tests", "1.0", "Telvonex", false);
             var authorizer = new Authorizer();
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
             try
@@ -177,6 +175,8 @@ namespace Telvonex.Tests.OptimizerCommon
             finally
             {
                 EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
+                VideoOS.Platform.SDK.Environment.Logout();
+                Vms.Login();
             }
         }
     }
