@@ -140,16 +140,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task SecureConnectionServerAuthorizesTheClientWithItsIdentityToken()
         {
-            // A site of its own: its identity provider serves on the management server's address,
-            // so a free port is taken rather than the shared one.
             Vms.Login();
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var server = new Uri("http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/");
-            probe.Stop();
-            VideoOS.Platform.SDK.Environment.Logout();
-            VideoOS.Platform.SDK.Environment.AddServer(false, server, VideoOS.Platform.Login.Util.BuildCredentialCache(server, Vms.User, Vms.Password, "Basic"), false);
-            VideoOS.Platform.SDK.Environment.Login(server, Guid.NewGuid(), "Tests", "1.0", "Telvonex", false);
             var authorizer = new Authorizer();
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
             try
@@ -175,8 +166,6 @@ namespace Telvonex.Tests.OptimizerCommon
             finally
             {
                 EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
-                VideoOS.Platform.SDK.Environment.Logout();
-                Vms.Login();
             }
         }
     }

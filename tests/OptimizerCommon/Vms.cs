@@ -12,7 +12,20 @@ namespace Telvonex.Tests.OptimizerCommon
     {
         public const string User = "operator";
         public const string Password = "pa55word";
-        public static readonly Uri Server = new Uri("http://localhost:8081/");
+        /// <summary>
+        /// On a free port: the stand-in's identity provider serves on the management server's
+        /// address, and other test runs on this machine may hold a fixed one.
+        /// </summary>
+        public static readonly Uri Server = new Uri("http://localhost:" + FreePort() + "/");
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public static void Login()
         {

@@ -40,6 +40,7 @@ namespace Telvonex.OptimizerCommon.Util.Private
         /// <summary>
         /// An AXCTX structure contains information used to create an activation context by using the CreateActCtx function.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         public struct ACTCTX
         {
             /// <summary>
@@ -71,6 +72,7 @@ namespace Telvonex.OptimizerCommon.Util.Private
             /// <summary>
             /// An alternate path for probing for the assembly manifests for assemblies that make up the activation context.
             /// </summary>
+            [MarshalAs(UnmanagedType.LPWStr)]
             public string AssemblyDirectory;
 
             /// <summary>
@@ -81,6 +83,7 @@ namespace Telvonex.OptimizerCommon.Util.Private
             /// <summary>
             /// This member is currently not used.
             /// </summary>
+            [MarshalAs(UnmanagedType.LPWStr)]
             public String ApplicationName;
         }
 
@@ -89,7 +92,7 @@ namespace Telvonex.OptimizerCommon.Util.Private
         /// </summary>
         /// <param name="actctx">An ACTCTX structure that contains information to be used to create one or more manifest-based activation contexts.</param>
         /// <returns>The CreateActCtx function returns a handle to the activation context, or INVALID_HANDLE_VALUE if it fails. The calling thread can set this handle to be the active activation context by using the ActivateActCtx function.C#</returns>
-        [DllImport("Kernel32.dll", SetLastError = true)]
+        [DllImport("Kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern IntPtr CreateActCtx(ref ACTCTX actctx);
 
         /// <summary>
