@@ -11,12 +11,12 @@ namespace Telvonex.Tests.OptimizerCommon
     internal static class Vms
     {
         public const string User = "operator";
-        public const string Password = "pa55word";
+        public const string Password = "secret";
         /// <summary>
         /// On a free port: the stand-in's identity provider serves on the management server's
         /// address, and other test runs on this machine may hold a fixed one.
         /// </summary>
-        public static readonly Uri Server = new Uri("http://localhost:" + FreePort() + "/");
+        public static readonly Uri Server = new Uri("http://127.0.0.1:" + FreePort() + "/");
 
         private static int FreePort()
         {
