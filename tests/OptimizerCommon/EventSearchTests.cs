@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.Metadata;
 using Telvonex.OptimizerCommon.Metadata.EventSearch;
@@ -63,6 +64,34 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.Equal(1, searcher.MetadataContents[new DeviceId(device)].ErrorCount);
             Assert.Equal(start.AddMinutes(1), deviceReport.SearchedRanges.To);
             Assert.Equal(1, progress.Last());
+        }
+
+        [Fact]
+        public async Task LiveMetadataIsSearchedUntilCancelled()
+        {
+            var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Door metadata");
+            var searcher = new EventSearcher(new MetadataLiveReader());
+            searcher.EventRules.Add(new EventRule("door", "tns1:Device/Door", dataConditions: new[] { new StringCondition("State", "open") }));
+            var matched = new TaskCompletionSource<MatchEventArgs>();
+            searcher.OnMatch += (s, e) => matched.TrySetResult(e);
+            var started = DateTime.UtcNow;
+
+            using (var cts = new CancellationTokenSource())
+            {
+                var search = searcher.StartAsync(new SearchParameters(new List<DeviceParameters> { new DeviceParameters(device, new TimeRangeCollection()) }, true), cts.Token);
+                while (!matched.Task.IsCompleted && DateTime.UtcNow - started < TimeSpan.FromSeconds(10))
+                {
+                    MetadataRecording.Record(device.FQID.ObjectId, DateTime.UtcNow, Packet("tns1:Device/Door", "Door 3", ("State", "closed")));
+                    MetadataRecording.Record(device.FQID.ObjectId, DateTime.UtcNow, Packet("tns1:Device/Door", "Door 3", ("State", "open")));
+                    await Task.Delay(50);
+                }
+
+                cts.Cancel();
+                var report = await search;
+
+                Assert.Equal("open", (await matched.Task).SimpleItems.Single().Value);
+                Assert.True(report.DeviceReports[new DeviceId(device)].SearchedRanges.From >= started.AddSeconds(-1));
+            }
         }
     }
 }
