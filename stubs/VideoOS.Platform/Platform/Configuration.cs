@@ -25,6 +25,9 @@ namespace VideoOS.Platform
 
         public Item GetItem(Guid objectId, Guid kind) => Site.GetItemsByKind(kind).Find(i => i.FQID.ObjectId == objectId);
 
+        /// <summary>A configuration item of a kind: a device of the site, else an item a plug-in stored.</summary>
+        public Item GetItem(ServerId serverId, Guid objectId, Guid kind) => GetItem(objectId, kind) ?? Site.FindPluginItem(kind, objectId);
+
         public XmlNode GetOptionsConfiguration(Guid pluginId, bool userPrivate) => Site.GetOptions(pluginId, userPrivate);
 
         public void SaveOptionsConfiguration(Guid pluginId, bool userPrivate, XmlNode configuration) => Site.SaveOptions(pluginId, userPrivate, configuration);

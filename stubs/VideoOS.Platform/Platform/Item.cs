@@ -17,6 +17,11 @@ namespace VideoOS.Platform
             Name = name;
         }
 
+        public Item(ServerId serverId, System.Guid parentId, System.Guid id, string name, FolderType folderType, System.Guid kind)
+            : this(new FQID(serverId, parentId, id, folderType, kind), name)
+        {
+        }
+
         public FQID FQID { get; set; }
         public string Name { get; set; }
         public Dictionary<string, string> Properties { get; set; }

@@ -378,6 +378,16 @@ namespace VideoOS.Platform.StandIn
             }
         }
 
+        /// <summary>An item of the kind that any plug-in stored, or null.</summary>
+        public Item FindPluginItem(Guid kind, Guid itemId)
+        {
+            lock (Sync)
+            {
+                var item = pluginItems.Where(p => p.Key.EndsWith("/" + kind)).Select(p => p.Value.TryGetValue(itemId, out var i) ? i : null).FirstOrDefault(i => i != null);
+                return item == null ? null : Copy(item);
+            }
+        }
+
         public void SavePluginItem(Guid pluginId, Item item)
         {
             lock (Sync)
