@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.IO.Compression;
+using System.Windows.Forms;
 using Telvonex.OptimizerCommon;
 using Telvonex.OptimizerCommon.Util;
 using Telvonex.OptimizerCommon.Util.Data;
@@ -157,5 +159,48 @@ namespace Telvonex.Tests.OptimizerCommon
                 }
             }
         }
+    
+        [Fact]
+        public void ArchiveCreatorZipsTheFolderToTheFileTheUserSaves()
+        {
+            var folder = ProgramRunner.TempFolder();
+            var source = Directory.CreateDirectory(Path.Combine(folder, "logs"));
+            File.WriteAllText(Path.Combine(source.FullName, "service.log"), "started");
+            var target = Directory.CreateDirectory(Path.Combine(folder, "saved"));
+            FileInfo archive = null;
+
+            // The user accepts the name the save dialog proposes, in the folder it opens.
+            var ui = new Thread(() =>
+            {
+                Environment.CurrentDirectory = target.FullName;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var save = Application.OpenForms.Cast<Form>().SelectMany(Controls).OfType<Button>()
+                            .FirstOrDefault(b => b.Text.Replace("&", string.Empty) == "Save");
+                        if (save != null)
+                        {
+                            timer.Stop();
+                            save.PerformClick();
+                        }
+                    };
+                    timer.Start();
+                    archive = ArchiveCreator.CreateAsync(source, "logs").GetAwaiter().GetResult();
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+
+            Assert.True(ui.Join(30000));
+            Assert.Equal(Path.Combine(target.FullName, "logs.zip"), archive.FullName);
+            using (var zip = ZipFile.OpenRead(archive.FullName))
+            {
+                Assert.Equal("service.log", zip.Entries.Single().FullName);
+            }
+        }
+
+        private static IEnumerable<Control> Controls(Control control) =>
+            new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Controls));
     }
 }
