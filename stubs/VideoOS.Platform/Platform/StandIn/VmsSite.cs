@@ -287,6 +287,30 @@ namespace VideoOS.Platform.StandIn
             return path;
         }
 
+        // ---------- role permissions on plug-in items ----------
+
+        private readonly Dictionary<string, bool> permittedActions = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+
+        public void SetPermittedAction(string roleId, Guid itemId, string actionId, bool permitted)
+        {
+            lock (Sync)
+            {
+                permittedActions[roleId + "|" + itemId + "|" + actionId] = permitted;
+            }
+        }
+
+        /// <summary>True when a role that lists the user has the action permitted on the item.</summary>
+        public bool IsPermitted(string userIdentity, Guid itemId, string actionId)
+        {
+            lock (Sync)
+            {
+                return ItemsOfType("Role")
+                    .Where(r => (r.Properties.FirstOrDefault(p => p.Key == "Users")?.Value ?? string.Empty).Split(';').Contains(userIdentity))
+                    .Select(r => r.Properties.First(p => p.Key == "Id").Value)
+                    .Any(roleId => permittedActions.TryGetValue(roleId + "|" + itemId + "|" + actionId, out var permitted) && permitted);
+            }
+        }
+
         // ---------- items by FQID / kind ----------
 
         public List<Item> GetItemsByKind(Guid kind)

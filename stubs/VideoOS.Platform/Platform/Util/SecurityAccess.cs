@@ -29,6 +29,20 @@ namespace VideoOS.Platform.Util
             }
         }
 
-        public static void CheckPermission(Item item, string securityActionId) => CheckPermission(item.FQID.Kind, securityActionId);
+        /// <summary>Members of a role that the action is permitted to on the item pass too.</summary>
+        public static void CheckPermission(Item item, string securityActionId)
+        {
+            var site = VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            if (!site.IsPermitted(site.UserIdentity, item.FQID.ObjectId, securityActionId))
+            {
+                CheckPermission(item.FQID.Kind, securityActionId);
+            }
+        }
+
+        public static void SetPermittedAction(string roleId, Item item, string securityActionId, bool permitted)
+        {
+            var site = VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            site.SetPermittedAction(roleId, item.FQID.ObjectId, securityActionId, permitted);
+        }
     }
 }
