@@ -212,7 +212,9 @@ namespace VideoOS.Platform.StandIn
                 settings.Children = new[]
                 {
                     Folder("HardwareDriverSettings[" + id + "]/Settings", settings.Path, "HardwareDriverSettings", "Settings",
-                        P("hardware/ProductID/" + driver.DisplayName, driver.DisplayName), P("hardware/HTTPSPort", "443"))
+                        P("hardware/ProductID/" + id, driver.DisplayName), P("hardware/HTTPSEnabled/" + id, "No"),
+                        P("hardware/HTTPSPort/" + id, "443"), P("hardware/AuthenticationType/" + id, "Basic"),
+                        P("hardware/HTTPSValidateCertificate/" + id, "No"), P("hardware/HTTPSValidateHostname/" + id, "No"))
                 };
                 foreach (var kind in new[] { "Camera", "Metadata", "Speaker" })
                 {
@@ -283,6 +285,30 @@ namespace VideoOS.Platform.StandIn
             Add(Folder(path, "/RoleFolder", "Role", name, new[] { "ChangeOverallSecurityPermissions" },
                 P("Id", id), P("Name", name), P("Description", description ?? string.Empty), P("Users", string.Empty)));
             return path;
+        }
+
+        // ---------- role permissions on plug-in items ----------
+
+        private readonly Dictionary<string, bool> permittedActions = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+
+        public void SetPermittedAction(string roleId, Guid itemId, string actionId, bool permitted)
+        {
+            lock (Sync)
+            {
+                permittedActions[roleId + "|" + itemId + "|" + actionId] = permitted;
+            }
+        }
+
+        /// <summary>True when a role that lists the user has the action permitted on the item.</summary>
+        public bool IsPermitted(string userIdentity, Guid itemId, string actionId)
+        {
+            lock (Sync)
+            {
+                return ItemsOfType("Role")
+                    .Where(r => (r.Properties.FirstOrDefault(p => p.Key == "Users")?.Value ?? string.Empty).Split(';').Contains(userIdentity))
+                    .Select(r => r.Properties.First(p => p.Key == "Id").Value)
+                    .Any(roleId => permittedActions.TryGetValue(roleId + "|" + itemId + "|" + actionId, out var permitted) && permitted);
+            }
         }
 
         // ---------- items by FQID / kind ----------
@@ -373,6 +399,16 @@ namespace VideoOS.Platform.StandIn
             lock (Sync)
             {
                 return pluginItems.TryGetValue(pluginId + "/" + kind, out var list) ? list.Values.Select(Copy).ToList() : new List<Item>();
+            }
+        }
+
+        /// <summary>An item of the kind that any plug-in stored, or null.</summary>
+        public Item FindPluginItem(Guid kind, Guid itemId)
+        {
+            lock (Sync)
+            {
+                var item = pluginItems.Where(p => p.Key.EndsWith("/" + kind)).Select(p => p.Value.TryGetValue(itemId, out var i) ? i : null).FirstOrDefault(i => i != null);
+                return item == null ? null : Copy(item);
             }
         }
 
