@@ -31,7 +31,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.JsonParsing.P
 		[JsonProperty("correlationId")]
 		public string CorrelationId { get; set; }
 
-		[DataMember(Name = "data")]
+		[JsonProperty("data")]
 		public T Data { get; set; }
 	}
 }
