@@ -120,6 +120,7 @@ namespace SIPSorcery.Net
         private readonly int maxFrameSize;
         private readonly H264Depacketiser depacketiser = new H264Depacketiser();
         private int currentFrameSize;
+        private uint currentTimestamp;
 
         public RtpVideoFramer(VideoCodecsEnum codec, int maxFrameSize)
         {
@@ -138,6 +139,13 @@ namespace SIPSorcery.Net
         /// </summary>
         public byte[] GotRtpPacket(RTPPacket rtpPacket)
         {
+            if (rtpPacket.Header.Timestamp != currentTimestamp)
+            {
+                // A new frame: what was left of an incomplete one is dropped.
+                currentTimestamp = rtpPacket.Header.Timestamp;
+                currentFrameSize = 0;
+            }
+
             currentFrameSize += rtpPacket.Payload.Length;
             var frame = depacketiser.ProcessRTPPayload(rtpPacket.Payload, rtpPacket.Header.SequenceNumber,
                 rtpPacket.Header.Timestamp, rtpPacket.Header.MarkerBit, out _);
