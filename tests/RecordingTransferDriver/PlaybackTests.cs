@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using RecordingTransferDriver.DriverFramework;
+using Telvonex.ApplicationTracking;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Recording;
 using Telvonex.BodyWornCamera.User;
+using Telvonex.OptimizerCommon.Administration;
+using Telvonex.Tests.OptimizerCommon;
+using VideoOS.Platform;
 using VideoOS.Platform.DriverFramework;
 using VideoOS.Platform.DriverFramework.Data;
 using VideoOS.Platform.DriverFramework.Managers;
+using VideoOS.Platform.SDK.RemoteRetrievalTasks;
 using Xunit;
 
 namespace Telvonex.Tests.RecordingTransferDriver
@@ -28,14 +33,17 @@ namespace Telvonex.Tests.RecordingTransferDriver
         private readonly DateTime start = new DateTime(DateTime.UtcNow.AddHours(-1).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
         private readonly string folder = Path.Combine(Path.GetTempPath(), "drvtest-" + Guid.NewGuid().ToString("N"));
         private readonly List<Container> containers = new List<Container>();
+        private readonly bool throwOnError = TrackerFactory.Instance.ThrowOnError;
 
         public PlaybackTests()
         {
             Directory.CreateDirectory(folder);
+            TrackerFactory.Instance.ThrowOnError = false; // as in the field: tracked errors are not rethrown
         }
 
         public void Dispose()
         {
+            TrackerFactory.Instance.ThrowOnError = throwOnError;
             containers.ForEach(c => c.Dispose());
             if (store.Exists(recordingId))
             {
@@ -71,6 +79,43 @@ namespace Telvonex.Tests.RecordingTransferDriver
             Assert.Equal(Enumerable.Range(0, 20).Select(i => start.AddMilliseconds(64 + 100 * i)), times);
             Assert.Equal(start.AddMilliseconds(64 + 500), reads[0].Next);
             Assert.Equal(MediaStatus.Transferring, StoredClip(clip).VideoStatus);
+        }
+
+        [Fact]
+        public void TheRecordingServersRetrievalPullsTheClipThroughTheDriver()
+        {
+            var clip = StoreRecording(MediaTypeFlag.Video | MediaTypeFlag.Audio, CopyClip());
+            Vms.Login();
+            var site = EnvironmentManager.Instance.MasterSite.ServerId;
+            var recordingServer = new SiteConfiguration(site).RecordingServer;
+            var recordingServers = new RecordingServerConfigurationService(site);
+            Assert.True(recordingServers.TryGetHardwareDriverById(recordingServer, "2000", out var driver));
+            var hardware = recordingServers.AddHardware(recordingServer, Source, driver.Path, Constants.DriverDefaultUser, Constants.DriverDefaultPassword);
+            try
+            {
+                var hardwareId = hardware.Properties.Single(p => p.Key == "Id").Value;
+                var camera = Configuration.Instance.GetItemsByKind(Kind.Camera).Single(c => c.FQID.ParentId.ToString() == hardwareId);
+                using (var manager = new RetrievalTaskManager(EnvironmentManager.Instance.MasterSite))
+                {
+                    manager.Connect();
+                    var task = manager.Retrieve(camera.FQID.ObjectId, start, start + ClipLength);
+                    for (var i = 0; i < 200 && (task.State == TaskState.Inactive || task.State == TaskState.InProgress); i++)
+                    {
+                        System.Threading.Thread.Sleep(100);
+                    }
+
+                    Assert.Equal(TaskState.Finished, task.State);
+                    Assert.Equal(100, task.PercentCompleted);
+                    task.Cleanup();
+                }
+
+                Assert.Equal(MediaStatus.Transferring, StoredClip(clip).VideoStatus);
+                Assert.False(StoredClip(clip).IsError);
+            }
+            finally
+            {
+                recordingServers.DeleteHardware(hardware);
+            }
         }
 
         [Fact]
@@ -143,6 +188,16 @@ namespace Telvonex.Tests.RecordingTransferDriver
             var playback = Connect(Source).PlaybackManager;
 
             Assert.Throws<NotSupportedException>(() => playback.Create(Guid.NewGuid().ToString()));
+        }
+
+        /// <summary>The site's recording server, read without the process-wide client of ConfigApiUtilityService.</summary>
+        private class SiteConfiguration : BaseConfigurationService
+        {
+            public SiteConfiguration(ServerId site) : base(site)
+            {
+            }
+
+            public VideoOS.ConfigurationAPI.ConfigurationItem RecordingServer => ConfigurationService.GetChildItems("/RecordingServerFolder").Single();
         }
 
         private Container Connect(string source)
