@@ -23,6 +23,9 @@ namespace VideoOS.Platform
 
         public Item GetItem(FQID fqid) => Site.GetItem(fqid);
 
+        /// <summary>The top of the site's item tree: the management server's item.</summary>
+        public List<Item> GetItems(ItemHierarchy itemHierarchy) => Site.GetItemsByKind(Kind.Server);
+
         public Item GetItem(Guid objectId, Guid kind) => Site.GetItemsByKind(kind).Find(i => i.FQID.ObjectId == objectId);
 
         /// <summary>A configuration item of a kind: a device of the site, else an item a plug-in stored.</summary>

@@ -82,6 +82,18 @@ namespace VideoOS.Platform
             PostMessage(message, destination, null);
         }
 
+        /// <summary>Delivers the message to every receiver registered for its id and returns their answers.</summary>
+        public System.Collections.ObjectModel.Collection<object> SendMessage(Message message, FQID destination = null, FQID sender = null)
+        {
+            List<Registration> targets;
+            lock (receivers)
+            {
+                targets = receivers.Where(r => r.Filter == null || r.Filter.MessageId == message.MessageId).ToList();
+            }
+
+            return new System.Collections.ObjectModel.Collection<object>(targets.Select(t => t.Receiver(message, destination, sender)).Where(r => r != null).ToList());
+        }
+
         /// <summary>Delivers the message, on another thread, to every receiver registered for its id.</summary>
         public void PostMessage(Message message, FQID destination, FQID sender)
         {

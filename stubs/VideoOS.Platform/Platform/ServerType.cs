@@ -3,6 +3,9 @@ namespace VideoOS.Platform
 {
     public enum ServerType
     {
+        // The older product line ranks below StandardCorporate: the service supports it no more.
+        StandardEnterprise = -2,
+        StandardCorporate = -1,
         Unknown = 0,
         Corporate = 1,
         Expert = 2,

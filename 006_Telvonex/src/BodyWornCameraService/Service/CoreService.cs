@@ -144,7 +144,7 @@ namespace Telvonex.BodyWornCameraService.Service
         private void InitializeComponent()
         {
             components = new Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = BodyWornCamera.Constants.ServiceName;
         }
     }
 }

@@ -17,7 +17,7 @@ using Telvonex.BodyWornCamera.Service;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
 using Telvonex.BodyWornCamera.Service.Dev;
 using Telvonex.BodyWornCamera.Vms;
-using Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events;
+using SignalingServerState = Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events.SignalingServerState;
 
 using Telvonex.BodyWornCameraService.Network;
 using Telvonex.BodyWornCameraService.Persistence;
@@ -154,7 +154,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 {
                     try
                     {
-                        return this.signalingServerConnectionInfoStore.Load();
+                        return this.signalingServerConnectionInfoStore.Load(decryptPassword: false);
                     }
                     catch (Exception ex)
                     {
@@ -171,7 +171,7 @@ namespace Telvonex.BodyWornCameraService.Service
             get
             {
                 ServiceCapabilities serviceCapabilities = ServiceCapabilities.None;
-                if (SystemInfoHelper.GetServerType() == ServerType.TelvonexProtect)
+                if (SystemInfoHelper.GetServerType() == VideoOS.Platform.ServerType.Corporate)
                 {
                     serviceCapabilities |= ServiceCapabilities.RetentionTimeConfiguration;
                 }
@@ -209,7 +209,7 @@ namespace Telvonex.BodyWornCameraService.Service
             this.signalingServerConnection = null;
 
             // Forget connection info.
-            var connectionInfo = this.signalingServerConnectionInfoStore.Load();
+            var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: false);
             connectionInfo = new NetworkDeviceConnectionInfo(
                 false,
                 connectionInfo.ServerAddress,
@@ -560,7 +560,7 @@ namespace Telvonex.BodyWornCameraService.Service
         {
             try
             {
-                TrackerFactory.Instance.TrackEvent("VMS Connected", this.vmsConnection.SystemInfo);
+                TrackerFactory.Instance.TrackEvent("VMS Connected", this.vmsConnection.SystemInfo, null);
 
                 var taskManagerService = new TaskManagerService();
                 taskManagerService.CleanupOldTasksAsync().Track(TrackerFactory.Instance, "Clean Up Old Tasks");
@@ -570,7 +570,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 var systemSettings = new SystemSettingsService().Load();
                 if (this.signalingServerConnectionInfoStore.IsConnectionInfoAvailable)
                 {
-                    var connectionInfo = this.signalingServerConnectionInfoStore.Load(preserveTofuFailures: true);
+                    var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: true);
                     this.ConnectSignalingServerAsync(connectionInfo, systemSettings).Track(TrackerFactory.Instance, "Connect Signaling Server");
                 }
 
@@ -582,8 +582,8 @@ namespace Telvonex.BodyWornCameraService.Service
                             this.State.ServiceStatus.ToString() :
                             string.Empty;
 
-                    return new Module(
-                        ModuleType.OtherTool,
+                    return new Telvonex.OptimizerCommon.SystemControl.Module(
+                        ModuleType.BodyWornExtension,
                         Assembly.GetExecutingAssembly().GetName().Version,
                         string.Empty,
                         statusDescription);

@@ -17,7 +17,6 @@ using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.Util;
 using VideoOS.Platform;
-using VideoOS.Platform.SDK.Platform;
 using Configuration = VideoOS.Platform.Configuration;
 using ItemHierarchy = VideoOS.Platform.ItemHierarchy;
 using NotAuthorizedMIPException = VideoOS.Platform.NotAuthorizedMIPException;

@@ -8,7 +8,6 @@ using Telvonex.BodyWornCamera.Persistance;
 using Telvonex.BodyWornCamera.Recording;
 using Telvonex.BodyWornCameraService.Swift.Metadata;
 using Telvonex.BodyWornCameraService.Management;
-using Telvonex.BodyWornCameraService.Recording;
 using Telvonex.BodyWornCameraService.Transfer;
 using Telvonex.BodyWornCameraService.Util;
 using System.Threading;

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using VideoOS.Platform;
 using VideoOS.Platform.ConfigurationItems;
-using VideoOS.Platform.SDK.Platform;
 
 namespace Telvonex.BodyWornCameraService.Vms
 {

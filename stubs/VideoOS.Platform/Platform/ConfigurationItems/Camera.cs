@@ -7,5 +7,10 @@ namespace VideoOS.Platform.ConfigurationItems
             : base(fqid)
         {
         }
+
+        internal Camera(ConfigurationAPI.ConfigurationItem item)
+            : base(item)
+        {
+        }
     }
 }

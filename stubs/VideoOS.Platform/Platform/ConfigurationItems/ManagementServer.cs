@@ -23,5 +23,8 @@ namespace VideoOS.Platform.ConfigurationItems
         public string ComputerName { get; }
         public string DisplayName { get; }
         public RecordingServerFolder RecordingServerFolder { get; }
+        public CameraGroupFolder CameraGroupFolder { get; } = new CameraGroupFolder();
+        public MicrophoneGroupFolder MicrophoneGroupFolder { get; } = new MicrophoneGroupFolder();
+        public MetadataGroupFolder MetadataGroupFolder { get; } = new MetadataGroupFolder();
     }
 }

@@ -7,5 +7,10 @@ namespace VideoOS.Platform.ConfigurationItems
             : base(fqid)
         {
         }
+
+        internal Metadata(ConfigurationAPI.ConfigurationItem item)
+            : base(item)
+        {
+        }
     }
 }

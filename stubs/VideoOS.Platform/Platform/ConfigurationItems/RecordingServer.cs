@@ -13,6 +13,20 @@ namespace VideoOS.Platform.ConfigurationItems
             DisplayName = item.DisplayName;
             HostName = Value("HostName");
             Enabled = item.EnableProperty?.Enabled ?? true;
+            path = item.Path;
+        }
+
+        private readonly string path;
+
+        public string Path => path;
+        public HardwareFolder HardwareFolder => new HardwareFolder(path + "/HardwareFolder");
+        public HardwareDriverFolder HardwareDriverFolder => new HardwareDriverFolder(path + "/HardwareDriverFolder");
+
+        /// <summary>Adds hardware driven by the driver; the task's Path is the new hardware's path.</summary>
+        public ServerTask AddHardware(string address, string hardwareDriverPath, string userName, string password)
+        {
+            var site = StandIn.VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            return new ServerTask(site.AddHardware(path, address, hardwareDriverPath, userName, password, null));
         }
 
         public string Id { get; }

@@ -19,8 +19,8 @@ namespace VideoOS.Platform.Messaging
     {
         public const string WhoAreOnlineRequest = "System.Messaging.WhoAreOnlineRequest";
         public const string WhoAreOnlineResponse = "System.Messaging.WhoAreOnlineResponse";
-        private const string ProvideCurrentStateRequest = "MessageCommunication.ProvideCurrentStateRequest";
-        private const string ProvideCurrentStateResponse = "MessageCommunication.ProvideCurrentStateResponse";
+        public const string ProvideCurrentStateRequest = "MessageCommunication.ProvideCurrentStateRequest";
+        public const string ProvideCurrentStateResponse = "MessageCommunication.ProvideCurrentStateResponse";
         private static readonly Guid[] StateKinds = { Kind.Hardware, Kind.Camera, Kind.Microphone, Kind.Speaker, Kind.Metadata, Kind.Input, Kind.Output };
 
         private readonly List<Filter> filters = new List<Filter>();
@@ -64,6 +64,8 @@ namespace VideoOS.Platform.Messaging
                 filters.Remove(filter as Filter);
             }
         }
+
+        public void TransmitMessage(Message message) => TransmitMessage(message, null, null, null);
 
         public void TransmitMessage(Message message, FQID destinationEndpoint, FQID destinationObject, FQID sender)
         {

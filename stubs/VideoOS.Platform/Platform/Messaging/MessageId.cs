@@ -8,5 +8,11 @@ namespace VideoOS.Platform.Messaging
             public const string DriverCommand = "Control.DriverCommand";
             public const string DriverResponse = "Control.DriverResponse";
         }
+
+        public static class Server
+        {
+            public const string NewEventIndication = "Server.NewEventIndication";
+            public const string NewAlarmCommand = "Server.NewAlarmCommand";
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace VideoOS.Platform.SDK
     /// <summary>
     /// Log-in of a stand-alone program. Login succeeds only for the user and password that the
     /// environment variables VMS_USER and VMS_PASSWORD give; otherwise it throws
-    /// InvalidCredentialsMIPException.
+    /// InvalidCredentialsMIPException. With VMS_SERVER set, other addresses are not found.
     /// </summary>
     public static class Environment
     {
@@ -56,6 +56,13 @@ namespace VideoOS.Platform.SDK
                 }
             }
 
+            // VMS_SERVER (host:port), when set, is the only management server that answers.
+            var server = System.Environment.GetEnvironmentVariable("VMS_SERVER");
+            if (!string.IsNullOrEmpty(server) && !string.Equals(server, uri.Authority, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ServerNotFoundMIPException("No management server at " + uri);
+            }
+
             NetworkCredential credential = credentials.GetCredential(uri, "Basic") ?? credentials.GetCredential(uri, "Negotiate");
             var site = VmsSite.Login(uri, credential);
             LoginSettingsCache.Add(site.CreateLoginSettings(uri, credential));
@@ -65,6 +72,11 @@ namespace VideoOS.Platform.SDK
         public static bool IsLoggedIn(Uri uri)
         {
             return LoginSettingsCache.LoginSettings.Exists(s => s.Uri == uri) && VmsSite.Current != null;
+        }
+
+        /// <summary>The stand-in's configuration is read live, so there is nothing to reload.</summary>
+        public static void ReloadConfiguration(FQID site)
+        {
         }
 
         public static void Logout()

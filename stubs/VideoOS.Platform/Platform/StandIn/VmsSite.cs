@@ -278,6 +278,18 @@ namespace VideoOS.Platform.StandIn
             }
         }
 
+        /// <summary>Adds a camera, microphone or metadata group ("CameraGroup" ...) with no members.</summary>
+        public string AddDeviceGroup(string itemType, string name, string description)
+        {
+            lock (Sync)
+            {
+                var id = Guid.NewGuid().ToString();
+                var path = itemType + "[" + id + "]";
+                Add(Folder(path, "/" + itemType + "Folder", itemType, name, P("Id", id), P("Name", name), P("Description", description ?? string.Empty), P("Members", string.Empty)));
+                return path;
+            }
+        }
+
         public string AddRole(string name, string description)
         {
             var path = "Role[" + Guid.NewGuid() + "]";

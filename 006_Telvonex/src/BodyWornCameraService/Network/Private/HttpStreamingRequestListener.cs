@@ -185,11 +185,11 @@ namespace Telvonex.BodyWornCameraService.Network.Private
                 }
                 catch (AggregateException e)
                 {
-                    if (!(e.InnerException is OperationCanceledException))
+                    if (!(e.InnerException is OperationCanceledException || e.InnerException is ObjectDisposedException))
                     {
                         throw;
                     }
-                    // This exception is OK`. It just means that the task was cancelled.
+                    // This exception is OK`. It just means that the task was cancelled (Mono: the stopped listener was disposed).
                 }
                 this.httpListener.Close();
                 this.tcpListenerCts.Dispose();

@@ -3,7 +3,6 @@
  * an out value.
  */
 using Telvonex.BodyWornCamera.Recording;
-using Telvonex.BodyWornCameraService.Recording;
 using System;
 
 namespace Telvonex.BodyWornCameraService.Swift.Metadata

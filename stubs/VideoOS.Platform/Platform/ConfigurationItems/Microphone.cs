@@ -1,0 +1,14 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls (grown for the body-worn service, 006).
+namespace VideoOS.Platform.ConfigurationItems
+{
+    public class Microphone : ConfigurationItemObject
+    {
+        public Microphone(ServerId serverId, string path)
+            : base(path)
+        {
+        }
+
+        public bool RecordingEnabled { get; set; } = true;
+        public bool EdgeStorageEnabled { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls (grown for the body-worn service, 006).
+namespace VideoOS.Platform.Data
+{
+    public class EventSource
+    {
+        public FQID FQID { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls (grown for the body-worn service, 006).
+namespace VideoOS.Platform
+{
+    public enum ItemHierarchy
+    {
+        SystemDefined,
+        UserDefined,
+        Both
+    }
+}
