@@ -11,7 +11,9 @@ using Telvonex.OptimizerCommon.Persistence.Stores.AudioLegacyConfig;
 using Telvonex.OptimizerCommon.Persistence.Stores.AudioProConfig;
 using Telvonex.OptimizerCommon.Services.SpeakerManager;
 using Telvonex.OptimizerCommon.Services.SpeakerManager.Pro.AampApiService;
+using System.Net.Http;
 using VideoOS.Platform;
+using VideoOS.Platform.Messaging;
 using Xunit;
 
 namespace Telvonex.Tests.OptimizerCommon
@@ -85,6 +87,40 @@ namespace Telvonex.Tests.OptimizerCommon
             return (Device(Kind.Camera), Device(Kind.Speaker));
         }
 
+        /// <summary>
+        /// Plays the recording server's device driver: each driver command sent through the VMS is
+        /// made as an HTTP request to the device, whose answer goes back as the driver response.
+        /// </summary>
+        private static object DriverFor(FakeCamera device)
+        {
+            return EnvironmentManager.Instance.RegisterReceiver((message, destination, sender) =>
+            {
+                var command = (DriverCommandData)message.Data;
+                var verb = command.Command.Substring(0, command.Command.IndexOf(':'));
+                var path = command.Command.Substring(verb.Length + 1);
+                using (var http = new HttpClient())
+                {
+                    var url = $"http://127.0.0.1:{device.Port}/{path}";
+                    var reply = verb == "GET"
+                        ? http.GetAsync(url + "?" + command.Parameter).Result
+                        : http.PostAsync(url, new StringContent(command.Parameter)).Result;
+                    var response = new DriverResponseData { SyncObject = command.SyncObject, Success = reply.IsSuccessStatusCode };
+                    if (reply.IsSuccessStatusCode)
+                    {
+                        response.Response = reply.Content.ReadAsStringAsync().Result;
+                    }
+                    else
+                    {
+                        response.ErrorText = "Device answered " + (int)reply.StatusCode;
+                    }
+
+                    EnvironmentManager.Instance.PostMessage(new Message(MessageId.Control.DriverResponse, response), destination);
+                }
+
+                return null;
+            }, new MessageIdFilter(MessageId.Control.DriverCommand));
+        }
+
         [Fact]
         public async Task ProClientTargetsZonesOfTheAudioManagerWithTheirCamerasAndClips()
         {
@@ -104,6 +140,27 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.True(client.GetAllAudioTargets().Single(t => t.Id == "dev-2").IsStandalone);
             var clip = Assert.Single(await client.ListMediaClipsAsync(lobby));
             Assert.Equal(("clip-7", "Closing"), (clip.ClipId, clip.Name));
+
+            // Playing reserves the zone's speaker through the driver's audio manager proxy first.
+            using (var audioManager = new FakeCamera())
+            {
+                var reservation = Guid.NewGuid();
+                audioManager.On("api/v1/reservation", body => "{\"code\":200,\"reservationId\":\"" + reservation + "\",\"vmsSpeakerChannel\":0,\"expires\":\"" + DateTime.UtcNow.AddHours(1).ToString("o") + "\"}");
+                audioManager.On("api/v1/audio-clip", body => "{\"code\":200,\"aampCode\":200}");
+                var driver = DriverFor(audioManager);
+                try
+                {
+                    await client.StartAudioClipAsync(lobby, clip);
+                }
+                finally
+                {
+                    EnvironmentManager.Instance.UnRegisterReceiver(driver);
+                }
+
+                Assert.Equal(speaker.FQID, Assert.Single(lobby.Speakers));
+                Assert.Contains(audioManager.Requests, r => r.StartsWith("POST api/v1/reservation") && r.Contains("\"create\"") && r.Contains("zone-1"));
+                Assert.Contains(audioManager.Requests, r => r.StartsWith("POST api/v1/audio-clip") && r.Contains(reservation.ToString()) && r.Contains("clip-7"));
+            }
         }
 
         [Fact]
@@ -122,6 +179,26 @@ namespace Telvonex.Tests.OptimizerCommon
                 Assert.Equal(speaker.FQID, Assert.Single(yard.Speakers));
                 Assert.Equal(camera.FQID, Assert.Single(yard.Cameras));
                 Assert.True(yard.IsAccessible);
+
+                using (var device = new FakeCamera())
+                {
+                    device.On("telvonex-cgi/param.cgi", query => "root.MediaClip.MaxGroups=10\nroot.MediaClip.M0.Location=/clips/welcome.au\nroot.MediaClip.M0.Name=Welcome\nroot.MediaClip.M0.Type=audio\n"
+                        + "root.MediaClip.M3.Location=/clips/closing.au\nroot.MediaClip.M3.Name=Closing\nroot.MediaClip.M3.Type=audio\nroot.MediaClip.NbrOfClips=2\n");
+                    device.On("telvonex-cgi/mediaclip.cgi", query => "OK");
+                    var driver = DriverFor(device);
+                    try
+                    {
+                        var clips = await client.ListMediaClipsAsync(yard);
+                        Assert.Equal(new[] { "Welcome", "Closing" }, clips.Select(c => c.Name));
+
+                        await client.StartAudioClipAsync(yard, clips[1]);
+                        Assert.Contains(device.Requests, r => r.StartsWith("GET telvonex-cgi/mediaclip.cgi?action=play&clip=3"));
+                    }
+                    finally
+                    {
+                        EnvironmentManager.Instance.UnRegisterReceiver(driver);
+                    }
+                }
 
                 var meterEvents = 0;
                 client.OnAudioMeterChanged += (s, e) => Interlocked.Increment(ref meterEvents);
