@@ -1,6 +1,7 @@
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
+using Telvonex.OptimizerCommon.Network;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,6 @@
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
+using Telvonex.OptimizerCommon.Network;
 using Telvonex.OptimizerCommon.Util.Data;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
