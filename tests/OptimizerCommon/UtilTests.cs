@@ -169,7 +169,9 @@ namespace Telvonex.Tests.OptimizerCommon
             var target = Directory.CreateDirectory(Path.Combine(folder, "saved"));
             FileInfo archive = null;
 
-            // The user accepts the name the save dialog proposes, in the folder it opens.
+            // The user accepts the name the save dialog proposes, in the folder it opens (the
+            // process's current one, given back afterwards).
+            var currentDirectory = Environment.CurrentDirectory;
             var ui = new Thread(() =>
             {
                 Environment.CurrentDirectory = target.FullName;
@@ -192,7 +194,9 @@ namespace Telvonex.Tests.OptimizerCommon
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
 
-            Assert.True(ui.Join(30000));
+            var finished = ui.Join(30000);
+            Environment.CurrentDirectory = currentDirectory;
+            Assert.True(finished);
             Assert.Equal(Path.Combine(target.FullName, "logs.zip"), archive.FullName);
             using (var zip = ZipFile.OpenRead(archive.FullName))
             {
