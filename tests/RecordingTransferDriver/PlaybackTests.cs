@@ -37,6 +37,9 @@ namespace Telvonex.Tests.RecordingTransferDriver
 
         public PlaybackTests()
         {
+            // The host's tracker reports errors; a debug tracker that another test's code started
+            // would rethrow them instead.
+            Telvonex.ApplicationTracking.TrackerFactory.Instance.ThrowOnError = false;
             Directory.CreateDirectory(folder);
             TrackerFactory.Instance.ThrowOnError = false; // as in the field: tracked errors are not rethrown
         }

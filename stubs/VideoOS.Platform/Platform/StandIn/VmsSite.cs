@@ -287,6 +287,30 @@ namespace VideoOS.Platform.StandIn
             return path;
         }
 
+        // ---------- role permissions on plug-in items ----------
+
+        private readonly Dictionary<string, bool> permittedActions = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+
+        public void SetPermittedAction(string roleId, Guid itemId, string actionId, bool permitted)
+        {
+            lock (Sync)
+            {
+                permittedActions[roleId + "|" + itemId + "|" + actionId] = permitted;
+            }
+        }
+
+        /// <summary>True when a role that lists the user has the action permitted on the item.</summary>
+        public bool IsPermitted(string userIdentity, Guid itemId, string actionId)
+        {
+            lock (Sync)
+            {
+                return ItemsOfType("Role")
+                    .Where(r => (r.Properties.FirstOrDefault(p => p.Key == "Users")?.Value ?? string.Empty).Split(';').Contains(userIdentity))
+                    .Select(r => r.Properties.First(p => p.Key == "Id").Value)
+                    .Any(roleId => permittedActions.TryGetValue(roleId + "|" + itemId + "|" + actionId, out var permitted) && permitted);
+            }
+        }
+
         // ---------- items by FQID / kind ----------
 
         public List<Item> GetItemsByKind(Guid kind)
@@ -375,6 +399,16 @@ namespace VideoOS.Platform.StandIn
             lock (Sync)
             {
                 return pluginItems.TryGetValue(pluginId + "/" + kind, out var list) ? list.Values.Select(Copy).ToList() : new List<Item>();
+            }
+        }
+
+        /// <summary>An item of the kind that any plug-in stored, or null.</summary>
+        public Item FindPluginItem(Guid kind, Guid itemId)
+        {
+            lock (Sync)
+            {
+                var item = pluginItems.Where(p => p.Key.EndsWith("/" + kind)).Select(p => p.Value.TryGetValue(itemId, out var i) ? i : null).FirstOrDefault(i => i != null);
+                return item == null ? null : Copy(item);
             }
         }
 
