@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.ItemStore;
 using Telvonex.BodyWornCamera.Recording;
+using Telvonex.BodyWornCamera.Service.ConnectionInfo;
+using Telvonex.OptimizerCommon.Persistence;
 using Telvonex.BodyWornCamera.User;
 using Xunit;
 
@@ -128,6 +130,30 @@ namespace Telvonex.Tests.BodyWornCamera
             finally
             {
                 Directory.Delete(directory, true);
+            }
+        }
+
+        [Fact]
+        public void SignalingServerConnectionFileIsSignedAndAChangedOneIsRejected()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "signal_connection-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var store = new XmlDataStore<NetworkDeviceConnectionInfo>(file);
+                store.Save(new NetworkDeviceConnectionInfo(true, "https://127.0.0.1:8443", "operator", new byte[] { 1, 2, 3 }, "3082010A"));
+
+                var loaded = store.Load();
+                Assert.True(loaded.IsEnabled);
+                Assert.Equal("operator", loaded.UserName);
+                Assert.Equal(new byte[] { 1, 2, 3 }, loaded.EncPassword);
+                Assert.Null(loaded.Password);
+
+                File.WriteAllText(file, File.ReadAllText(file).Replace("127.0.0.1", "127.0.0.2"));
+                Assert.Throws<ContentIntegrityCheckException>(() => store.Load());
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 

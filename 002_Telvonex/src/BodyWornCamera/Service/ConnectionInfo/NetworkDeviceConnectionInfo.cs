@@ -1,16 +1,18 @@
 using System;
 using System.Runtime.Serialization;
+using Telvonex.OptimizerCommon.Persistence;
 
 namespace Telvonex.BodyWornCamera.Service.ConnectionInfo
 {
     /// <summary>
     /// The login to a network device such as the signaling server: its address, credentials and
     /// the public key of the certificate the user has trusted. The password is kept either in plain
-    /// text (in memory and over IPC) or encrypted (in the connection file).
+    /// text (in memory and over IPC) or encrypted (in the connection file); the file's content is
+    /// signed, so a changed file is not trusted.
     /// </summary>
     [Serializable]
     [DataContract]
-    public class NetworkDeviceConnectionInfo
+    public class NetworkDeviceConnectionInfo : SignableContent
     {
         public NetworkDeviceConnectionInfo(string serverAddress)
             : this(false, serverAddress, string.Empty, string.Empty, string.Empty)
@@ -59,5 +61,22 @@ namespace Telvonex.BodyWornCamera.Service.ConnectionInfo
 
         [IgnoreDataMember]
         public bool IsValidCredential => !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(Password);
+
+        protected override int GetContentHash()
+        {
+            unchecked
+            {
+                var hash = IsEnabled.GetHashCode();
+                hash = (hash * -1521134295) + (ServerAddress?.GetHashCode() ?? 0);
+                hash = (hash * -1521134295) + (UserName?.GetHashCode() ?? 0);
+                hash = (hash * -1521134295) + (TrustedCertificatePublicKey?.GetHashCode() ?? 0);
+                foreach (var value in EncPassword ?? new byte[0])
+                {
+                    hash = (hash * 31) + value;
+                }
+
+                return hash;
+            }
+        }
     }
 }
