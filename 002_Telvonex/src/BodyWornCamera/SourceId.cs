@@ -3,7 +3,6 @@
  * case. It derives a serial number shaped like a MAC address. The == operator, Equals and
  * GetHashCode follow the same case-insensitive rule, so instances work as dictionary keys.
  */
-using Telvonex.BodyWornCamera.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
