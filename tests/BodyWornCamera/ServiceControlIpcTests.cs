@@ -1,8 +1,6 @@
+using System;
 using System.Diagnostics;
-using System.Runtime.Remoting.Channels;
-using Telvonex.BodyWornCamera;
-using Telvonex.BodyWornCamera.Service;
-using Telvonex.BodyWornCamera.Service.ConnectionInfo;
+using System.IO;
 using Telvonex.Tests.ServicePeer;
 using Xunit;
 
@@ -10,64 +8,66 @@ namespace Telvonex.Tests.BodyWornCamera
 {
     public class ServiceControlIpcTests
     {
+        /// <summary>
+        /// The service and the manager are two processes; the channel's socket goes in a temporary
+        /// folder of their own, so other programs serving the same channel on this machine do not meet them.
+        /// </summary>
         [Fact]
         public void ManagerReadsStateAndSignsInThroughTheServiceProcess()
         {
-            var info = new ProcessStartInfo("mono", "\"" + typeof(PeerService).Assembly.Location + "\"")
+            var folder = Path.Combine(Path.GetTempPath(), "ipc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var service = Process.Start(Peer(folder, string.Empty)))
+                {
+                    try
+                    {
+                        Assert.Equal("ready", service.StandardOutput.ReadLine());
+                        string[] lines;
+                        using (var manager = Process.Start(Peer(folder, "client")))
+                        {
+                            lines = manager.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                            Assert.True(manager.WaitForExit(20000));
+                        }
+
+                        Assert.Equal(new[]
+                        {
+                            "Failed|Transfer error|Retrying|Transfer error|True|True",
+                            "True",
+                            "False",
+                            "RetentionTimeConfiguration",
+                            "InvalidCredentials",
+                            "Success",
+                            "http://vms|DOMAIN|False",
+                            "UntrustedCertificate|CN=signaling, O=Test",
+                            "Success",
+                            "True|True|8443|3082010A",
+                        }, lines);
+                    }
+                    finally
+                    {
+                        service.StandardInput.Close();
+                        service.WaitForExit(10000);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static ProcessStartInfo Peer(string folder, string arguments)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + typeof(PeerService).Assembly.Location + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
             };
-            using (var service = Process.Start(info))
-            {
-                try
-                {
-                    Assert.Equal("ready", service.StandardOutput.ReadLine());
-                    // Each IpcCommunicator type registers its own client channel under the one
-                    // name "ipc"; another test's client channel is taken down first.
-                    UnregisterClientChannel();
-                    var control = new ServiceControlIpcCommunicator().SetupClient();
-
-                    var state = control.State;
-                    Assert.Equal(new ServiceState(new ServiceState("Transfer error", "Retrying", "Transfer error", true), true), state);
-                    Assert.Equal(ServiceStatus.Failed, state.ServiceStatus);
-                    Assert.True(state.IsTransferring && state.SuppressNotification);
-                    Assert.NotEqual(new ServiceState(ServiceStatus.Ready), state);
-                    Assert.Equal(ServiceCapabilities.RetentionTimeConfiguration, control.ServiceCapabilities);
-
-                    Assert.Equal(LoginResult.InvalidCredentials, control.Login(new XProtectConnectionInfo("http://vms", "admin", "wrong", "", true)).Result);
-                    Assert.Equal(LoginResult.Success, control.Login(new XProtectConnectionInfo("http://vms", "admin", "secret", "DOMAIN", true)).Result);
-                    var vms = Assert.IsType<XProtectConnectionInfo>(control.VmsConnectionInfo);
-                    Assert.Equal("http://vms", vms.ServerAddress);
-                    Assert.Equal("DOMAIN", vms.Domain);
-                    Assert.False(vms.IsValidCredential);
-
-                    var untrusted = control.ConnectSignalingServer(new NetworkDeviceConnectionInfo(true, "https://127.0.0.1:8443", "user", "pw", null));
-                    Assert.Equal(LoginResult.UntrustedCertificate, untrusted.Result);
-                    Assert.Equal("CN=signaling, O=Test", untrusted.CertificateInfo.Subject);
-                    Assert.Equal(LoginResult.Success, control.ConnectSignalingServer(new NetworkDeviceConnectionInfo(true, "https://127.0.0.1:8443", "user", "pw", "3082010A")).Result);
-                    var signaling = control.SignalingServerConnectionInfo;
-                    Assert.True(signaling.IsEnabled && signaling.IsValidCredential);
-                    Assert.Equal(8443, signaling.ServerAddressUri.Port);
-                    Assert.Equal("3082010A", signaling.TrustedCertificatePublicKey);
-                }
-                finally
-                {
-                    UnregisterClientChannel();
-                    service.StandardInput.Close();
-                    service.WaitForExit(10000);
-                }
-            }
-        }
-
-        private static void UnregisterClientChannel()
-        {
-            var channel = ChannelServices.GetChannel("ipc");
-            if (channel != null)
-            {
-                ChannelServices.UnregisterChannel(channel);
-            }
+            info.EnvironmentVariables["TMPDIR"] = folder;
+            return info;
         }
     }
 }

@@ -68,16 +68,44 @@ namespace Telvonex.Tests.ServicePeer
         }
     }
 
-    /// <summary>Serves IServiceControl until its standard input closes.</summary>
+    /// <summary>
+    /// Serves IServiceControl until its standard input closes; with "client", calls the service as
+    /// the manager does and prints what it gets, a line per call.
+    /// </summary>
     public static class Program
     {
         public static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "client")
+            {
+                RunClient();
+                return;
+            }
+
             var communicator = new ServiceControlIpcCommunicator();
             communicator.SetupServer(new PeerService());
             Console.WriteLine("ready");
             Console.In.ReadToEnd();
             communicator.Close();
+        }
+
+        private static void RunClient()
+        {
+            var control = new ServiceControlIpcCommunicator().SetupClient();
+            var state = control.State;
+            Console.WriteLine($"{state.ServiceStatus}|{state.ErrorCaption}|{state.ErrorDescription}|{state.ErrorTooltip}|{state.SuppressNotification}|{state.IsTransferring}");
+            Console.WriteLine(state.Equals(new ServiceState(new ServiceState("Transfer error", "Retrying", "Transfer error", true), true)));
+            Console.WriteLine(state.Equals(new ServiceState(ServiceStatus.Ready)));
+            Console.WriteLine(control.ServiceCapabilities);
+            Console.WriteLine(control.Login(new XProtectConnectionInfo("http://vms", "admin", "wrong", "", true)).Result);
+            Console.WriteLine(control.Login(new XProtectConnectionInfo("http://vms", "admin", "secret", "DOMAIN", true)).Result);
+            var vms = (XProtectConnectionInfo)control.VmsConnectionInfo;
+            Console.WriteLine($"{vms.ServerAddress}|{vms.Domain}|{vms.IsValidCredential}");
+            var untrusted = control.ConnectSignalingServer(new NetworkDeviceConnectionInfo(true, "https://127.0.0.1:8443", "user", "pw", null));
+            Console.WriteLine($"{untrusted.Result}|{untrusted.CertificateInfo.Subject}");
+            Console.WriteLine(control.ConnectSignalingServer(new NetworkDeviceConnectionInfo(true, "https://127.0.0.1:8443", "user", "pw", "3082010A")).Result);
+            var signaling = control.SignalingServerConnectionInfo;
+            Console.WriteLine($"{signaling.IsEnabled}|{signaling.IsValidCredential}|{signaling.ServerAddressUri.Port}|{signaling.TrustedCertificatePublicKey}");
         }
     }
 }
