@@ -1,4 +1,4 @@
-// Example: the VMS host's part for the RecordingTransferDriver. It stores one recording file for a
+// Example: the VMS host's part for the RecordingTransferDriver. It stores one recording (the file, and a metadata file it writes) for a
 // body-worn source (what the service does when a recording arrives), then, as the host: loads the
 // driver's definition from RecordingTransferDriver.dll, creates its container for the source's
 // hardware address, plays the recording back on each device and prints what the driver returns,
@@ -56,6 +56,7 @@ namespace DriverHost
             }
 
             new LocalRecordingDataStore(Constants.RecordingDataDirectory).DeleteRecording(recordingId);
+            File.Delete(Path.Combine(Path.GetTempPath(), recordingId + Constants.ContainerMetadataFileSuffix));
             return 0;
         }
 
@@ -64,7 +65,15 @@ namespace DriverHost
             var store = new LocalRecordingDataStore(Constants.RecordingDataDirectory);
             var recordingId = new RecordingId("example-" + Guid.NewGuid().ToString("N"));
             var clip = new MediaClip(recordingId, MediaFileType.MatroskaFile, MediaTypeFlag.Video | MediaTypeFlag.Audio, start, end, new FileInfo(file).Length / 1e6, Path.GetFullPath(file));
-            store.CreateAsync(recordingId, new RecordingInfo(new UserSourceIdFactory().CreateNew(source), new PropertyCollection(source)), false, new List<MediaClip> { clip }).Wait();
+            var metadataFile = Path.Combine(Path.GetTempPath(), recordingId + Constants.ContainerMetadataFileSuffix);
+            using (var stream = File.Create(metadataFile))
+            {
+                new MetadataTransferFileService().WriteData(stream, new MetadataTransferData(0, "<gps lat=\"55.60\" lon=\"13.00\"/>"));
+                new MetadataTransferFileService().WriteData(stream, new MetadataTransferData(1000, "<gps lat=\"55.61\" lon=\"13.01\"/>"));
+            }
+
+            var metadataClip = new MediaClip(recordingId, MediaFileType.MetadataXml, MediaTypeFlag.Metadata, start, end, 0, metadataFile);
+            store.CreateAsync(recordingId, new RecordingInfo(new UserSourceIdFactory().CreateNew(source), new PropertyCollection(source)), false, new List<MediaClip> { clip, metadataClip }).Wait();
             Console.WriteLine($"recording {recordingId} of {source}: {start:HH:mm:ss.fff} - {end:HH:mm:ss.fff} UTC");
             return recordingId;
         }
