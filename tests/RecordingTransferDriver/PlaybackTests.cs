@@ -183,6 +183,13 @@ namespace Telvonex.Tests.RecordingTransferDriver
             Assert.False(playback.MoveTo(playback.Create(Constants.AudioPlayback.ToString()), start, MoveCriteria.Exact));
             Assert.Equal(MediaStatus.Error, StoredClip(clip).AudioStatus);
             Assert.True(StoredClip(clip).IsError);
+
+            // A file that is no Matroska file: the same.
+            var notMatroska = Path.Combine(folder, "text.mkv");
+            File.WriteAllText(notMatroska, "not a recording");
+            clip = StoreRecording(MediaTypeFlag.Video | MediaTypeFlag.Audio, notMatroska);
+            Assert.False(playback.MoveTo(playback.Create(Constants.VideoPlayback.ToString()), start, MoveCriteria.Exact));
+            Assert.Equal(MediaStatus.Error, StoredClip(clip).VideoStatus);
         }
 
         [Fact]
