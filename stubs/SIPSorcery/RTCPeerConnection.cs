@@ -12,6 +12,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 using SIPSorcery.net.RTP;
 using SIPSorceryMedia.Abstractions;
 
@@ -230,6 +231,8 @@ namespace SIPSorcery.Net
         private static readonly TimeSpan ReportInterval = TimeSpan.FromSeconds(5);
         private static readonly TimeSpan NoRtpTimeout = TimeSpan.FromSeconds(30);
 
+        private static ILogger Logger => LogFactory.CreateLogger(nameof(RTCPeerConnection));
+
         private readonly object sync = new object();
         private readonly UdpClient socket;
         private readonly Timer reportTimer;
@@ -251,7 +254,17 @@ namespace SIPSorcery.Net
             VideoRtcpSession = new RTCPSession();
             AudioRtcpSession = new RTCPSession();
             new Thread(ReceiveLoop) { IsBackground = true, Name = "RTCPeerConnection " + LocalEndPoint.Port }.Start();
-            reportTimer = new Timer(_ => OnReportTimer(), null, ReportInterval, ReportInterval);
+            reportTimer = new Timer(_ =>
+            {
+                try
+                {
+                    OnReportTimer();
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Report handler failed: " + ex.Message);
+                }
+            }, null, ReportInterval, ReportInterval);
         }
 
         public event Action<IPEndPoint, SDPMediaTypesEnum, RTPPacket> OnRtpPacketReceived;
@@ -552,6 +565,11 @@ namespace SIPSorcery.Net
                 catch (ArgumentException)
                 {
                     // Not an RTP or RTCP packet: dropped.
+                }
+                catch (Exception ex)
+                {
+                    // A failing packet handler does not stop the session.
+                    Logger.LogError(ex, "Packet handler failed: " + ex.Message);
                 }
             }
         }
