@@ -128,7 +128,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             IUserSourceIdFactory factory = new UserSourceIdFactory();
             SourceId sourceId;
 
-            if(systemMode == SystemMode.DeviceCentric)
+            if(systemMode != SystemMode.DeviceCentric)
             {
                 sourceId = factory.CreateNew(e.StreamEvent.DeviceId, 0);
             }
@@ -149,7 +149,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             IUserSourceIdFactory factory = new UserSourceIdFactory();
             SourceId sourceId;
 
-            if (systemMode == SystemMode.DeviceCentric)
+            if (systemMode != SystemMode.DeviceCentric)
             {
                 sourceId = factory.CreateNew(e.DeviceId, 0);
             }

@@ -3,8 +3,8 @@ using Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.EventCloudData;
 namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events.CloudEvent
 {
     /// <summary>
-    /// A live-stream event of a camera: the camera (the WebRTC target), the stream session, and
-    /// the user who wears the camera.
+    /// A live-stream event of a camera: the camera (LiveTargetId, the WebRTC target), the stream
+    /// session, and the user who wears the camera (DeviceId, DeviceName: the body-worn user).
     /// </summary>
     public class LiveStreamEvent
     {
