@@ -1,4 +1,11 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Telvonex.BodyWornCamera.Network;
+using Telvonex.BodyWornCamera.WebRTC;
+using Telvonex.BodyWornCamera.WebRTC.SignalingServer.Events.SignalingServerState;
+using Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telvonex.BodyWornCamera;
@@ -61,6 +68,27 @@ namespace Telvonex.Tests.BodyWornCamera
             {
                 File.Delete(Constants.DeviceDataFile);
             }
+        }
+
+        [Fact]
+        public void EventClientReportsNoContactWhenTheSignalingServerDoesNotAnswer()
+        {
+            // The service waits for the first state the client reports before it answers the manager.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var state = new TaskCompletionSource<SignalingServerConnectionInfo>();
+            using (var client = new SignalingServerEventClient(new WebRTCConnectionInfo("127.0.0.1", port, new NetworkCredential("user", "pw"), CertificateValidationMode.AllowHost)))
+            {
+                client.OnEventClientState += (sender, e) => state.TrySetResult(e.SignalingServerConnectionInfo);
+                client.Start();
+                Assert.True(state.Task.Wait(20000));
+                client.Stop();
+            }
+
+            Assert.Equal(SignalingServerStatus.NoContact, state.Task.Result.Status);
+            File.Delete(Constants.DeviceDataFile);
         }
 
         private static string Notify(string source, string subject, string type, object data)
