@@ -174,49 +174,29 @@ namespace Telvonex.Tests.OptimizerCommon
         public async Task DeviceDiscoveryClientGetsTheDevicesTheServerFindsUntilCancelled()
         {
             Vms.Login();
-            var filters = new List<string>();
-            var serverCancelled = new TaskCompletionSource<bool>();
-            using (var server = new SimpleMessageServer<DeviceDiscoveryData>(OptimizerMessages.DeviceDiscovery))
+            Environment.SetEnvironmentVariable("DEVICE_DISCOVERY_INTERFACE", "lo");
+            using (var server = new DeviceDiscoveryServer())
             {
-                // Answers as DeviceDiscoveryServer does: batches of found devices, none of them the last part.
-                server.OnMessageReceived += (s, e) =>
-                {
-                    filters.Add(e.Data.Parameters.FilterText);
-                    e.CancellationToken.Register(() => serverCancelled.TrySetResult(true));
-                    for (var part = 0; part < 2; part++)
-                    {
-                        var device = new DeviceInfo("id" + part, "Camera " + part, "127.0.0." + (part + 10), null, 80, 443, "SN" + part, "00:40:8c:00:00:0" + part, "127.0.0.1", null, true, part == 1);
-                        server.SendResponse(new DeviceDiscoveryData(null, new DeviceDiscoveryResponse(new List<DeviceInfo> { device })), e.Cookie, part, false);
-                    }
-                };
-
                 var client = new DeviceDiscoveryClient();
-                var found = new List<DeviceInfo>();
-                var twoFound = new TaskCompletionSource<bool>();
-                client.NewDeviceInfo += (s, e) =>
-                {
-                    lock (found)
-                    {
-                        found.AddRange(e.Devices);
-                        if (found.Count == 2)
-                        {
-                            twoFound.TrySetResult(true);
-                        }
-                    }
-                };
+                var found = new System.Collections.Concurrent.BlockingCollection<DeviceInfo>();
+                client.NewDeviceInfo += (s, e) => e.Devices.ForEach(found.Add);
 
                 using (var cts = new CancellationTokenSource())
                 {
-                    var search = client.SearchAsync(KnownEndpoint.EventServer, "cam", cts.Token);
-                    Assert.Same(twoFound.Task, await Task.WhenAny(twoFound.Task, Task.Delay(5000)));
+                    var search = client.SearchAsync(KnownEndpoint.EventServer, "camera", cts.Token);
+                    var announcement = SmallLibraries.DeviceDiscoveryTests.Announcement("_http._tcp.local", 80, TimeSpan.FromMinutes(2));
+                    DeviceInfo device = null;
+                    for (var i = 0; i < 50 && device == null; i++)
+                    {
+                        SmallLibraries.DeviceDiscoveryTests.Send(announcement);
+                        found.TryTake(out device, 200);
+                    }
+
+                    Assert.Equal("Camera 7", device?.NiceName);
+                    Assert.Equal("127.0.0.1", device.IpV4Address);
                     cts.Cancel();
                     await Assert.ThrowsAnyAsync<OperationCanceledException>(() => search);
                 }
-
-                Assert.Equal(new[] { "cam" }, filters);
-                Assert.Equal(new[] { "SN0", "SN1" }, found.Select(d => d.SerialNumber).OrderBy(n => n));
-                Assert.True(found.Single(d => d.SerialNumber == "SN1").HasApiDiscoverySupport);
-                Assert.Same(serverCancelled.Task, await Task.WhenAny(serverCancelled.Task, Task.Delay(5000)));
             }
         }
     }

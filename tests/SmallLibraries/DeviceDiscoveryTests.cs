@@ -20,7 +20,7 @@ namespace Telvonex.Tests.SmallLibraries
     /// </summary>
     public class DeviceDiscoveryTests
     {
-        private static byte[] Announcement(string serviceType, int port, TimeSpan timeToLive)
+        internal static byte[] Announcement(string serviceType, int port, TimeSpan timeToLive)
         {
             var instance = "Camera 7." + serviceType;
             var message = new Message { QR = true, AA = true };
@@ -31,7 +31,7 @@ namespace Telvonex.Tests.SmallLibraries
             return message.ToByteArray();
         }
 
-        private static void Send(byte[] packet)
+        internal static void Send(byte[] packet)
         {
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
