@@ -52,6 +52,21 @@ namespace VideoOS.Platform
             }
         }
 
+        /// <summary>Delivers the message at once, on this thread, to every receiver registered for its id.</summary>
+        public void SendMessage(Message message)
+        {
+            List<Registration> targets;
+            lock (receivers)
+            {
+                targets = receivers.Where(r => r.Filter == null || r.Filter.MessageId == message.MessageId).ToList();
+            }
+
+            foreach (var target in targets)
+            {
+                target.Receiver(message, null, null);
+            }
+        }
+
         public void PostMessage(Message message)
         {
             PostMessage(message, null, null);

@@ -185,8 +185,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             // 
             // progressCircle
             // 
-            chartArea1.TelvonexX.TitleForeColor = Color.DimGray;
-            chartArea1.TelvonexY.TitleForeColor = Color.Maroon;
+            chartArea1.AxisX.TitleForeColor = Color.DimGray;
+            chartArea1.AxisY.TitleForeColor = Color.Maroon;
             chartArea1.Name = "ChartArea1";
             this.progressCircle.ChartAreas.Add(chartArea1);
             this.progressCircle.Dock = DockStyle.Fill;

@@ -9,7 +9,6 @@
  */
 using Telvonex.OptimizerCommon.UI.Util;
 using Telvonex.OptimizerCommon.Util;
-using Telvonex.OptimizerCommon.Util.AppTrackingExtensions;
 using System;
 using System.ComponentModel;
 using System.Drawing;

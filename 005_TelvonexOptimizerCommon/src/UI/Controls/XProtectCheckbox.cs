@@ -5,7 +5,6 @@
  * CheckedChanged; setting Checked in code repaints without raising the event.
  */
 using Telvonex.OptimizerCommon.Util;
-using Telvonex.OptimizerCommon.Util.AppTrackingExtensions;
 using System;
 using System.ComponentModel;
 using System.Drawing;

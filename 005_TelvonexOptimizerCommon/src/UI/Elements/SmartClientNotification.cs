@@ -172,7 +172,7 @@ namespace Telvonex.OptimizerCommon.UI.Elements
             try
             {
                 // Raises the event only for messages about this notification's id.
-                if (message.Data == notificationMessageData.MessageId)
+                if (Equals(message.Data, notificationMessageData.MessageId))
                 {
                     OnButtonClicked?.Invoke(this, EventArgs.Empty);
                 }
@@ -192,7 +192,7 @@ namespace Telvonex.OptimizerCommon.UI.Elements
         {
             try
             {
-                if (message.Data == notificationMessageData.MessageId)
+                if (Equals(message.Data, notificationMessageData.MessageId))
                 {
                     OnClose?.Invoke(this, EventArgs.Empty);
                 }

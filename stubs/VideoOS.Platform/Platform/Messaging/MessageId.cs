@@ -8,5 +8,12 @@ namespace VideoOS.Platform.Messaging
             public const string DriverCommand = "Control.DriverCommand";
             public const string DriverResponse = "Control.DriverResponse";
         }
+
+        public static class SmartClient
+        {
+            public const string SmartClientMessageCommand = "SmartClient.SmartClientMessageCommand";
+            public const string SmartClientMessageButtonClickedIndication = "SmartClient.SmartClientMessageButtonClickedIndication";
+            public const string SmartClientMessageRemovedIndication = "SmartClient.SmartClientMessageRemovedIndication";
+        }
     }
 }

@@ -7,7 +7,6 @@
  * IsValid. Pressing Next on the last step calls RunFinishAction instead of moving.
  */
 using Telvonex.OptimizerCommon.UI.Util;
-using Telvonex.OptimizerCommon.Util.AppTrackingExtensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
