@@ -14,6 +14,7 @@ namespace VideoOS.Platform.Messaging
             public const string SmartClientMessageCommand = "SmartClient.SmartClientMessageCommand";
             public const string SmartClientMessageButtonClickedIndication = "SmartClient.SmartClientMessageButtonClickedIndication";
             public const string SmartClientMessageRemovedIndication = "SmartClient.SmartClientMessageRemovedIndication";
+            public const string ThemeChangedIndication = "SmartClient.ThemeChangedIndication";
         }
     }
 }

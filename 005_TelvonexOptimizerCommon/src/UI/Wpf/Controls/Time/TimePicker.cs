@@ -1,7 +1,6 @@
 #nullable enable
 using System;
 using System.Windows;
-using System.Windows.ComponentModel;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
