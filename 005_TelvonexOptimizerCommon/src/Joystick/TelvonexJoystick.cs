@@ -192,7 +192,7 @@ namespace Telvonex.OptimizerCommon.Joystick
 
 					foreach (var deviceObject in device.GetObjects())
 					{
-						if (HasPropertyOf(deviceObject, DeviceObjectTypeFlags.Telvonex))
+						if (HasPropertyOf(deviceObject, DeviceObjectTypeFlags.Axis))
 						{
 							device.GetObjectPropertiesById(deviceObject.ObjectId).Range = new InputRange(MinValue, MaxValue);
 						}

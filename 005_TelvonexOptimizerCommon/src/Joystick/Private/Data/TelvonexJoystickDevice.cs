@@ -1,7 +1,7 @@
-using SharpDX.DirectInput;
-
 namespace Telvonex.OptimizerCommon.Joystick.Private.Data
 {
+	using SharpDX.DirectInput;
+
 	/// <summary>
 	/// Contains information about a joystick device
 	/// </summary>

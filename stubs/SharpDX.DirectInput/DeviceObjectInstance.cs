@@ -1,0 +1,8 @@
+// Stand-in for SharpDX.DirectInput, which is not served; this machine has no DirectInput and no game controller attached.
+namespace SharpDX.DirectInput
+{
+    public class DeviceObjectInstance
+    {
+        public DeviceObjectId ObjectId { get; set; }
+    }
+}
