@@ -22,5 +22,7 @@ namespace VideoOS.Platform.Login
         public string Token { get; }
         public bool IsOAuthIdentity => false;
         public bool IsBasicUser { get; set; }
+        public IdentityTokenCache IdentityTokenCache => new IdentityTokenCache(this);
+        public UserInformation UserInformation => new UserInformation(NetworkCredential?.UserName);
     }
 }
