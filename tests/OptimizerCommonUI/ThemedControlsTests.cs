@@ -20,7 +20,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
     public class ThemedControlsTests
     {
         [Fact]
-        public void XProtectCheckBoxTogglesOnAClickOfAnyPartAndKeepsItsTheme()
+        public void XProtectCheckBoxTogglesOnAClickOfAnyPartAndKeepsItsTheme() => UiThread.Run(() =>
         {
             using (var checkBox = new XProtectCheckBox { Text = "Enable audio" })
             {
@@ -41,10 +41,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.False(icon.Visible);
                 Assert.Equal(1, changes);
             }
-        }
+        });
 
         [Fact]
-        public void TwoStateButtonSwitchesOnlyWhenTheOtherHalfIsClicked()
+        public void TwoStateButtonSwitchesOnlyWhenTheOtherHalfIsClicked() => UiThread.Run(() =>
         {
             using (var button = new TwoStateButton { TextLeft = "Live", TextRight = "Playback" })
             {
@@ -65,13 +65,13 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(button.TextColor, left.ForeColor);
                 Assert.Equal(button.ColorRight, right.Parent.Parent.BackColor);
             }
-        }
+        });
 
         private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control) =>
             new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Descendants));
 
         [Fact]
-        public void ProgressDisplayShowsTheFinalMessageAndClosesItselfAfterTheDelay()
+        public void ProgressDisplayShowsTheFinalMessageAndClosesItselfAfterTheDelay() => UiThread.Run(() =>
         {
             using (var display = new ProgressDisplay("Exporting ...") { WindowLocation = new Point(40, 30) })
             {
@@ -92,10 +92,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 }
                 Assert.True(display.IsDisposed);
             }
-        }
+        });
 
         [Fact]
-        public void InfoDisplayInTheClientRaisesAndRemovesOneNotificationPerId()
+        public void InfoDisplayInTheClientRaisesAndRemovesOneNotificationPerId() => UiThread.Run(() =>
         {
             var commands = new System.Collections.Generic.List<SmartClientMessageData>();
             var receiver = EnvironmentManager.Instance.RegisterReceiver((m, d, s) => { commands.Add((SmartClientMessageData)m.Data); return null; }, new MessageIdFilter(MessageId.SmartClient.SmartClientMessageCommand));
@@ -121,10 +121,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 EnvironmentManager.Instance.EnvironmentType = type;
                 EnvironmentManager.Instance.UnRegisterReceiver(receiver);
             }
-        }
+        });
 
         [Fact]
-        public void SmartClientNotificationAnswersTheClientsIndicationsForItsOwnId()
+        public void SmartClientNotificationAnswersTheClientsIndicationsForItsOwnId() => UiThread.Run(() =>
         {
             var id = Guid.NewGuid();
             using (var notification = new SmartClientNotification(id))
@@ -140,6 +140,6 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(1, clicked);
                 Assert.Equal(1, closed);
             }
-        }
+        });
     }
 }

@@ -36,7 +36,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
             Enumerable.Range(0, bitmap.Width).Any(x => bitmap.GetPixel(x, bitmap.Height / 2).ToArgb() == color.ToArgb());
 
         [Fact]
-        public void MarqueeBarRunsUntilEveryPairedStartIsStopped()
+        public void MarqueeBarRunsUntilEveryPairedStartIsStopped() => UiThread.Run(() =>
         {
             using (var bar = new MarqueeBar { Size = new Size(200, 10), BackColor = Color.White, ForeColor = Color.Blue })
             {
@@ -51,10 +51,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 bar.Stop(true);
                 Assert.False(Shows(Paint(bar), Color.Blue));
             }
-        }
+        });
 
         [Fact]
-        public void TelvonexProgressBarFillsItsShareFromTheLeft()
+        public void TelvonexProgressBarFillsItsShareFromTheLeft() => UiThread.Run(() =>
         {
             using (var bar = new TelvonexProgressBar { Size = new Size(100, 10), BackColor = Color.White, ForeColor = Color.Blue, Progress = 0.5 })
             {
@@ -63,10 +63,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(25, 5).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(75, 5).ToArgb());
             }
-        }
+        });
 
         [Fact]
-        public void SmartLinkLabelTurnsBracketedWordsIntoLinks()
+        public void SmartLinkLabelTurnsBracketedWordsIntoLinks() => UiThread.Run(() =>
         {
             using (var label = new SmartLinkLabel { MarkupText = "Open [settings] or [help]" })
             {
@@ -74,10 +74,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(new[] { "settings", "help" }, label.Links.Cast<LinkLabel.Link>().Select(l => l.Name));
                 Assert.Equal(new[] { 5, 17 }, label.Links.Cast<LinkLabel.Link>().Select(l => l.Start));
             }
-        }
+        });
 
         [Fact]
-        public void NotificationBarEnterActsOnTheFirstLinkOrCloses()
+        public void NotificationBarEnterActsOnTheFirstLinkOrCloses() => UiThread.Run(() =>
         {
             using (var bar = new NotificationBar(new Bitmap(8, 8)) { Info = "Camera lost. [Retry] or [Ignore]", EnableUserInput = true })
             {
@@ -95,10 +95,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Raise(input, "OnKeyUp", new KeyEventArgs(Keys.Return));
                 Assert.Equal(1, closed);
             }
-        }
+        });
 
         [Fact]
-        public void NotificationBarContainerIsShownOnlyWhileItHoldsBars()
+        public void NotificationBarContainerIsShownOnlyWhileItHoldsBars() => UiThread.Run(() =>
         {
             using (var container = new NotificationBarContainer())
             using (var first = new NotificationBar(new Bitmap(8, 8)))
@@ -114,10 +114,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 container.HideNotificationBar(second);
                 Assert.False(container.Visible);
             }
-        }
+        });
 
         [Fact]
-        public void SplitButtonOpensItsMenuFromTheArrowAndClicksElsewhere()
+        public void SplitButtonOpensItsMenuFromTheArrowAndClicksElsewhere() => UiThread.Run(() =>
         {
             using (var form = new Form())
             using (var button = new SplitButton { Size = new Size(120, 30) })
@@ -137,10 +137,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.True(button.ContextMenuStrip.Visible);
                 button.ContextMenuStrip.Close();
             }
-        }
+        });
 
         [Fact]
-        public void IconButtonKeepsTheClientThemeBackground()
+        public void IconButtonKeepsTheClientThemeBackground() => UiThread.Run(() =>
         {
             using (var button = new IconButton())
             {
@@ -148,10 +148,10 @@ namespace Telvonex.Tests.OptimizerCommonUI
 
                 Assert.Equal(ClientControl.Instance.Theme.BackgroundColor, button.BackColor);
             }
-        }
+        });
 
         [Fact]
-        public void ImageManipulatorRecoloursOnlyVisiblePixelsAndClampsBrightness()
+        public void ImageManipulatorRecoloursOnlyVisiblePixelsAndClampsBrightness() => UiThread.Run(() =>
         {
             var image = new Bitmap(2, 1);
             image.SetPixel(0, 0, Color.FromArgb(255, 200, 100, 0));
@@ -164,6 +164,6 @@ namespace Telvonex.Tests.OptimizerCommonUI
             var tinted = (Bitmap)image.Colorize(Color.Blue);
             Assert.Equal(Color.Blue.ToArgb(), tinted.GetPixel(0, 0).ToArgb());
             Assert.Equal(0, tinted.GetPixel(1, 0).A);
-        }
+        });
     }
 }

@@ -15,7 +15,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
             control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         [Fact]
-        public void WizardMovesOnOnlyFromValidStepsAndFinishesOnTheLastOne()
+        public void WizardMovesOnOnlyFromValidStepsAndFinishesOnTheLastOne() => UiThread.Run(() =>
         {
             using (var wizard = new WizardFormBase())
             {
@@ -51,6 +51,6 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(1, completed);
                 Assert.False(wizard.IsCompleted);
             }
-        }
+        });
     }
 }

@@ -23,6 +23,40 @@ namespace VideoOS.Platform
 
         public Item GetItem(FQID fqid) => Site.GetItem(fqid);
 
+        /// <summary>
+        /// Collects the site's devices (hardware, cameras, metadata, speakers) on another thread and hands
+        /// them to itemsCallback on the caller's synchronization context (its UI thread) when it has one;
+        /// a failure goes to errorCallback when one is given.
+        /// </summary>
+        public void GetItemsAsync(Action<List<Item>, object> itemsCallback, object callerReference, Action<Exception, object> errorCallback)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    var items = new List<Item>();
+                    foreach (var kind in new[] { Kind.Hardware, Kind.Camera, Kind.Metadata, Kind.Speaker })
+                    {
+                        items.AddRange(Site.GetItemsByKind(kind));
+                    }
+
+                    if (context == null)
+                    {
+                        itemsCallback(items, callerReference);
+                    }
+                    else
+                    {
+                        context.Post(_ => itemsCallback(items, callerReference), null);
+                    }
+                }
+                catch (Exception ex) when (errorCallback != null)
+                {
+                    errorCallback(ex, callerReference);
+                }
+            });
+        }
+
         public Item GetItem(Guid objectId, Guid kind) => Site.GetItemsByKind(kind).Find(i => i.FQID.ObjectId == objectId);
 
         public XmlNode GetOptionsConfiguration(Guid pluginId, bool userPrivate) => Site.GetOptions(pluginId, userPrivate);

@@ -25,7 +25,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         /// Answers, for each device item, the flag, name and channel that the visibility filter
         /// uses.
         /// </summary>
-        private readonly IHardwareConfigurationService hardwareConfigurationServiceEx;
+        private readonly HardwareConfigurationServiceEx hardwareConfigurationServiceEx;
         /// <summary>
         /// The allowed item kinds; when the caller passes null, this holds only Kind.Camera.
         /// </summary>
