@@ -1,4 +1,5 @@
 using Telvonex.LoggerRegistryConfig;
+using Telvonex.OptimizerCommon.Network;
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
 using System;

@@ -3,6 +3,7 @@ using Telvonex.OptimizerCommon.Administration.MipSdk;
 using Telvonex.OptimizerCommon.Util.Data;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
+using Telvonex.OptimizerCommon.Network;
 using System;
 using System.Collections.Generic;
 using VideoOS.ConfigurationAPI;

@@ -17,5 +17,15 @@ namespace VideoOS.Platform
             control.BackColor = Theme.BackgroundColor;
             control.ForeColor = Theme.TextColor;
         }
+
+        public AudioPlayerControl GenerateAudioPlayerControl()
+        {
+            return new AudioPlayerControl();
+        }
+
+        public AudioPlayerControl GenerateAudioPlayerControl(WindowInformation windowInformation)
+        {
+            return new AudioPlayerControl();
+        }
     }
 }
