@@ -125,7 +125,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             // 
             this.tableLayoutPanel2.BackColor = System.Drawing.Color.RosyBrown;
             resources.ApplyResources(this.tableLayoutPanel2, "tableLayoutPanel2");
-            this.tableLayoutPanel2.Controls.Add(this.ButtonRight, 0, 0);
+            this.tableLayoutPanel2.Controls.Add(this.ButtonRight, 1, 0);
             this.tableLayoutPanel2.Controls.Add(this.ButtonLeft, 0, 0);
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
             // 
