@@ -240,7 +240,7 @@ namespace Telvonex.OptimizerCommon.Util
 			{
 				try
 				{
-					decryptedPassword = global::Telvonex.OptimizerCommon.Administration.Utility.GetPassword(item, client);
+					decryptedPassword = Utility.GetPassword(item, client);
 				}
 				catch (Exception exc)
 				{

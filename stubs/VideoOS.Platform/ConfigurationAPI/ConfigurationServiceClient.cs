@@ -86,6 +86,35 @@ namespace VideoOS.ConfigurationAPI
             return Site.Children(path).Select(i => Copy(i, false)).ToArray();
         }
 
+        /// <summary>
+        /// The item at path with its children filled in down the tree: a child is kept when its type is
+        /// one of itemTypes or the folder of one ("HardwareFolder" for "Hardware"), and, where an item
+        /// filter names its type, when its properties match every property filter of it.
+        /// </summary>
+        public ConfigurationItem[] GetChildItemsHierarchy(string path, string[] itemTypes, ItemFilter[] itemFilters)
+        {
+            var item = Site.Find(path);
+            if (item == null)
+            {
+                throw new FaultException<ConfigurationFaultException.ArgumentExceptionFault>(
+                    new ConfigurationFaultException.ArgumentExceptionFault { Message = "Unknown path " + path }, "Unknown path " + path);
+            }
+
+            return new[] { Hierarchy(item, itemTypes, itemFilters ?? new ItemFilter[0]) };
+        }
+
+        private ConfigurationItem Hierarchy(ConfigurationItem item, string[] itemTypes, ItemFilter[] itemFilters)
+        {
+            var copy = Copy(item, false);
+            copy.Children = Site.Children(item.Path)
+                .Where(c => itemTypes.Any(t => c.ItemType == t || c.ItemType == t + "Folder"))
+                .Where(c => itemFilters.Where(f => f.ItemType == c.ItemType).All(f => (f.PropertyFilters ?? new PropertyFilter[0]).All(p => p.Matches(c))))
+                .Select(c => Hierarchy(c, itemTypes, itemFilters))
+                .ToArray();
+            copy.ChildrenFilled = true;
+            return copy;
+        }
+
         public ValidateResult ValidateItem(ConfigurationItem item)
         {
             var stored = Site.Find(item?.Path);

@@ -5,6 +5,7 @@ namespace VideoOS.ConfigurationAPI
     {
         ConfigurationItem GetItem(string path);
         ConfigurationItem[] GetChildItems(string path);
+        ConfigurationItem[] GetChildItemsHierarchy(string path, string[] itemTypes, ItemFilter[] itemFilters);
         ValidateResult ValidateItem(ConfigurationItem item);
         ValidateResult SetItem(ConfigurationItem item);
         ConfigurationItem InvokeMethod(ConfigurationItem item, string methodId);

@@ -62,6 +62,8 @@ namespace Telvonex.OptimizerCommon.Administration.MipSdk
 
         public ConfigurationItem[] GetChildItems(string path) => Service.GetChildItems(path);
 
+        public ConfigurationItem[] GetChildItemsHierarchy(string path, string[] itemTypes, ItemFilter[] itemFilters) => Service.GetChildItemsHierarchy(path, itemTypes, itemFilters);
+
         public ValidateResult ValidateItem(ConfigurationItem item) => Service.ValidateItem(item);
 
         public ValidateResult SetItem(ConfigurationItem item) => Service.SetItem(item);

@@ -13,11 +13,13 @@ namespace VideoOS.Platform.ConfigurationItems
             DisplayName = item.DisplayName;
             HostName = Value("HostName");
             Enabled = item.EnableProperty?.Enabled ?? true;
+            Path = item.Path;
         }
 
         public string Id { get; }
         public string DisplayName { get; }
         public string HostName { get; }
         public bool Enabled { get; }
+        public string Path { get; }
     }
 }
