@@ -4,6 +4,7 @@ using Telvonex.OptimizerCommon.Network;
 using Telvonex.OptimizerCommon.Util.Data;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
+using Telvonex.OptimizerCommon.Network;
 using System;
 using System.Collections.Generic;
 using VideoOS.ConfigurationAPI;
@@ -239,7 +240,7 @@ namespace Telvonex.OptimizerCommon.Util
 			{
 				try
 				{
-					decryptedPassword = global::Telvonex.OptimizerCommon.Administration.Utility.GetPassword(item, client);
+					decryptedPassword = Utility.GetPassword(item, client);
 				}
 				catch (Exception exc)
 				{
