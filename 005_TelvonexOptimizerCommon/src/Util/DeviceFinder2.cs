@@ -1,8 +1,10 @@
 using Telvonex.OptimizerCommon.Administration;
 using Telvonex.OptimizerCommon.Administration.MipSdk;
+using Telvonex.OptimizerCommon.Network;
 using Telvonex.OptimizerCommon.Util.Data;
 using Telvonex.ApplicationTracking;
 using Telvonex.LoggerRegistryConfig;
+using Telvonex.OptimizerCommon.Network;
 using System;
 using System.Collections.Generic;
 using VideoOS.ConfigurationAPI;
@@ -238,7 +240,7 @@ namespace Telvonex.OptimizerCommon.Util
 			{
 				try
 				{
-					decryptedPassword = global::Telvonex.OptimizerCommon.Administration.Utility.GetPassword(item, client);
+					decryptedPassword = Utility.GetPassword(item, client);
 				}
 				catch (Exception exc)
 				{

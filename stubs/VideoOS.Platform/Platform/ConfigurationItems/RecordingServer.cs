@@ -13,25 +13,23 @@ namespace VideoOS.Platform.ConfigurationItems
             DisplayName = item.DisplayName;
             HostName = Value("HostName");
             Enabled = item.EnableProperty?.Enabled ?? true;
-            path = item.Path;
+            Path = item.Path;
         }
 
-        private readonly string path;
-
-        public string Path => path;
-        public HardwareFolder HardwareFolder => new HardwareFolder(path + "/HardwareFolder");
-        public HardwareDriverFolder HardwareDriverFolder => new HardwareDriverFolder(path + "/HardwareDriverFolder");
+        public HardwareFolder HardwareFolder => new HardwareFolder(Path + "/HardwareFolder");
+        public HardwareDriverFolder HardwareDriverFolder => new HardwareDriverFolder(Path + "/HardwareDriverFolder");
 
         /// <summary>Adds hardware driven by the driver; the task's Path is the new hardware's path.</summary>
         public ServerTask AddHardware(string address, string hardwareDriverPath, string userName, string password)
         {
             var site = StandIn.VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
-            return new ServerTask(site.AddHardware(path, address, hardwareDriverPath, userName, password, null));
+            return new ServerTask(site.AddHardware(Path, address, hardwareDriverPath, userName, password, null));
         }
 
         public string Id { get; }
         public string DisplayName { get; }
         public string HostName { get; }
         public bool Enabled { get; }
+        public string Path { get; }
     }
 }

@@ -14,5 +14,13 @@ namespace VideoOS.Platform.Messaging
             public const string NewEventIndication = "Server.NewEventIndication";
             public const string NewAlarmCommand = "Server.NewAlarmCommand";
         }
+
+        public static class SmartClient
+        {
+            public const string SmartClientMessageCommand = "SmartClient.SmartClientMessageCommand";
+            public const string SmartClientMessageButtonClickedIndication = "SmartClient.SmartClientMessageButtonClickedIndication";
+            public const string SmartClientMessageRemovedIndication = "SmartClient.SmartClientMessageRemovedIndication";
+            public const string ThemeChangedIndication = "SmartClient.ThemeChangedIndication";
+        }
     }
 }
