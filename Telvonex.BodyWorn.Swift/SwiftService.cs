@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -104,18 +103,30 @@ namespace Telvonex.BodyWorn.Swift
             var request = context.Request;
             var segments = SwiftRequestParser.GetPathSegments(request.Url) ?? new string[0];
 
+            SwiftRoute route = null;
             string[] ids = null;
-            var pathRoutes = routes.Where(r => r.Matches(segments, out ids)).ToList();
-            var route = pathRoutes.FirstOrDefault(r => r.Method == request.HttpMethod);
+            bool isKnownPath = false;
+            foreach (var candidate in routes)
+            {
+                if (candidate.Matches(segments, out var candidateIds))
+                {
+                    isKnownPath = true;
+                    if (candidate.Method == request.HttpMethod)
+                    {
+                        route = candidate;
+                        ids = candidateIds;
+                        break;
+                    }
+                }
+            }
+
             if (route == null)
             {
-                var statusCode = pathRoutes.Any() ? HttpStatusCode.MethodNotAllowed : HttpStatusCode.NotFound;
+                var statusCode = isKnownPath ? HttpStatusCode.MethodNotAllowed : HttpStatusCode.NotFound;
                 Log.Info($"Swift request denied ({statusCode}): {request.HttpMethod} {request.Url.AbsolutePath}");
                 await WriteMessageAsync(context.Response, statusCode, $"Error: {request.HttpMethod} {request.Url.AbsolutePath} is not served.", ct);
                 return;
             }
-
-            route.Matches(segments, out ids);
 
             IBodyWornRequestDto requestDto;
             try

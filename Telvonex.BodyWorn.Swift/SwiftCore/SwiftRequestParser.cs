@@ -52,7 +52,8 @@ namespace Telvonex.BodyWorn.Swift.SwiftCore
         public static T ReadJsonBody<T>(HttpListenerRequest request) where T : new()
         {
             string json;
-            using (var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8))
+            // JSON is UTF-8; HttpListener would fall back to the system code page.
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
             {
                 json = reader.ReadToEnd();
             }
