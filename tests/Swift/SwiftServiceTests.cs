@@ -79,7 +79,7 @@ namespace Telvonex.Tests.Swift
         }
 
         [Fact]
-        public void CameraCheckAndCapabilitiesAnswerWithMessageAndJsonContent()
+        public void CameraCheckCapabilitiesAndConnectionFileAnswerWithMessageOrJsonContent()
         {
             var check = Send("GET", "v1.0/Bodyworn/cameras/BWC-12", Token());
             Assert.Equal(HttpStatusCode.Created, check.Status);
@@ -89,6 +89,10 @@ namespace Telvonex.Tests.Swift
             var capabilities = Send("GET", "v1.0/Bodyworn/capabilities", Token());
             Assert.Equal(HttpStatusCode.OK, capabilities.Status);
             Assert.Equal("{\"StoreAndRead\":{\"StoreBookmarks\":true}}", capabilities.Body);
+
+            var connectionFile = Send("GET", "v1.0/Bodyworn/connectionfile", Token());
+            Assert.Equal(HttpStatusCode.OK, connectionFile.Status);
+            Assert.Equal("GetConnectionFile", handler.LastCallback);
         }
 
         [Fact]
