@@ -17,8 +17,9 @@ namespace Telvonex.OptimizerCommon.Util
             Process sourceProcess = Process.GetCurrentProcess();
             target = new Process();
             target.StartInfo = sourceProcess.StartInfo;
-            target.StartInfo.FileName = sourceProcess.MainModule.FileName;
-            target.StartInfo.WorkingDirectory = Path.GetDirectoryName(sourceProcess.MainModule.FileName);
+            // The program's own assembly: under Mono the main module is the runtime, not the program.
+            target.StartInfo.FileName = System.Reflection.Assembly.GetEntryAssembly().Location;
+            target.StartInfo.WorkingDirectory = Path.GetDirectoryName(target.StartInfo.FileName);
             target.StartInfo.UseShellExecute = true;
             target.StartInfo.Verb = "runas";
             target.SynchronizingObject = synchronizingObject;

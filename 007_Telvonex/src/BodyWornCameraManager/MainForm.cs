@@ -249,15 +249,15 @@ namespace Telvonex.BodyWornCameraManager
 
         private void InitServiceControl()
         {
-            if (!this.serviceManager.IsRunning)
-            {
-                this.SetServiceState(new ServiceState(ServiceStatus.Stopped));
-                return;
-            }
-
             if (!this.serviceManager.IsInstalled)
             {
                 this.SetServiceState(new ServiceState(ServiceStatus.NotInstalled));
+                return;
+            }
+
+            if (!this.serviceManager.IsRunning)
+            {
+                this.SetServiceState(new ServiceState(ServiceStatus.Stopped));
                 return;
             }
 
@@ -337,7 +337,7 @@ namespace Telvonex.BodyWornCameraManager
 
             if (!this.serviceManager.IsRunning)
             {
-                this.SetServiceState(new ServiceState(ServiceStatus.Stopped));
+                this.InitServiceControl();
                 this.serviceControl = null;
                 return;
             }

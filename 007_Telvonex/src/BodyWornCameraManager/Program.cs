@@ -15,7 +15,7 @@ using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Util;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon.Util.Service;
-using TimeoutException = System.ServiceProcess.TimeoutException;
+using TimeoutException = System.TimeoutException;
 
 namespace Telvonex.BodyWornCameraManager
 {
@@ -98,7 +98,7 @@ namespace Telvonex.BodyWornCameraManager
 						break;
 				}
 			}
-			catch (TimeoutException)
+			catch (AggregateException ex) when (ex.InnerException is TimeoutException)
 			{
 				// In command mode, logging is set up only once a failure needs writing.
 				DiagnosticsHelper.InitLoggingAndTracking(Assembly.GetExecutingAssembly(), false, true);
