@@ -27,10 +27,10 @@ namespace Telvonex.Tests.BodyWornCameraManager
 #else
         private const int FailedExitCode = 255;
 #endif
+        private const string LockFileName = "TELVONEX_Optimizer_Body_Worn_Extension.lock";
         private const string ServiceKey = @"SYSTEM\CurrentControlSet\Services\" + "TELVONEX Optimizer Body Worn Extension";
         private static readonly string Exe = typeof(Telvonex.BodyWornCameraManager.Program).Assembly.Location;
         private static readonly string TrayPeer = typeof(Telvonex.Tests.TrayPeer.Program).Assembly.Location;
-        private static readonly string LockFile = Path.Combine(Path.GetTempPath(), "TELVONEX_Optimizer_Body_Worn_Extension.lock");
 
         [Theory]
         [InlineData("start-service")]
@@ -94,15 +94,18 @@ namespace Telvonex.Tests.BodyWornCameraManager
             var settings = File.Exists(Constants.SettingsFile) ? File.ReadAllText(Constants.SettingsFile) : null;
             InstallService("/bin/false");
 
+            // The IPC socket and the service's lock file go to the temporary folder: one of the test's own.
             var info = new ProcessStartInfo("mono", $"\"{TrayPeer}\" service") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            info.EnvironmentVariables["TMPDIR"] = folder;
+            var lockFile = Path.Combine(folder, LockFileName);
             using (var service = Process.Start(info))
             {
                 try
                 {
                     Assert.Equal("ready", service.StandardOutput.ReadLine());
-                    File.WriteAllText(LockFile, service.Id.ToString());
+                    File.WriteAllText(lockFile, service.Id.ToString());
 
-                    var environment = new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["PATH"] = folder + ":" + Environment.GetEnvironmentVariable("PATH") };
+                    var environment = new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["TMPDIR"] = folder, ["PATH"] = folder + ":" + Environment.GetEnvironmentVariable("PATH") };
                     var output = Run(TrayPeer, folder, environment, "running").Output;
 
                     AssertInOrder(output,
@@ -137,7 +140,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
                 {
                     service.StandardInput.Close();
                     service.WaitForExit(10000);
-                    File.Delete(LockFile);
                     File.Delete(serviceLog);
                     Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);
                     if (settings != null)
@@ -149,13 +151,14 @@ namespace Telvonex.Tests.BodyWornCameraManager
         }
 
         [Fact]
-        public void TrayOffersStartForAStoppedServiceAndStartsAndStopsIt()
+        public void TrayOffersStartForAStoppedServiceAndStartsRestartsAndStopsIt()
         {
             InstallService($"\"{TrayPeer}\" windows-service");
-            File.Delete(LockFile);
+            var folder = ProgramRunner.TempFolder();
+            var lockFile = Path.Combine(folder, LockFileName);
             try
             {
-                var output = Run(TrayPeer, null, new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager }, "stopped").Output;
+                var output = Run(TrayPeer, null, new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["TMPDIR"] = folder }, "stopped").Output;
 
                 AssertInOrder(output,
                     "tooltip: TELVONEX Optimizer Body Worn Extension: not running",
@@ -163,16 +166,17 @@ namespace Telvonex.Tests.BodyWornCameraManager
                     "tooltip: TELVONEX Optimizer Body Worn Extension: starting...",
                     "tooltip: TELVONEX Optimizer Body Worn Extension: errors",
                     "startService=False stopService=True restartService=True setup=True settings=True errorInformation=True",
+                    "tooltip: TELVONEX Optimizer Body Worn Extension: restarting...",
+                    "tooltip: TELVONEX Optimizer Body Worn Extension: errors",
                     "tooltip: TELVONEX Optimizer Body Worn Extension: not running",
                     "startService=True stopService=False",
                     "exited");
             }
             finally
             {
-                if (File.Exists(LockFile))
+                if (File.Exists(lockFile))
                 {
-                    Run("kill", null, null, File.ReadAllText(LockFile).Trim());
-                    File.Delete(LockFile);
+                    Run("kill", null, null, File.ReadAllText(lockFile).Trim());
                 }
 
                 Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);

@@ -200,13 +200,18 @@ namespace Telvonex.Tests.TrayPeer
             await about;
         }
 
-        /// <summary>The service is installed and stopped: the tray starts it and stops it again.</summary>
+        /// <summary>The service is installed and stopped: the tray starts, restarts and stops it.</summary>
         private static async Task Stopped()
         {
             await Task.Delay(2000);
             PrintTray();
 
             Click("startServiceToolStripMenuItem");
+            PrintTray();
+            await Task.Delay(12000);
+            PrintTray();
+
+            Click("restartServiceToolStripMenuItem");
             PrintTray();
             await Task.Delay(12000);
             PrintTray();
@@ -222,6 +227,10 @@ namespace Telvonex.Tests.TrayPeer
             Console.WriteLine(string.Join(" ", new[] { "startService", "stopService", "restartService", "setup", "settings" }
                 .Select(name => $"{name}={Get<ToolStripMenuItem>(tray, name + "ToolStripMenuItem").Enabled}"))
                 + " errorInformation=" + Get<ToolStripMenuItem>(tray, "showErrorInformationToolStripMenuItem").Available);
+            foreach (var form in Application.OpenForms.Cast<Form>().Where(form => form != tray))
+            {
+                Console.WriteLine("open: " + form.Text + ": " + string.Join(" ", Controls(form).Select(control => control.Text)));
+            }
         }
 
         /// <summary>Acts on the dialog of type T once it is open, then closes it.</summary>
