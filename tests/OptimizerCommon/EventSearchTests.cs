@@ -8,36 +8,13 @@ using Telvonex.OptimizerCommon.Metadata.EventSearch;
 using Telvonex.OptimizerCommon.Metadata.Source;
 using Telvonex.OptimizerCommon.Util.Data;
 using VideoOS.Platform;
+using VideoOS.Platform.StandIn;
 using Xunit;
 
 namespace Telvonex.Tests.OptimizerCommon
 {
     public class EventSearchTests
     {
-        /// <summary>Hands on recorded metadata packets of one device, as a reader of the VMS would.</summary>
-        private class PacketReader : IMetadataReader
-        {
-            private readonly IEnumerable<(DateTime Time, string Xml)> packets;
-
-            public PacketReader(IEnumerable<(DateTime, string)> packets) => this.packets = packets;
-
-            public event EventHandler<MetadataEventArgs> OnMetadata;
-
-            public SearchedRangeCollection SearchedRanges { get; } = new SearchedRangeCollection();
-
-            public Task<SearchedRangeCollection> StartAsync(SearchParameters searchParameters, CancellationToken ct = default)
-            {
-                var device = searchParameters.DeviceParameters.Single();
-                foreach (var packet in packets)
-                {
-                    OnMetadata?.Invoke(this, new MetadataEventArgs(packet.Time, device.Device, packet.Xml, searchParameters.Cookie));
-                }
-
-                SearchedRanges[device.DeviceId] = device.TimeRanges;
-                return Task.FromResult(SearchedRanges);
-            }
-        }
-
         private static string Packet(string topic, string source, params (string Name, string Value)[] data) =>
             "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\" xmlns:wsnt=\"http://docs.oasis-open.org/wsn/b-2\">" +
             "<tt:Event><wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">" + topic + "</wsnt:Topic>" +
@@ -59,7 +36,16 @@ namespace Telvonex.Tests.OptimizerCommon
                 (start.AddSeconds(4), "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\"><tt:Event>"),
             };
             var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Gate camera metadata");
-            var searcher = new EventSearcher(new PacketReader(packets));
+            foreach (var packet in packets)
+            {
+                MetadataRecording.Record(device.FQID.ObjectId, packet.Item1, packet.Item2);
+            }
+
+            MetadataRecording.Record(device.FQID.ObjectId, start.AddMinutes(2), Packet("tns1:LicensePlate/Read", "Gate 1", ("Plate", "ABC999"), ("Speed", "45")));
+            var reader = new MetadataPlaybackReader();
+            var progress = new List<double>();
+            reader.OnProgress += (s, e) => progress.Add(e.Progress);
+            var searcher = new EventSearcher(reader);
             searcher.EventRules.Add(new EventRule("plates", "tns1:LicensePlate/Read",
                 sourceConditions: new[] { new StringCondition("Camera", "gate", partialMatch: true, ignoreCase: true) },
                 dataConditions: new ICondition[] { new StringCondition("Plate", "ABC"), new NumericCondition("Speed", 40, 50) }));
@@ -76,6 +62,36 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.Equal(2, deviceReport.MatchCount);
             Assert.Equal(4, deviceReport.EventCount);
             Assert.Equal(1, searcher.MetadataContents[new DeviceId(device)].ErrorCount);
+            Assert.Equal(start.AddMinutes(1), deviceReport.SearchedRanges.To);
+            Assert.Equal(1, progress.Last());
+        }
+
+        [Fact]
+        public async Task LiveMetadataIsSearchedUntilCancelled()
+        {
+            var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Door metadata");
+            var searcher = new EventSearcher(new MetadataLiveReader());
+            searcher.EventRules.Add(new EventRule("door", "tns1:Device/Door", dataConditions: new[] { new StringCondition("State", "open") }));
+            var matched = new TaskCompletionSource<MatchEventArgs>();
+            searcher.OnMatch += (s, e) => matched.TrySetResult(e);
+            var started = DateTime.UtcNow;
+
+            using (var cts = new CancellationTokenSource())
+            {
+                var search = searcher.StartAsync(new SearchParameters(new List<DeviceParameters> { new DeviceParameters(device, new TimeRangeCollection()) }, true), cts.Token);
+                while (!matched.Task.IsCompleted && DateTime.UtcNow - started < TimeSpan.FromSeconds(10))
+                {
+                    MetadataRecording.Record(device.FQID.ObjectId, DateTime.UtcNow, Packet("tns1:Device/Door", "Door 3", ("State", "closed")));
+                    MetadataRecording.Record(device.FQID.ObjectId, DateTime.UtcNow, Packet("tns1:Device/Door", "Door 3", ("State", "open")));
+                    await Task.Delay(50);
+                }
+
+                cts.Cancel();
+                var report = await search;
+
+                Assert.Equal("open", (await matched.Task).SimpleItems.Single().Value);
+                Assert.True(report.DeviceReports[new DeviceId(device)].SearchedRanges.From >= started.AddSeconds(-1));
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.OptimizerCommon.SystemControl;
 using Telvonex.OptimizerCommon.SystemControl.Communication;
+using Telvonex.OptimizerCommon.SystemControl.Communication.DeviceDiscovery;
 using Telvonex.OptimizerCommon.SystemControl.Communication.Hello;
 using Telvonex.OptimizerCommon.SystemControl.Communication.SecureConnection;
 using Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage;
@@ -17,21 +18,10 @@ namespace Telvonex.Tests.OptimizerCommon
 {
     public class SystemControlTests
     {
-        internal static void LoginToStandInSite()
-        {
-            System.Environment.SetEnvironmentVariable("VMS_USER", "operator");
-            System.Environment.SetEnvironmentVariable("VMS_PASSWORD", "secret");
-            var uri = new Uri("http://127.0.0.1:8081/");
-            var credentials = new CredentialCache { { uri, "Basic", new NetworkCredential("operator", "secret") } };
-            VideoOS.Platform.SDK.Environment.Initialize();
-            VideoOS.Platform.SDK.Environment.AddServer(false, uri, credentials, true);
-            VideoOS.Platform.SDK.Environment.Login(uri, Guid.NewGuid(), "tests", "1.0", "Telvonex", true);
-        }
-
         [Fact]
         public async Task SystemManagerListsMachinesWithTheirServicesSessionsAndModules()
         {
-            LoginToStandInSite();
+            Vms.Login();
             var version = new Version(2, 3, 4);
             SystemManager.Init(() => new Module(ModuleType.BodyWornExtension, version, status: "Running"));
             try
@@ -58,7 +48,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task HelloRequestOfAnotherCommunicatorIsAnsweredBySystemManager()
         {
-            LoginToStandInSite();
+            Vms.Login();
             SystemManager.Init(() => new Module(ModuleType.MetadataProcessor, new Version(5, 0), status: "Idle"));
             var requester = Communicator.GetInstance(new ServerId("XPCO", "other-site", 80, Guid.NewGuid()));
             var helloService = new HelloMessageServiceV2();
@@ -88,7 +78,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task SimpleMessageServerAnswersClientInPartsWithErrorsAndCancellation()
         {
-            LoginToStandInSite();
+            Vms.Login();
             var eventServer = new KnownEndPointService().FindFqidForKnownEndPoint(KnownEndpoint.EventServer);
             var cancelled = new TaskCompletionSource<bool>();
             using (var server = new SimpleMessageServer<List<string>>("Tests.SimpleMessage"))
@@ -151,7 +141,7 @@ namespace Telvonex.Tests.OptimizerCommon
         [Fact]
         public async Task SecureConnectionServerAuthorizesTheClientWithItsIdentityToken()
         {
-            LoginToStandInSite();
+            Vms.Login();
             var authorizer = new Authorizer();
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
             try
@@ -177,6 +167,36 @@ namespace Telvonex.Tests.OptimizerCommon
             finally
             {
                 EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
+            }
+        }
+    
+        [Fact]
+        public async Task DeviceDiscoveryClientGetsTheDevicesTheServerFindsUntilCancelled()
+        {
+            Vms.Login();
+            Environment.SetEnvironmentVariable("DEVICE_DISCOVERY_INTERFACE", "lo");
+            using (var server = new DeviceDiscoveryServer())
+            {
+                var client = new DeviceDiscoveryClient();
+                var found = new System.Collections.Concurrent.BlockingCollection<DeviceInfo>();
+                client.NewDeviceInfo += (s, e) => e.Devices.ForEach(found.Add);
+
+                using (var cts = new CancellationTokenSource())
+                {
+                    var search = client.SearchAsync(KnownEndpoint.EventServer, "camera", cts.Token);
+                    var announcement = SmallLibraries.DeviceDiscoveryTests.Announcement("_http._tcp.local", 80, TimeSpan.FromMinutes(2));
+                    DeviceInfo device = null;
+                    for (var i = 0; i < 50 && device == null; i++)
+                    {
+                        SmallLibraries.DeviceDiscoveryTests.Send(announcement);
+                        found.TryTake(out device, 200);
+                    }
+
+                    Assert.Equal("Camera 7", device?.NiceName);
+                    Assert.Equal("127.0.0.1", device.IpV4Address);
+                    cts.Cancel();
+                    await Assert.ThrowsAnyAsync<OperationCanceledException>(() => search);
+                }
             }
         }
     }
