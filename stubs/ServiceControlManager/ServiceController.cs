@@ -109,14 +109,9 @@ namespace System.ServiceProcess
             // The service gets the framework's own System.ServiceProcess (ServiceBase), not this one.
             var info = new ProcessStartInfo("mono-service", $"-l:{LockFile} {imagePath}") { UseShellExecute = false };
             info.EnvironmentVariables.Remove("MONO_PATH");
-            using (var process = Process.Start(info))
-            {
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException($"Cannot start service {ServiceName}: mono-service exit code {process.ExitCode}.");
-                }
-            }
+            // As the SCM's, the start returns once the service's process is launched; the caller
+            // waits for the status.
+            Process.Start(info).Dispose();
         }
 
         public void Stop()

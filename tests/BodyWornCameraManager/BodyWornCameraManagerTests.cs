@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using Microsoft.Win32;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Util;
 using Xunit;
@@ -16,7 +15,8 @@ namespace Telvonex.Tests.BodyWornCameraManager
     /// The manager's verbs run from its exe; its tray runs in TrayPeer (the tray's form and menu in a
     /// process of their own), which also stands in for the service over IPC. The Windows service
     /// control manager is not on these machines: the verbs follow the code to its error path, and
-    /// the tray runs over the stand-in (stubs/ServiceControlManager, loaded with MONO_PATH).
+    /// the tray runs over the stand-in (stubs/ServiceControlManager, loaded with MONO_PATH), with a
+    /// registry, IPC socket and service lock file of the test's own (MONO_REGISTRY_PATH, TMPDIR).
     /// </summary>
     public class BodyWornCameraManagerTests
     {
@@ -28,7 +28,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
         private const int FailedExitCode = 255;
 #endif
         private const string LockFileName = "TELVONEX_Optimizer_Body_Worn_Extension.lock";
-        private const string ServiceKey = @"SYSTEM\CurrentControlSet\Services\" + "TELVONEX Optimizer Body Worn Extension";
         private static readonly string Exe = typeof(Telvonex.BodyWornCameraManager.Program).Assembly.Location;
         private static readonly string TrayPeer = typeof(Telvonex.Tests.TrayPeer.Program).Assembly.Location;
 
@@ -49,7 +48,8 @@ namespace Telvonex.Tests.BodyWornCameraManager
             var binding = new SslCertificatePortBindingService(port);
             try
             {
-                Assert.Equal(0, Run(Exe, null, null, "bind-cert", port.ToString(), certificate.Thumbprint).ExitCode);
+                var bind = Run(Exe, null, null, "bind-cert", port.ToString(), certificate.Thumbprint);
+                Assert.True(bind.ExitCode == 0, bind.Output);
                 Assert.Equal(certificate.Thumbprint, binding.CurrentCertificateHash);
 
                 Assert.Equal(0, Run(Exe, null, null, "clear-cert", port.ToString()).ExitCode);
@@ -92,7 +92,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
             Directory.CreateDirectory(Path.GetDirectoryName(serviceLog));
             File.WriteAllText(serviceLog, "service log line");
             var settings = File.Exists(Constants.SettingsFile) ? File.ReadAllText(Constants.SettingsFile) : null;
-            InstallService("/bin/false");
 
             // The IPC socket and the service's lock file go to the temporary folder: one of the test's own.
             var info = new ProcessStartInfo("mono", $"\"{TrayPeer}\" service") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
@@ -105,7 +104,7 @@ namespace Telvonex.Tests.BodyWornCameraManager
                     Assert.Equal("ready", service.StandardOutput.ReadLine());
                     File.WriteAllText(lockFile, service.Id.ToString());
 
-                    var environment = new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["TMPDIR"] = folder, ["PATH"] = folder + ":" + Environment.GetEnvironmentVariable("PATH") };
+                    var environment = new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["MONO_REGISTRY_PATH"] = folder, ["TMPDIR"] = folder, ["PATH"] = folder + ":" + Environment.GetEnvironmentVariable("PATH") };
                     var output = Run(TrayPeer, folder, environment, "running").Output;
 
                     AssertInOrder(output,
@@ -141,7 +140,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
                     service.StandardInput.Close();
                     service.WaitForExit(10000);
                     File.Delete(serviceLog);
-                    Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);
                     if (settings != null)
                     {
                         File.WriteAllText(Constants.SettingsFile, settings);
@@ -153,12 +151,11 @@ namespace Telvonex.Tests.BodyWornCameraManager
         [Fact]
         public void TrayOffersStartForAStoppedServiceAndStartsRestartsAndStopsIt()
         {
-            InstallService($"\"{TrayPeer}\" windows-service");
             var folder = ProgramRunner.TempFolder();
             var lockFile = Path.Combine(folder, LockFileName);
             try
             {
-                var output = Run(TrayPeer, null, new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["TMPDIR"] = folder }, "stopped").Output;
+                var output = Run(TrayPeer, null, new Dictionary<string, string> { ["MONO_PATH"] = ServiceControlManager, ["MONO_REGISTRY_PATH"] = folder, ["TMPDIR"] = folder }, "stopped").Output;
 
                 AssertInOrder(output,
                     "tooltip: TELVONEX Optimizer Body Worn Extension: not running",
@@ -178,8 +175,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
                 {
                     Run("kill", null, null, File.ReadAllText(lockFile).Trim());
                 }
-
-                Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);
             }
         }
 
@@ -194,16 +189,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
                 }
 
                 return Path.Combine(folder.FullName, "stubs", "ServiceControlManager", "bin", Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(Exe))), "net48");
-            }
-        }
-
-        private static void InstallService(string imagePath)
-        {
-            using (var key = Registry.LocalMachine.CreateSubKey(ServiceKey))
-            {
-                key.SetValue("DisplayName", "TELVONEX Optimizer Body Worn Extension");
-                key.SetValue("ImagePath", imagePath);
-                key.SetValue("Start", 3);
             }
         }
 

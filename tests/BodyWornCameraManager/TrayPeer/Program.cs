@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Service;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
@@ -78,7 +79,16 @@ namespace Telvonex.Tests.TrayPeer
 
         protected override void OnStart(string[] args) => communicator.SetupServer(new PeerService());
 
-        protected override void OnStop() => communicator.Close();
+        protected override void OnStop()
+        {
+            communicator.Close();
+            // The tray's open IPC connection would keep the process alive after the stop.
+            System.Threading.ThreadPool.QueueUserWorkItem(state =>
+            {
+                System.Threading.Thread.Sleep(500);
+                Environment.Exit(0);
+            });
+        }
     }
 
     public static class Program
@@ -120,12 +130,20 @@ namespace Telvonex.Tests.TrayPeer
 
         private static int RunTray(string scenario)
         {
-            // A dialog nobody closes would hold the tray: the run ends after a minute.
+            // A dialog nobody closes would hold the tray: the run ends after three minutes.
             new System.Threading.Timer(state =>
             {
                 Console.WriteLine("timed out");
                 Environment.Exit(3);
-            }, null, 60000, System.Threading.Timeout.Infinite);
+            }, null, 180000, System.Threading.Timeout.Infinite);
+            // The service is installed (in the registry that MONO_REGISTRY_PATH names): this exe is its image.
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\" + Constants.ServiceName))
+            {
+                key.SetValue("DisplayName", Constants.ServiceName);
+                key.SetValue("ImagePath", $"\"{Assembly.GetEntryAssembly().Location}\" windows-service");
+                key.SetValue("Start", 3);
+            }
+
             DiagnosticsHelper.InitLoggingAndTracking(typeof(MainForm).Assembly, false, true);
             Application.ThreadException += (sender, e) => Console.WriteLine("thread exception: " + e.Exception);
             tray = new MainForm();
@@ -156,8 +174,7 @@ namespace Telvonex.Tests.TrayPeer
         /// <summary>The service runs and reports a failure until the connection setup logs it in.</summary>
         private static async Task Running()
         {
-            await Task.Delay(2000);
-            PrintTray();
+            await WaitForTooltip(text => text.EndsWith("errors"));
 
             var errorInfo = ActOn<ErrorInfoForm>(form => Console.WriteLine($"error info: {Text(form, "captionLabel")} | {Text(form, "descriptionTextBox")}"));
             Click("showErrorInformationToolStripMenuItem");
@@ -176,9 +193,8 @@ namespace Telvonex.Tests.TrayPeer
             Console.WriteLine("login: " + Text(setup, "loginResultLabel"));
             setup.Close();
 
-            // The next poll reads the new state.
-            await Task.Delay(5500);
-            PrintTray();
+            // A poll reads the new state.
+            await WaitForTooltip(text => text.EndsWith("running"));
 
             var settings = ActOn<SettingsDialog>(form =>
             {
@@ -203,21 +219,28 @@ namespace Telvonex.Tests.TrayPeer
         /// <summary>The service is installed and stopped: the tray starts, restarts and stops it.</summary>
         private static async Task Stopped()
         {
-            await Task.Delay(2000);
-            PrintTray();
+            await WaitForTooltip(text => text.EndsWith("not running"));
 
             Click("startServiceToolStripMenuItem");
             PrintTray();
-            await Task.Delay(12000);
-            PrintTray();
+            await WaitForTooltip(text => !text.EndsWith("starting..."));
 
             Click("restartServiceToolStripMenuItem");
             PrintTray();
-            await Task.Delay(12000);
-            PrintTray();
+            await WaitForTooltip(text => !text.EndsWith("restarting..."));
 
             Click("stopServiceToolStripMenuItem");
-            await Task.Delay(8000);
+            await WaitForTooltip(text => !text.EndsWith("stopping...") && !text.EndsWith("errors"));
+        }
+
+        /// <summary>Prints the tray once its tooltip meets the condition, or after 30 seconds.</summary>
+        private static async Task WaitForTooltip(Func<string, bool> condition)
+        {
+            for (var wait = 0; wait < 30000 && !condition(Get<NotifyIcon>(tray, "notifyIcon").Text); wait += 200)
+            {
+                await Task.Delay(200);
+            }
+
             PrintTray();
         }
 
