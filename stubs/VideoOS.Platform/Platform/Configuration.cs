@@ -23,6 +23,9 @@ namespace VideoOS.Platform
 
         public Item GetItem(FQID fqid) => Site.GetItem(fqid);
 
+        /// <summary>The top of the site's item tree: the management server's item.</summary>
+        public List<Item> GetItems(ItemHierarchy itemHierarchy) => Site.GetItemsByKind(Kind.Server);
+
         /// <summary>
         /// Collects the site's devices (hardware, cameras, metadata, speakers) on another thread and hands
         /// them to itemsCallback on the caller's synchronization context (its UI thread) when it has one;

@@ -16,6 +16,16 @@ namespace VideoOS.Platform.ConfigurationItems
             Path = item.Path;
         }
 
+        public HardwareFolder HardwareFolder => new HardwareFolder(Path + "/HardwareFolder");
+        public HardwareDriverFolder HardwareDriverFolder => new HardwareDriverFolder(Path + "/HardwareDriverFolder");
+
+        /// <summary>Adds hardware driven by the driver; the task's Path is the new hardware's path.</summary>
+        public ServerTask AddHardware(string address, string hardwareDriverPath, string userName, string password)
+        {
+            var site = StandIn.VmsSite.Current ?? throw new NotAuthorizedMIPException("Not logged in");
+            return new ServerTask(site.AddHardware(Path, address, hardwareDriverPath, userName, password, null));
+        }
+
         public string Id { get; }
         public string DisplayName { get; }
         public string HostName { get; }

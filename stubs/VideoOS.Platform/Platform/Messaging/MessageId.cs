@@ -9,6 +9,12 @@ namespace VideoOS.Platform.Messaging
             public const string DriverResponse = "Control.DriverResponse";
         }
 
+        public static class Server
+        {
+            public const string NewEventIndication = "Server.NewEventIndication";
+            public const string NewAlarmCommand = "Server.NewAlarmCommand";
+        }
+
         public static class SmartClient
         {
             public const string SmartClientMessageCommand = "SmartClient.SmartClientMessageCommand";
