@@ -29,6 +29,8 @@ namespace Telvonex.Tests.BodyWornCameraService
                 Assert.Equal(HttpStatusCode.OK, Authenticate());
                 // Main's logging and tracking: the service's own log file, telemetry off by its setting.
                 Assert.Contains("Telemetry was disabled", run.Log);
+                run.Control.SendDevCommand(Telvonex.BodyWornCamera.Service.Dev.DevCommand.StartRecordingFlush);
+                ServiceRun.Until(() => run.Log.Contains("Flushing is: True"), "dev command");
 
                 run.Stop();
 

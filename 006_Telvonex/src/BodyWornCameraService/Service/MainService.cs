@@ -232,6 +232,7 @@ namespace Telvonex.BodyWornCameraService.Service
 
         public void SendDevCommand(DevCommand command)
         {
+            new Dev.DevCommandHandler(this.swiftCallBackHandler).Execute(command);
         }
         #endregion
 
