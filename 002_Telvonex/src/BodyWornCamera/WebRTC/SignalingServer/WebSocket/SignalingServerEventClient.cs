@@ -183,16 +183,16 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
 
         private void CloseWebSocket()
         {
-            if (signalingServerWebSocket != null)
+            // Taking the socket out of the field first makes repeated or concurrent calls, such as
+            // Stop during a failed connect, do nothing further.
+            var webSocket = System.Threading.Interlocked.Exchange(ref signalingServerWebSocket, null);
+            if (webSocket != null)
             {
                 // Handlers are removed before disposal, so callbacks from the old socket no longer
                 // reach this client.
-                signalingServerWebSocket.OnSignalingServerState -= SignalingServerWebSocket_OnSignalingServerState;
-                signalingServerWebSocket.OnMessageEvent -= SignalingServerWebSocket_OnMessageEvent;
-                signalingServerWebSocket.Dispose();
-                // Clearing the field makes repeated calls, such as Stop after a failed connect, do
-                // nothing further.
-                signalingServerWebSocket = null;
+                webSocket.OnSignalingServerState -= SignalingServerWebSocket_OnSignalingServerState;
+                webSocket.OnMessageEvent -= SignalingServerWebSocket_OnMessageEvent;
+                webSocket.Dispose();
                 // Wakes the reconnect loop blocked in WaitOne.
                 disconnectedEvent.Set();
             }
