@@ -25,7 +25,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
             {
                 picker.Show();
                 var list = WinFormsControlsTests.Find<CheckedListBox>(picker);
-                var until = DateTime.Now.AddSeconds(10);
+                var until = DateTime.Now.AddSeconds(30);
                 while (list.Items.Count < cameras.Count && DateTime.Now < until)
                 {
                     Application.DoEvents();

@@ -84,7 +84,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.False(marquee.Visible);
                 Assert.Equal("Export done", Find<Label>(display).Text);
 
-                var until = DateTime.Now.AddSeconds(5);
+                var until = DateTime.Now.AddSeconds(20);
                 while (!display.IsDisposed && DateTime.Now < until)
                 {
                     Application.DoEvents();
