@@ -44,7 +44,7 @@ namespace Telvonex.Tests.BodyWornCameraManager
         public void BindCertBindsTheStoreCertificateToThePortAndClearCertRemovesIt()
         {
             const int port = 55872;
-            var certificate = CreateCertificate();
+            var certificate = UserStoreCertificate.Create();
             var binding = new SslCertificatePortBindingService(port);
             try
             {
@@ -215,17 +215,6 @@ namespace Telvonex.Tests.BodyWornCameraManager
                 process.WaitForExit();
                 return (process.ExitCode, output);
             }
-        }
-
-        private static X509Certificate2 CreateCertificate()
-        {
-            var folder = ProgramRunner.TempFolder();
-            var pfx = Path.Combine(folder, "cert.pfx");
-            Assert.Equal(0, Run("openssl", folder, null, "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", "key.pem", "-out", "cert.pem", "-days", "1", "-subj", "/CN=127.0.0.1").ExitCode);
-            Assert.Equal(0, Run("openssl", folder, null, "pkcs12", "-export", "-inkey", "key.pem", "-in", "cert.pem", "-out", pfx, "-passout", "pass:test", "-keypbe", "PBE-SHA1-3DES", "-certpbe", "PBE-SHA1-3DES", "-macalg", "sha1").ExitCode);
-            // Into the user's store with its private key, as an administrator adds a certificate.
-            Assert.Equal(0, Run("certmgr", folder, null, "-add", "-c", "-p", "test", "My", pfx).ExitCode);
-            return new X509Certificate2(pfx, "test");
         }
 
         private static void AssertFailed((int ExitCode, string Output) result, string error)

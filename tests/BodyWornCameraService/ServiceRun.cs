@@ -2,10 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.Remoting.Channels;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Microsoft.Win32;
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Service;
+using Telvonex.BodyWornCamera.Util;
 using Telvonex.OptimizerCommon.Util.Service;
 using Xunit;
 
@@ -122,25 +124,16 @@ namespace Telvonex.Tests.BodyWornCameraService
             }
         }
 
-        /// <summary>The HTTPS port's certificate, where the manager's bind-cert puts it under Mono.</summary>
+        /// <summary>The HTTPS port's certificate, bound from the store as the manager's bind-cert does.</summary>
         public static void BindCertificate()
         {
-            var listenerFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
-            Directory.CreateDirectory(listenerFolder);
-            var key = Path.Combine(listenerFolder, "key.pem");
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{key}\" -out \"{key}.crt\" -days 1 -subj /CN=127.0.0.1");
-            Run("openssl", $"x509 -in \"{key}.crt\" -outform DER -out \"{listenerFolder}/{Constants.PublicPort}.cer\"");
-            Run("openssl", $"rsa -in \"{key}\" -outform PVK -pvk-none -out \"{listenerFolder}/{Constants.PublicPort}.pvk\"");
-            File.Delete(key);
-            File.Delete(key + ".crt");
-        }
-
-        private static void Run(string program, string arguments)
-        {
-            var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true });
-            process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            Assert.Equal(0, process.ExitCode);
+            var certificate = UserStoreCertificate.Create();
+            new SslCertificatePortBindingService(Constants.PublicPort).Bind(certificate.Thumbprint);
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(certificate);
+            }
         }
     }
 }

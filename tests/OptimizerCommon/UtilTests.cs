@@ -169,6 +169,9 @@ namespace Telvonex.Tests.OptimizerCommon
             var target = Directory.CreateDirectory(Path.Combine(folder, "saved"));
             FileInfo archive = null;
 
+            // Mono posts WinForms work to the thread that made the first control: the UI tests' thread.
+            OptimizerCommonUI.UiThread.Run(() => { });
+
             // The user accepts the name the save dialog proposes, in the folder it opens (the
             // process's current one, given back afterwards).
             var currentDirectory = Environment.CurrentDirectory;
