@@ -1,6 +1,7 @@
 // Stand-in for the MediaInfo wrapper library (MediaInfo.MediaInfoWrapper, not served): only the members the project calls.
 using System;
 using System.Diagnostics;
+using System.IO;
 
 namespace MediaInfo
 {
@@ -14,7 +15,9 @@ namespace MediaInfo
         {
             try
             {
-                var info = new ProcessStartInfo("mediainfo", "\"--Inform=Audio;%Channels%\\n\" \"" + filePath + "\"")
+                // The program sees the file system's own paths: a Windows-style path (which MONO_IOMAP maps for this process) is given with '/'.
+                var path = Path.DirectorySeparatorChar == '/' ? filePath.Replace('\\', '/') : filePath;
+                var info = new ProcessStartInfo("mediainfo", "\"--Inform=Audio;%Channels%\\n\" \"" + path + "\"")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,

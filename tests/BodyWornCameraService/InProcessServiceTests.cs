@@ -64,7 +64,8 @@ namespace Telvonex.Tests.BodyWornCameraService
         }
     }
 
-    public class InProcessServiceTests : IClassFixture<InProcessService>
+    [Collection(InProcessServiceCollection.Name)]
+    public class InProcessServiceTests
     {
         private readonly InProcessService run;
 
@@ -87,7 +88,11 @@ namespace Telvonex.Tests.BodyWornCameraService
             requester.AddFilter(helloService.ResponseMessageId, receiver);
             try
             {
-                Assert.Equal(LoginResult.Success, run.Service.Login(new XProtectConnectionInfo(Vms.Server.ToString(), Vms.User, Vms.Password, "", true)).Result);
+                // Logged in once per process: a second login ends the session that the configuration clients hold.
+                if (!run.Service.IsVmsConnected)
+                {
+                    Assert.Equal(LoginResult.Success, run.Service.Login(new XProtectConnectionInfo(Vms.Server.ToString(), Vms.User, Vms.Password, "", true)).Result);
+                }
                 ServiceRun.Until(() => run.Service.IsVmsConnected, "login");
 
                 requester.TransmitMessage(helloService.CreateRequest(ModuleType.OtherTool, new Version(1, 0)));

@@ -26,7 +26,8 @@ namespace Telvonex.Tests.BodyWornCameraService
         private readonly string folder = ProgramRunner.TempFolder();
         private int pid;
 
-        public ServiceRun(string vmsPassword = VmsPassword, string vmsServer = null)
+        /// <param name="launcher">A program that runs the mono-service command line it is given; null runs mono-service itself.</param>
+        public ServiceRun(string vmsPassword = VmsPassword, string vmsServer = null, string launcher = null)
         {
             LogFile = Path.Combine(folder, "service.log");
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Telvonex Communications\Logging\BodyWornCameraService"))
@@ -42,7 +43,10 @@ namespace Telvonex.Tests.BodyWornCameraService
             }
 
             var lockFile = Path.Combine(folder, "service.lock");
-            var info = new ProcessStartInfo("mono-service", $"-l:{lockFile} -d:{folder} \"{Exe}\"") { UseShellExecute = false };
+            var arguments = $"-l:{lockFile} -d:{folder} \"{Exe}\"";
+            var info = launcher == null
+                ? new ProcessStartInfo("mono-service", arguments) { UseShellExecute = false }
+                : new ProcessStartInfo(launcher, "mono-service " + arguments) { UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["VMS_USER"] = "admin";
             info.EnvironmentVariables["VMS_PASSWORD"] = vmsPassword;

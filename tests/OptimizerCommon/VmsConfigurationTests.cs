@@ -24,7 +24,7 @@ namespace Telvonex.Tests.OptimizerCommon
         {
             var recordingServer = new ConfigApiUtilityService().GetAllRecordingServers().Single();
             var recordingServers = new RecordingServerConfigurationService(Site);
-            Assert.True(recordingServers.TryGetHardwareDriverById(recordingServer, "2000", out var driver));
+            Assert.True(recordingServers.TryGetHardwareDriverById(recordingServer, Telvonex.BodyWornCamera.Constants.DriverId, out var driver));
 
             var hardware = recordingServers.AddHardware(recordingServer, "127.0.0.1", driver.Path, "root", "first", "VideoPlayback:1");
             var service = new HardwareConfigurationService(Site);

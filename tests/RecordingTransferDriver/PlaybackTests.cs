@@ -92,7 +92,7 @@ namespace Telvonex.Tests.RecordingTransferDriver
             var site = EnvironmentManager.Instance.MasterSite.ServerId;
             var recordingServer = new SiteConfiguration(site).RecordingServer;
             var recordingServers = new RecordingServerConfigurationService(site);
-            Assert.True(recordingServers.TryGetHardwareDriverById(recordingServer, "2000", out var driver));
+            Assert.True(recordingServers.TryGetHardwareDriverById(recordingServer, Constants.DriverId, out var driver));
             var hardware = recordingServers.AddHardware(recordingServer, Source, driver.Path, Constants.DriverDefaultUser, Constants.DriverDefaultPassword);
             try
             {

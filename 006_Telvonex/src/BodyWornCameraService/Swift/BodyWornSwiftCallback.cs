@@ -843,7 +843,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             if (!Directory.Exists(Constants.MediaData))
             {
                 Directory.CreateDirectory(Constants.MediaData);
-                FilePermissionService.SetFullControlForEveryone(Constants.MediaData);
+                SetFullControlForEveryone(Constants.MediaData);
             }
             var fileName = Constants.MediaData + "\\" + recordingData.Id + "_" + swiftMetadataDto.ObjectDto.FileName;
             if (!IsInsideMediaDataDirectory(fileName))
@@ -851,12 +851,25 @@ namespace Telvonex.BodyWornCameraService.Swift
                 throw new ArgumentException("Invalid recording file name: " + swiftMetadataDto.ObjectDto.FileName);
             }
             var fileSize = await SaveFileStreamAsync(fileName, swiftMetadataDto.ObjectDto.RequestStream);
-            FilePermissionService.SetFullControlForEveryone(Constants.MediaData);
+            SetFullControlForEveryone(Constants.MediaData);
 
             var mediaClip = new MediaClip(recordingData.Id, MediaFileType.MatroskaFile, MediaTypeFlag.Video | MediaTypeFlag.Audio, swiftMetadataDto.ObjectDto.StartTimeIso, swiftMetadataDto.ObjectDto.StopTimeIso, fileSize / 1024d / 1024d, fileName);
             recordingData = await recordingDataStore.AddMediaClipAsync(recordingData.Id, mediaClip);
 
             return mediaClip;
+        }
+
+        private static void SetFullControlForEveryone(string path)
+        {
+            try
+            {
+                FilePermissionService.SetFullControlForEveryone(path);
+            }
+            catch (PlatformNotSupportedException ex)
+            {
+                // No file access rules on this platform: the folder keeps its default access.
+                Log.Warn("Could not set access rules on " + path, ex);
+            }
         }
 
         private static bool IsInsideMediaDataDirectory(string path)
@@ -872,7 +885,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             if (!Directory.Exists(Constants.MediaData))
             {
                 Directory.CreateDirectory(Constants.MediaData);
-                FilePermissionService.SetFullControlForEveryone(Constants.MediaData);
+                SetFullControlForEveryone(Constants.MediaData);
             }
             var fileName = Constants.MediaData + "\\" + recordingData.Id + "_" + Constants.ContainerMetadataFileSuffix;
 

@@ -5,7 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Xml;
 using VideoOS.ConfigurationAPI;
+using VideoOS.Platform.DriverFramework;
 using VideoOS.Platform.Login;
+using VideoOS.Platform.SDK.RemoteRetrievalTasks;
 
 namespace VideoOS.Platform.StandIn
 {
@@ -20,6 +22,7 @@ namespace VideoOS.Platform.StandIn
         public const string PasswordVariable = "VMS_PASSWORD";
         public const string ProductName = "VMS Corporate 2024 R1";
         public const string ProductVersion = "24.1.0.0";
+        public const string RecordingTransferDriverId = "dcdfdbb4-bf4a-48d9-b6c9-4a7f20703236";
 
         private static readonly object Sync = new object();
         private static VmsSite current;
@@ -114,7 +117,8 @@ namespace VideoOS.Platform.StandIn
             Add(Folder(rs + "/StorageFolder", rs, "StorageFolder", "Storages"));
             Add(Folder("Storage[" + Guid.NewGuid() + "]", rs + "/StorageFolder", "Storage", "Local default"));
             Add(Folder("HardwareDriver[1]", rs + "/HardwareDriverFolder", "HardwareDriver", "Universal 1 channel driver", P("Id", "1"), P("Name", "Universal 1 channel driver")));
-            Add(Folder("HardwareDriver[2000]", rs + "/HardwareDriverFolder", "HardwareDriver", "TELVONEX Recording Transfer Driver", P("Id", "2000"), P("Name", "TELVONEX Recording Transfer Driver")));
+            // A plug-in driver's id is the GUID its definition names (the Recording Transfer Driver's here).
+            Add(Folder("HardwareDriver[" + RecordingTransferDriverId + "]", rs + "/HardwareDriverFolder", "HardwareDriver", "TELVONEX Recording Transfer Driver", P("Id", RecordingTransferDriverId), P("Name", "TELVONEX Recording Transfer Driver")));
             var admin = Folder("Role[" + Util.SecurityAccess.AdministratorRoleId + "]", "/RoleFolder", "Role", "Administrators",
                 new[] { "ChangeOverallSecurityPermissions" },
                 P("Id", Util.SecurityAccess.AdministratorRoleId.ToString()), P("Name", "Administrators"), P("Description", "Built-in administrators"), P("Users", UserIdentity));
@@ -197,6 +201,12 @@ namespace VideoOS.Platform.StandIn
                     throw new ArgumentException("Unknown hardware driver " + driverPath);
                 }
 
+                // The recording server keeps a hardware address as a URL.
+                if (!Uri.IsWellFormedUriString(address, UriKind.Absolute))
+                {
+                    address = new Uri("http://" + address + "/").ToString();
+                }
+
                 var id = Guid.NewGuid().ToString();
                 var hardware = "Hardware[" + id + "]";
                 Add(Folder(hardware, recordingServerPath + "/HardwareFolder", "Hardware", address,
@@ -216,8 +226,14 @@ namespace VideoOS.Platform.StandIn
                         P("hardware/HTTPSPort/" + id, "443"), P("hardware/AuthenticationType/" + id, "Basic"),
                         P("hardware/HTTPSValidateCertificate/" + id, "No"), P("hardware/HTTPSValidateHostname/" + id, "No"))
                 };
-                foreach (var kind in new[] { "Camera", "Metadata", "Speaker" })
+                Add(Folder(hardware + "/MicrophoneFolder", hardware, "MicrophoneFolder", "Microphones"));
+                // A plug-in driver's hardware has the devices the driver offers; other drivers a camera, metadata and a speaker.
+                var devices = RetrievalTaskManager.FindDriver(driver.Properties.FirstOrDefault(p => p.Key == "Id")?.Value) is DriverDefinition plugin
+                    ? DevicesOf(plugin, address, userName, password)
+                    : new[] { "Camera", "Metadata", "Speaker" }.Select(kind => new KeyValuePair<string, string>(kind, null)).ToList();
+                foreach (var kindAndDeviceId in devices)
                 {
+                    var kind = kindAndDeviceId.Key;
                     var deviceId = Guid.NewGuid().ToString();
                     var device = Folder(kind + "[" + deviceId + "]", hardware + "/" + kind + "Folder", kind, address + " - " + kind + " 1",
                         P("Id", deviceId), P("Name", address + " - " + kind + " 1"), P("Channel", "0"));
@@ -227,7 +243,7 @@ namespace VideoOS.Platform.StandIn
                     driverSettings.Children = new[]
                     {
                         Folder(driverSettings.Path + "/Settings", driverSettings.Path, "DeviceDriverSettings", "Settings",
-                            P("device/DeviceID", string.IsNullOrEmpty(customData) ? deviceId : customData))
+                            P("device/DeviceID", !string.IsNullOrEmpty(customData) ? customData : kindAndDeviceId.Value ?? deviceId))
                     };
                     Add(driverSettings);
                     if (kind == "Camera")
@@ -240,6 +256,22 @@ namespace VideoOS.Platform.StandIn
                 }
 
                 return hardware;
+            }
+        }
+
+        /// <summary>The kind and driver device id of each device the driver's container offers for the hardware.</summary>
+        private static List<KeyValuePair<string, string>> DevicesOf(DriverDefinition driver, string address, string userName, string password)
+        {
+            var securePassword = new System.Security.SecureString();
+            foreach (var c in password ?? string.Empty)
+            {
+                securePassword.AppendChar(c);
+            }
+
+            using (var container = driver.Connect(new Uri(address), userName, securePassword, new List<HardwareSetting>()))
+            {
+                return container.ConfigurationManager.GetDevices()
+                    .Select(d => new KeyValuePair<string, string>(d.DeviceType.ToString(), d.DeviceId.ToString())).ToList();
             }
         }
 

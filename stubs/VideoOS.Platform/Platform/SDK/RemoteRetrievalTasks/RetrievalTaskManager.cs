@@ -118,6 +118,15 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
                         {
                             var done = (read.Next - start).Ticks * 100.0 / Math.Max(1, (end - start).Ticks);
                             task.PercentCompleted = (int)Math.Max(0, Math.Min(100, done));
+                            // Pulled metadata is recorded for the device; the playback source reads it back.
+                            foreach (var frame in read.Frames ?? new List<DriverFramework.Data.PlaybackFrame>())
+                            {
+                                if (frame.Header is DriverFramework.Data.MetadataHeader header)
+                                {
+                                    MetadataRecording.Record(task.DeviceId, header.Timestamp.ToUniversalTime(), System.Text.Encoding.UTF8.GetString(frame.Data));
+                                }
+                            }
+
                             if (read.Next >= end || task.Cancellation.IsCancellationRequested || !playback.Navigate(playbackId, NavigateCriteria.Next))
                             {
                                 break;
@@ -142,20 +151,31 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
         /// <summary>The driver for the hardware: the one whose name the hardware's driver has, else the only one there is.</summary>
         private static DriverDefinition LoadDriver(string driverName)
         {
-            var folder = System.Environment.GetEnvironmentVariable(DriverFolderVariable);
+            var definitions = Definitions(out var folder);
+            return definitions.FirstOrDefault(d => d.GetDriverInfo().Name == driverName)
+                ?? definitions.SingleOrDefault()
+                ?? throw new InvalidOperationException("No driver for " + driverName + " in " + folder);
+        }
+
+        /// <summary>The plug-in driver whose id the hardware driver has; null when there is none.</summary>
+        internal static DriverDefinition FindDriver(string driverId)
+        {
+            return Definitions(out _).FirstOrDefault(d => string.Equals(d.GetDriverInfo().DriverId.ToString(), driverId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static List<DriverDefinition> Definitions(out string folder)
+        {
+            folder = System.Environment.GetEnvironmentVariable(DriverFolderVariable);
             if (string.IsNullOrEmpty(folder))
             {
                 folder = AppDomain.CurrentDomain.BaseDirectory;
             }
 
-            var definitions = Directory.GetFiles(folder, "*Driver.dll")
+            return Directory.GetFiles(folder, "*Driver.dll")
                 .SelectMany(file => Assembly.LoadFrom(file).GetTypes())
                 .Where(type => typeof(DriverDefinition).IsAssignableFrom(type) && !type.IsAbstract)
                 .Select(type => (DriverDefinition)Activator.CreateInstance(type))
                 .ToList();
-            return definitions.FirstOrDefault(d => d.GetDriverInfo().Name == driverName)
-                ?? definitions.SingleOrDefault()
-                ?? throw new InvalidOperationException("No driver for " + driverName + " in " + folder);
         }
 
         private static string Value(ConfigurationAPI.ConfigurationItem item, string key)
