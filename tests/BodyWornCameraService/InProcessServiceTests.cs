@@ -64,6 +64,13 @@ namespace Telvonex.Tests.BodyWornCameraService
         }
     }
 
+    /// <summary>One MainService per test process: its IPC server's name can be registered once only.</summary>
+    [CollectionDefinition(Name)]
+    public class InProcessServiceCollection : ICollectionFixture<InProcessService>
+    {
+        public const string Name = "In-process service";
+    }
+
     [Collection(InProcessServiceCollection.Name)]
     public class InProcessServiceTests
     {

@@ -91,13 +91,6 @@ namespace Telvonex.Tests.BodyWornCameraService
         }
     }
 
-    /// <summary>One MainService per test process: its IPC server's name can be registered once only.</summary>
-    [CollectionDefinition(Name)]
-    public class InProcessServiceCollection : ICollectionFixture<InProcessService>
-    {
-        public const string Name = "In-process service";
-    }
-
     /// <summary>
     /// The in-process service logged in to the stand-in VMS with its listeners open, a user with VMS
     /// hardware added over HTTP, a category that locks evidence for 30 days and raises an alarm;
