@@ -391,7 +391,10 @@ namespace Telvonex.Tests.BodyWornCameraService
 
     public class LowDiskSpaceTests
     {
-        /// <summary>Runs a command with an 8 MB disk as "/" (a loop-mounted ext2 image), the machine's folders bound into it.</summary>
+        /// <summary>
+        /// Runs a command with an 8 MB disk as "/" (a loop-mounted ext2 image: Mono lists no tmpfs
+        /// among its drives), the machine's top folders bound into it.
+        /// </summary>
         private const string SmallDiskLauncher = @"#!/bin/sh
 root=$(mktemp -d -p ""$(dirname ""$0"")"")
 image=$(mktemp -p ""$(dirname ""$0"")"")
@@ -399,8 +402,9 @@ truncate -s 8M ""$image"" && mke2fs -q -F ""$image"" || exit 1
 exec unshare -m --propagation private sh -c '
 root=$1; image=$2; shift 2
 mount -o loop ""$image"" ""$root"" && rm ""$image"" || exit 1
-for dir in usr etc work root tmp proc dev sys var run; do mkdir -p ""$root/$dir""; mount --rbind ""/$dir"" ""$root/$dir""; done
-for link in bin lib lib64 sbin; do ln -s ""usr/$link"" ""$root/$link""; done
+for entry in /*; do
+  if [ -L ""$entry"" ]; then cp -P ""$entry"" ""$root/""; elif [ -d ""$entry"" ]; then mkdir -p ""$root$entry""; mount --rbind ""$entry"" ""$root$entry""; fi
+done
 exec chroot ""$root"" ""$@""' small-disk ""$root"" ""$image"" ""$@""
 ";
 
