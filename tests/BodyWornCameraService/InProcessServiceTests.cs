@@ -64,7 +64,15 @@ namespace Telvonex.Tests.BodyWornCameraService
         }
     }
 
-    public class InProcessServiceTests : IClassFixture<InProcessService>
+    /// <summary>One MainService per process: its IPC object's URI can be registered once.</summary>
+    [CollectionDefinition(Name)]
+    public class InProcessServiceCollection : ICollectionFixture<InProcessService>
+    {
+        public const string Name = "In-process service";
+    }
+
+    [Collection(InProcessServiceCollection.Name)]
+    public class InProcessServiceTests
     {
         private readonly InProcessService run;
 

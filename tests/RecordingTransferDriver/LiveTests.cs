@@ -11,6 +11,7 @@ using Telvonex.BodyWornCamera.Network;
 using VideoOS.Platform.DriverFramework;
 using VideoOS.Platform.DriverFramework.Data;
 using VideoOS.Platform.DriverFramework.Managers;
+using SignalingServerStandIn;
 using Xunit;
 
 namespace Telvonex.Tests.RecordingTransferDriver
@@ -36,8 +37,9 @@ namespace Telvonex.Tests.RecordingTransferDriver
         [Fact]
         public void LiveSessionCommandStartsWebRtcWhoseFramesReachTheStreamSessions()
         {
-            using (var camera = new SignalingCamera(Source, folder))
+            using (var camera = new SignalingServer(0, "operator", "token", folder))
             {
+                camera.AddDevice(Source);
                 var video = Constants.VideoPlayback.ToString();
                 var videoSession = container.StreamManager.Create(video, Guid.NewGuid());
                 var audioSession = container.StreamManager.Create(Constants.AudioPlayback.ToString(), Guid.NewGuid());
@@ -62,14 +64,14 @@ namespace Telvonex.Tests.RecordingTransferDriver
                 Assert.Equal(10u, videoHeader.CodecType);
                 Assert.Equal(camera.MediaTime, videoHeader.TimestampFrame, TimeSpan.FromMilliseconds(2));
                 var startCode = new byte[] { 0, 0, 0, 1 };
-                Assert.Equal(startCode.Concat(SignalingCamera.Sps).Concat(startCode).Concat(SignalingCamera.Pps).Concat(startCode).Concat(SignalingCamera.Idr), videoFrame.Data);
+                Assert.Equal(startCode.Concat(MediaSample.Sps).Concat(startCode).Concat(MediaSample.Pps).Concat(startCode).Concat(MediaSample.Idr), videoFrame.Data);
 
                 var audioFrame = NextFrame(audioSession);
                 var audioHeader = Assert.IsType<AudioHeader>(audioFrame.Header);
                 Assert.Equal(18u, audioHeader.CodecType);
                 Assert.Equal(48000, audioHeader.Frequency);
                 Assert.Equal(2, audioHeader.ChannelCount);
-                Assert.Equal(SignalingCamera.Aac, audioFrame.Data.Skip(7));
+                Assert.Equal(MediaSample.Aac, audioFrame.Data.Skip(7));
                 Assert.Equal(new byte[] { 0xFF, 0xF1 }, audioFrame.Data.Take(2));
                 Assert.Contains("setSdpAnswer", camera.Received);
 

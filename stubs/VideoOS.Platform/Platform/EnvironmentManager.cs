@@ -97,9 +97,17 @@ namespace VideoOS.Platform
             PostMessage(message, destination, null);
         }
 
-        /// <summary>Delivers the message to every receiver registered for its id and returns their answers.</summary>
+        /// <summary>
+        /// Delivers the message to every receiver registered for its id and returns their answers; a
+        /// driver command goes to the recording server's driver of the destination device.
+        /// </summary>
         public System.Collections.ObjectModel.Collection<object> SendMessage(Message message, FQID destination = null, FQID sender = null)
         {
+            if (message.MessageId == MessageId.Control.DriverCommand)
+            {
+                DriverHost.Execute(message, destination);
+            }
+
             List<Registration> targets;
             lock (receivers)
             {
@@ -109,9 +117,14 @@ namespace VideoOS.Platform
             return new System.Collections.ObjectModel.Collection<object>(targets.Select(t => t.Receiver(message, destination, sender)).Where(r => r != null).ToList());
         }
 
-        /// <summary>Delivers the message, on another thread, to every receiver registered for its id.</summary>
+        /// <summary>Delivers the message, on another thread, to every receiver registered for its id (a driver command to the device's driver).</summary>
         public void PostMessage(Message message, FQID destination, FQID sender)
         {
+            if (message.MessageId == MessageId.Control.DriverCommand)
+            {
+                Task.Run(() => DriverHost.Execute(message, destination));
+            }
+
             List<Registration> targets;
             lock (receivers)
             {

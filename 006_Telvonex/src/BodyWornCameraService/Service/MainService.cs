@@ -209,12 +209,12 @@ namespace Telvonex.BodyWornCameraService.Service
             this.signalingServerConnection = null;
 
             // Forget connection info.
-            var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: false);
+            var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: true);
             connectionInfo = new NetworkDeviceConnectionInfo(
                 false,
                 connectionInfo.ServerAddress,
                 connectionInfo.UserName,
-                connectionInfo.EncPassword,
+                connectionInfo.Password,
                 connectionInfo.TrustedCertificatePublicKey);
             this.signalingServerConnectionInfoStore.Save(connectionInfo);
         }
@@ -645,6 +645,7 @@ namespace Telvonex.BodyWornCameraService.Service
                     return new LoginInfo(LoginResult.UntrustedCertificate, serverStatusInfo.CertificateInfo);
 
                 case SignalingServerState.SignalingServerStatus.NoContact:
+                case SignalingServerState.SignalingServerStatus.Error:
                     return new LoginInfo(LoginResult.Error);
 
                 default:

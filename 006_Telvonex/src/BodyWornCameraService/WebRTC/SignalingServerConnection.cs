@@ -27,6 +27,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
     {
         readonly XmlSerializer driverCommandDataSerializer = new XmlSerializer(typeof(LiveMetadata));
         const int MaxMetadataErrorLogs = 5;
+        static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(30);
         static int metadataErrorCount = 0;
 
         readonly SignalingServerEventClient signalingServerWebSocketCloudEvents;
@@ -76,7 +77,11 @@ namespace Telvonex.BodyWornCameraService.WebRTC
             startCompletionSource = new TaskCompletionSource<SignalingServerConnectionInfo>();
 
             signalingServerWebSocketCloudEvents.Start();
-            var state = await startCompletionSource.Task;
+            var started = startCompletionSource.Task;
+            // A server that takes the connection but never answers is no contact.
+            var state = await Task.WhenAny(started, Task.Delay(StartTimeout)) == started ?
+                started.Result : new SignalingServerConnectionInfo(SignalingServerStatus.NoContact);
+            startCompletionSource = null;
 
             if (state.Status != SignalingServerStatus.Connected)
             {

@@ -20,6 +20,10 @@ namespace VideoOS.Platform.StandIn
         public const string PasswordVariable = "VMS_PASSWORD";
         public const string ProductName = "VMS Corporate 2024 R1";
         public const string ProductVersion = "24.1.0.0";
+        /// <summary>The recording transfer driver's name (its DriverInfo's), under which the recording server knows it.</summary>
+        public const string DriverName = "TELVONEX Optimizer Body Worn Extension";
+        /// <summary>Its path names the driver's id, as the service looks for it in a hardware's driver path.</summary>
+        public const string DriverPath = "HardwareDriver[dcdfdbb4-bf4a-48d9-b6c9-4a7f20703236]";
 
         private static readonly object Sync = new object();
         private static VmsSite current;
@@ -114,7 +118,7 @@ namespace VideoOS.Platform.StandIn
             Add(Folder(rs + "/StorageFolder", rs, "StorageFolder", "Storages"));
             Add(Folder("Storage[" + Guid.NewGuid() + "]", rs + "/StorageFolder", "Storage", "Local default"));
             Add(Folder("HardwareDriver[1]", rs + "/HardwareDriverFolder", "HardwareDriver", "Universal 1 channel driver", P("Id", "1"), P("Name", "Universal 1 channel driver")));
-            Add(Folder("HardwareDriver[2000]", rs + "/HardwareDriverFolder", "HardwareDriver", "TELVONEX Recording Transfer Driver", P("Id", "2000"), P("Name", "TELVONEX Recording Transfer Driver")));
+            Add(Folder(DriverPath, rs + "/HardwareDriverFolder", "HardwareDriver", DriverName, P("Id", "2000"), P("Name", DriverName)));
             var admin = Folder("Role[" + Util.SecurityAccess.AdministratorRoleId + "]", "/RoleFolder", "Role", "Administrators",
                 new[] { "ChangeOverallSecurityPermissions" },
                 P("Id", Util.SecurityAccess.AdministratorRoleId.ToString()), P("Name", "Administrators"), P("Description", "Built-in administrators"), P("Users", UserIdentity));
@@ -197,6 +201,9 @@ namespace VideoOS.Platform.StandIn
                     throw new ArgumentException("Unknown hardware driver " + driverPath);
                 }
 
+                // The recording server keeps a host name given as the hardware's address as an http address.
+                address = Uri.IsWellFormedUriString(address, UriKind.Absolute) ? address : "http://" + address + "/";
+                var driverDevices = DriverHost.DeviceIds(driver, address, userName, password);
                 var id = Guid.NewGuid().ToString();
                 var hardware = "Hardware[" + id + "]";
                 Add(Folder(hardware, recordingServerPath + "/HardwareFolder", "Hardware", address,
@@ -227,7 +234,7 @@ namespace VideoOS.Platform.StandIn
                     driverSettings.Children = new[]
                     {
                         Folder(driverSettings.Path + "/Settings", driverSettings.Path, "DeviceDriverSettings", "Settings",
-                            P("device/DeviceID", string.IsNullOrEmpty(customData) ? deviceId : customData))
+                            P("device/DeviceID", !string.IsNullOrEmpty(customData) ? customData : driverDevices.TryGetValue(kind, out var driverDeviceId) ? driverDeviceId : deviceId))
                     };
                     Add(driverSettings);
                     if (kind == "Camera")

@@ -142,20 +142,26 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
         /// <summary>The driver for the hardware: the one whose name the hardware's driver has, else the only one there is.</summary>
         private static DriverDefinition LoadDriver(string driverName)
         {
+            var definitions = LoadDrivers();
+            return definitions.FirstOrDefault(d => d.GetDriverInfo().Name == driverName)
+                ?? definitions.SingleOrDefault()
+                ?? throw new InvalidOperationException("No driver for " + driverName);
+        }
+
+        /// <summary>The drivers of the driver folder.</summary>
+        internal static List<DriverDefinition> LoadDrivers()
+        {
             var folder = System.Environment.GetEnvironmentVariable(DriverFolderVariable);
             if (string.IsNullOrEmpty(folder))
             {
                 folder = AppDomain.CurrentDomain.BaseDirectory;
             }
 
-            var definitions = Directory.GetFiles(folder, "*Driver.dll")
+            return Directory.GetFiles(folder, "*Driver.dll")
                 .SelectMany(file => Assembly.LoadFrom(file).GetTypes())
                 .Where(type => typeof(DriverDefinition).IsAssignableFrom(type) && !type.IsAbstract)
                 .Select(type => (DriverDefinition)Activator.CreateInstance(type))
                 .ToList();
-            return definitions.FirstOrDefault(d => d.GetDriverInfo().Name == driverName)
-                ?? definitions.SingleOrDefault()
-                ?? throw new InvalidOperationException("No driver for " + driverName + " in " + folder);
         }
 
         private static string Value(ConfigurationAPI.ConfigurationItem item, string key)

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,7 +20,9 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
     /// configured credentials and checks the server certificate by the configured policy. It
     /// reports Connected once the socket is open, and the reason when it fails or closes
     /// (NoContact, AccessDenied, TrustFailure, Error); each received text message is raised as an
-    /// event, and messages are sent one at a time in call order.
+    /// event, and messages are sent one at a time in call order. The upgrade request is made here
+    /// over TLS (Basic credentials, the certificate judged by CertificateValidationService), since
+    /// Mono's ClientWebSocket sends no credentials and asks no certificate callback.
     /// </summary>
     public class WebSocketClient : IDisposable
     {
@@ -24,7 +30,8 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
 
         private readonly WebRTCConnectionInfo connectionInfo;
         private readonly WebRtcLog webRtcLog;
-        private readonly ClientWebSocket socket = new ClientWebSocket();
+        private readonly TcpClient tcpClient = new TcpClient();
+        private System.Net.WebSockets.WebSocket socket;
         private readonly CancellationTokenSource receiveCts = new CancellationTokenSource();
         private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
         private bool disposed;
@@ -39,7 +46,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
 
         public event EventHandler<SocketMessageEventArgs> OnMessageEvent;
 
-        public bool IsConnected => socket.State == WebSocketState.Open;
+        public bool IsConnected => socket?.State == WebSocketState.Open;
 
         /// <summary>
         /// Opens the socket; the outcome is reported through OnSignalingServerState.
@@ -49,16 +56,25 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
             var host = connectionInfo.SignalingServerAddress;
             var uri = new Uri($"wss://{host}:{connectionInfo.SignalingServerPort}{pathAndQuery}");
             CertificateValidationService.Instance.AddHostValidationPolicy(host, connectionInfo.SecurityMode, connectionInfo.AllowedPublicKey);
-            ServicePointManager.ServerCertificateValidationCallback = CertificateValidationService.Instance.Callback;
-            socket.Options.Credentials = connectionInfo.NetworkCredential;
+            // The service reads the host from the request whose certificate it judges.
+            var request = WebRequest.CreateHttp(new Uri($"https://{host}:{connectionInfo.SignalingServerPort}/"));
 
             try
             {
-                await socket.ConnectAsync(uri, ct);
+                using (ct.Register(() => tcpClient.Close()))
+                {
+                    await tcpClient.ConnectAsync(host, connectionInfo.SignalingServerPort);
+                    var ssl = new SslStream(tcpClient.GetStream(), false,
+                        (sender, certificate, chain, errors) => CertificateValidationService.Instance.Callback(request, certificate, chain, errors));
+                    await ssl.AuthenticateAsClientAsync(host);
+                    await UpgradeAsync(ssl, uri);
+                    socket = System.Net.WebSockets.WebSocket.CreateClientWebSocket(ssl, null, ReceiveBufferSize, ReceiveBufferSize,
+                        TimeSpan.FromSeconds(30), false, System.Net.WebSockets.WebSocket.CreateClientBuffer(ReceiveBufferSize, ReceiveBufferSize));
+                }
             }
-            catch (OperationCanceledException)
+            catch (Exception) when (ct.IsCancellationRequested)
             {
-                throw;
+                throw new OperationCanceledException(ct);
             }
             catch (Exception ex)
             {
@@ -104,7 +120,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
             receiveCts.Cancel();
             try
             {
-                if (socket.State == WebSocketState.Open)
+                if (socket?.State == WebSocketState.Open)
                 {
                     socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).Wait(TimeSpan.FromSeconds(2));
                 }
@@ -114,7 +130,54 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
                 webRtcLog.Debug("Websocket close failed: " + ex.Message);
             }
 
-            socket.Dispose();
+            socket?.Dispose();
+            tcpClient.Close();
+        }
+
+        /// <summary>
+        /// The HTTP upgrade to a websocket; a 401 or 403 answer is a WebException with that
+        /// response's status.
+        /// </summary>
+        private async Task UpgradeAsync(Stream stream, Uri uri)
+        {
+            var key = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
+            var credential = connectionInfo.NetworkCredential;
+            var header = new StringBuilder()
+                .Append($"GET {uri.PathAndQuery} HTTP/1.1\r\nHost: {uri.Host}:{uri.Port}\r\n")
+                .Append($"Connection: Upgrade\r\nUpgrade: websocket\r\nSec-WebSocket-Version: 13\r\nSec-WebSocket-Key: {key}\r\n");
+            if (credential != null)
+            {
+                var basic = Convert.ToBase64String(Encoding.UTF8.GetBytes(credential.UserName + ":" + credential.Password));
+                header.Append($"Authorization: Basic {basic}\r\n");
+            }
+
+            var bytes = Encoding.ASCII.GetBytes(header.Append("\r\n").ToString());
+            await stream.WriteAsync(bytes, 0, bytes.Length);
+
+            var response = new StringBuilder();
+            var one = new byte[1];
+            while (!response.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
+            {
+                if (await stream.ReadAsync(one, 0, 1) <= 0)
+                {
+                    throw new IOException("The signaling server closed the connection during the upgrade");
+                }
+
+                response.Append((char)one[0]);
+            }
+
+            var lines = response.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            var status = int.Parse(lines[0].Split(' ')[1]);
+            if (status == 401 || status == 403)
+            {
+                throw new WebException(lines[0], WebExceptionStatus.ProtocolError);
+            }
+
+            var accept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+            if (status != 101 || !lines.Any(line => line.StartsWith("Sec-WebSocket-Accept:", StringComparison.OrdinalIgnoreCase) && line.Substring(21).Trim() == accept))
+            {
+                throw new WebSocketException(WebSocketError.NotAWebSocket, lines[0]);
+            }
         }
 
         private static bool IsTrustFailure(Exception ex)
@@ -168,7 +231,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
                 return new SignalingServerConnectionInfo(SignalingServerStatus.AccessDenied);
             }
 
-            return new SignalingServerConnectionInfo(ex is WebSocketException || ex is WebException || ex is IOException
+            return new SignalingServerConnectionInfo(ex is WebSocketException || ex is WebException || ex is IOException || ex is SocketException
                 ? SignalingServerStatus.NoContact : SignalingServerStatus.Error);
         }
 
