@@ -58,6 +58,19 @@ namespace Telvonex.Tests.BodyWornCameraService
             ServiceRun.Forget(Constants.SettingsFile);
         }
 
+        /// <summary>
+        /// Logged in once per process: a second login ends the session that the configuration clients hold.
+        /// </summary>
+        public void LogIn()
+        {
+            if (!Service.IsVmsConnected)
+            {
+                Assert.Equal(LoginResult.Success, Service.Login(new XProtectConnectionInfo(Vms.Server.ToString(), Vms.User, Vms.Password, "", true)).Result);
+            }
+
+            ServiceRun.Until(() => Service.IsVmsConnected, "login");
+        }
+
         private void Invoke(string method, object[] arguments)
         {
             typeof(MainService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Service, arguments);
@@ -95,12 +108,7 @@ namespace Telvonex.Tests.BodyWornCameraService
             requester.AddFilter(helloService.ResponseMessageId, receiver);
             try
             {
-                // Logged in once per process: a second login ends the session that the configuration clients hold.
-                if (!run.Service.IsVmsConnected)
-                {
-                    Assert.Equal(LoginResult.Success, run.Service.Login(new XProtectConnectionInfo(Vms.Server.ToString(), Vms.User, Vms.Password, "", true)).Result);
-                }
-                ServiceRun.Until(() => run.Service.IsVmsConnected, "login");
+                run.LogIn();
 
                 requester.TransmitMessage(helloService.CreateRequest(ModuleType.OtherTool, new Version(1, 0)));
 

@@ -125,8 +125,7 @@ namespace Telvonex.Tests.BodyWornCameraService
             }
             else
             {
-                Assert.Equal(LoginResult.Success, run.Service.Login(new XProtectConnectionInfo(Vms.Server.ToString(), Vms.User, Vms.Password, "", true)).Result);
-                ServiceRun.Until(() => run.Service.IsVmsConnected, "login");
+                run.LogIn();
             }
 
             alarmReceiver = EnvironmentManager.Instance.RegisterReceiver((message, destination, sender) =>

@@ -23,6 +23,10 @@ namespace VideoOS.Platform.StandIn
         public const string ProductName = "VMS Corporate 2024 R1";
         public const string ProductVersion = "24.1.0.0";
         public const string RecordingTransferDriverId = "dcdfdbb4-bf4a-48d9-b6c9-4a7f20703236";
+        /// <summary>The recording transfer driver's name (its DriverInfo's), under which the recording server knows it.</summary>
+        public const string DriverName = "TELVONEX Optimizer Body Worn Extension";
+        /// <summary>Its path names the driver's id, as the service looks for it in a hardware's driver path.</summary>
+        public const string DriverPath = "HardwareDriver[" + RecordingTransferDriverId + "]";
 
         private static readonly object Sync = new object();
         private static VmsSite current;
@@ -118,7 +122,7 @@ namespace VideoOS.Platform.StandIn
             Add(Folder("Storage[" + Guid.NewGuid() + "]", rs + "/StorageFolder", "Storage", "Local default"));
             Add(Folder("HardwareDriver[1]", rs + "/HardwareDriverFolder", "HardwareDriver", "Universal 1 channel driver", P("Id", "1"), P("Name", "Universal 1 channel driver")));
             // A plug-in driver's id is the GUID its definition names (the Recording Transfer Driver's here).
-            Add(Folder("HardwareDriver[" + RecordingTransferDriverId + "]", rs + "/HardwareDriverFolder", "HardwareDriver", "TELVONEX Recording Transfer Driver", P("Id", RecordingTransferDriverId), P("Name", "TELVONEX Recording Transfer Driver")));
+            Add(Folder(DriverPath, rs + "/HardwareDriverFolder", "HardwareDriver", DriverName, P("Id", RecordingTransferDriverId), P("Name", DriverName)));
             var admin = Folder("Role[" + Util.SecurityAccess.AdministratorRoleId + "]", "/RoleFolder", "Role", "Administrators",
                 new[] { "ChangeOverallSecurityPermissions" },
                 P("Id", Util.SecurityAccess.AdministratorRoleId.ToString()), P("Name", "Administrators"), P("Description", "Built-in administrators"), P("Users", UserIdentity));

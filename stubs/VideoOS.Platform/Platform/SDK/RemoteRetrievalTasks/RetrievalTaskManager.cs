@@ -163,6 +163,9 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
             return Definitions(out _).FirstOrDefault(d => string.Equals(d.GetDriverInfo().DriverId.ToString(), driverId, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>The drivers of the driver folder.</summary>
+        internal static List<DriverDefinition> LoadDrivers() => Definitions(out _);
+
         private static List<DriverDefinition> Definitions(out string folder)
         {
             folder = System.Environment.GetEnvironmentVariable(DriverFolderVariable);
