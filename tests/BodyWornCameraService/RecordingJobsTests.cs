@@ -46,9 +46,15 @@ namespace Telvonex.Tests.BodyWornCameraService
             {
                 request.Headers[header.Key] = header.Value;
             }
+            request.ContentType = contentType;
+            return Answer(request, body);
+        }
+
+        /// <summary>Sends the body, if any, and reads the answer, that of an error status too.</summary>
+        public static (HttpStatusCode Status, string Body) Answer(HttpWebRequest request, byte[] body)
+        {
             if (body != null)
             {
-                request.ContentType = contentType;
                 request.ContentLength = body.Length;
                 using (var stream = request.GetRequestStream())
                 {
@@ -171,8 +177,8 @@ namespace Telvonex.Tests.BodyWornCameraService
         private static readonly DateTime HourAgo = new DateTime(DateTime.UtcNow.AddHours(-1).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
         private static int recordings;
 
-        private static readonly string Clip = Path.Combine(Path.GetDirectoryName(typeof(RecordingJobsTests).Assembly.Location), "RecordingTransferDriver", "clip.mkv");
-        private static readonly TimeSpan ClipLength = TimeSpan.FromMilliseconds(2064);
+        internal static readonly string Clip = Path.Combine(Path.GetDirectoryName(typeof(RecordingJobsTests).Assembly.Location), "RecordingTransferDriver", "clip.mkv");
+        internal static readonly TimeSpan ClipLength = TimeSpan.FromMilliseconds(2064);
 
         private readonly RecordingJobsService service;
         private readonly LocalRecordingDataStore store = new LocalRecordingDataStore(Constants.RecordingDataDirectory);

@@ -203,34 +203,8 @@ namespace Telvonex.Tests.Swift
             {
                 request.Headers[header.Key] = header.Value;
             }
-            if (body != null)
-            {
-                request.ContentType = contentType;
-                request.ContentLength = body.Length;
-                using (var stream = request.GetRequestStream())
-                {
-                    stream.Write(body, 0, body.Length);
-                }
-            }
-            else if (method != "GET")
-            {
-                request.ContentLength = 0;
-            }
-
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException ex) when (ex.Response != null)
-            {
-                response = (HttpWebResponse)ex.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return (response.StatusCode, reader.ReadToEnd());
-            }
+            request.ContentType = contentType;
+            return BodyWornCameraService.SwiftClient.Answer(request, body ?? (method == "GET" ? null : new byte[0]));
         }
 
         /// <summary>

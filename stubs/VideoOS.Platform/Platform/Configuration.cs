@@ -1,6 +1,7 @@
 // Stand-in for the VMS SDK (VideoOS.*), the host that is not served: only the members the project calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using VideoOS.Platform.StandIn;
 
@@ -24,7 +25,7 @@ namespace VideoOS.Platform
         public Item GetItem(FQID fqid) => Site.GetItem(fqid);
 
         /// <summary>The top of the site's item tree: the management server's item.</summary>
-        public List<Item> GetItems(ItemHierarchy itemHierarchy) => Site.GetItemsByKind(Kind.Server);
+        public List<Item> GetItems(ItemHierarchy itemHierarchy) => Site.GetItemsByKind(Kind.Server).Take(1).ToList();
 
         /// <summary>
         /// Collects the site's devices (hardware, cameras, metadata, speakers) on another thread and hands

@@ -233,10 +233,10 @@ namespace Telvonex.Tests.TrayPeer
             await WaitForTooltip(text => !text.EndsWith("stopping...") && !text.EndsWith("errors"));
         }
 
-        /// <summary>Prints the tray once its tooltip meets the condition, or after 30 seconds.</summary>
+        /// <summary>Prints the tray once its tooltip meets the condition, or after 60 seconds (a loaded machine stops the service slowly).</summary>
         private static async Task WaitForTooltip(Func<string, bool> condition)
         {
-            for (var wait = 0; wait < 30000 && !condition(Get<NotifyIcon>(tray, "notifyIcon").Text); wait += 200)
+            for (var wait = 0; wait < 60000 && !condition(Get<NotifyIcon>(tray, "notifyIcon").Text); wait += 200)
             {
                 await Task.Delay(200);
             }

@@ -368,7 +368,8 @@ namespace VideoOS.Platform.StandIn
                 var server = new Item(ManagementServerFqid, ManagementServerId.ServerHostname);
                 server.Properties["ProductName"] = ProductName;
                 server.Properties["ProductVersion"] = ProductVersion;
-                return new List<Item> { server };
+                var recordingServer = new Item(new FQID(RecordingServerId, ManagementServerId.Id, RecordingServerId.Id, FolderType.No, Kind.Server), RecordingServerId.ServerHostname);
+                return new List<Item> { server, recordingServer };
             }
 
             var type = kind == Kind.Camera ? "Camera" : kind == Kind.Metadata ? "Metadata" : kind == Kind.Speaker ? "Speaker" : kind == Kind.Hardware ? "Hardware" : null;
