@@ -1,7 +1,6 @@
 // Stand-in for the body-worn system's signaling server (the camera system's server, not on these machines).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -47,10 +46,10 @@ namespace SignalingServerStandIn
             this.password = password;
             Directory.CreateDirectory(folder);
             CertificateFile = Path.Combine(folder, "cert.pem");
-            certificate = CreateCertificate(folder);
+            certificate = LoopbackTls.CreateCertificate(folder, "/CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1");
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            Task.Run(ServeAsync);
+            Task.Run(() => LoopbackTls.AcceptAsync(listener, Serve));
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -230,51 +229,13 @@ namespace SignalingServerStandIn
             }
         }
 
-        private X509Certificate2 CreateCertificate(string folder)
-        {
-            var key = Path.Combine(folder, "key.pem");
-            var pfx = Path.Combine(folder, "server.pfx");
-            Openssl($"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 -keyout \"{key}\" -out \"{CertificateFile}\"");
-            Openssl($"pkcs12 -export -inkey \"{key}\" -in \"{CertificateFile}\" -out \"{pfx}\" -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            return new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable);
-        }
-
-        private static void Openssl(string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true }))
-            {
-                var output = process.StandardOutput.ReadToEndAsync();
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                output.Wait();
-            }
-        }
-
-        private async Task ServeAsync()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                lock (clients)
-                {
-                    clients.Add(client);
-                }
-
-                _ = Task.Run(() => Serve(client));
-            }
-        }
-
         private void Serve(TcpClient client)
         {
+            lock (clients)
+            {
+                clients.Add(client);
+            }
+
             WebSocketConnection socket = null;
             CameraPeer camera = null;
             // The camera's peer outlives the signaling socket: the media flows on until the stream stops.

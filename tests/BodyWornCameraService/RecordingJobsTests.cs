@@ -86,9 +86,14 @@ namespace Telvonex.Tests.BodyWornCameraService
         public static void Authenticate()
         {
             Token = null;
-            var answer = Send("GET", "http://127.0.0.1:80/auth/v1.0/", headers: new Dictionary<string, string> { { "X-Auth-Key", "secret" } });
+            var answer = Authenticate("secret");
             Assert.Equal(HttpStatusCode.OK, answer.Status);
             Token = (string)JObject.Parse(answer.Body)["Token"];
+        }
+
+        public static (HttpStatusCode Status, string Body) Authenticate(string secret)
+        {
+            return Send("GET", "http://127.0.0.1:80/auth/v1.0/", headers: new Dictionary<string, string> { { "X-Auth-Key", secret } });
         }
 
         public static string Iso(DateTime time)

@@ -77,7 +77,7 @@ namespace Telvonex.Tests.BodyWornCameraService
 
         private static (HttpStatusCode Status, JObject Body) Authenticate(string secret)
         {
-            var answer = SwiftClient.Send("GET", "http://127.0.0.1:80/auth/v1.0/", headers: new Dictionary<string, string> { { "X-Auth-Key", secret } });
+            var answer = SwiftClient.Authenticate(secret);
             return (answer.Status, JObject.Parse(answer.Body));
         }
 

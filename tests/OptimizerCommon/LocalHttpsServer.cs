@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
+using SignalingServerStandIn;
 
 namespace Telvonex.Tests.OptimizerCommon
 {
@@ -24,56 +25,19 @@ namespace Telvonex.Tests.OptimizerCommon
         {
             this.handler = handler;
             expectedAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
-            Certificate = CreateCertificate();
+            Certificate = LoopbackTls.CreateCertificate(ProgramRunner.TempFolder(), "/CN=audio.test");
 
             listener.Start();
-            Task.Run(AcceptAsync);
+            Task.Run(() => LoopbackTls.AcceptAsync(listener, Serve));
         }
 
         public X509Certificate2 Certificate { get; }
-
-        /// <summary>A self-signed certificate for CN=audio.test made with openssl (Mono has no CertificateRequest).</summary>
-        private static X509Certificate2 CreateCertificate()
-        {
-            var folder = ProgramRunner.TempFolder();
-            var pfx = Path.Combine(folder, "server.pfx");
-            Run($"req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=audio.test -keyout \"{folder}/key.pem\" -out \"{folder}/cert.pem\"");
-            Run($"pkcs12 -export -inkey \"{folder}/key.pem\" -in \"{folder}/cert.pem\" -out \"{pfx}\" -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            return new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable);
-        }
-
-        private static void Run(string arguments)
-        {
-            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-            }
-        }
 
         public Uri Address => new Uri("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
 
         public List<string> Requests { get; } = new List<string>();
 
         public void Dispose() => listener.Stop();
-
-        private async Task AcceptAsync()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => Serve(client));
-            }
-        }
 
         private void Serve(TcpClient client)
         {
