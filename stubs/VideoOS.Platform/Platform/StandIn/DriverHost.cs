@@ -37,7 +37,8 @@ namespace VideoOS.Platform.StandIn
             var device = destination == null ? null : vms?.FindDevice(destination);
             var hardwarePath = device?.ParentPath?.Substring(0, device.ParentPath.IndexOf('/'));
             var hardware = hardwarePath == null ? null : vms.Find(hardwarePath);
-            var driver = hardware == null ? null : FindDriver(vms.Find(Value(hardware, "HardwareDriverPath")));
+            var driverItem = hardware == null ? null : vms.Find(Value(hardware, "HardwareDriverPath"));
+            var driver = driverItem == null ? null : RetrievalTaskManager.FindDriver(Value(driverItem, "Id"));
             if (driver == null)
             {
                 // Not a device whose driver this recording server has.
@@ -47,7 +48,7 @@ namespace VideoOS.Platform.StandIn
             var response = new DriverResponseData { SyncObject = command.SyncObject, Response = command.Command };
             try
             {
-                var container = Connect(driver, Value(hardware, "Address"), Value(hardware, "UserName"), vms.GetHardwarePassword(hardwarePath));
+                var container = ConnectOnce(driver, Value(hardware, "Address"), Value(hardware, "UserName"), vms.GetHardwarePassword(hardwarePath));
                 var driverDevice = container.ConfigurationManager.GetDevices().First(d => d.DeviceType.ToString() == device.ItemType);
                 response.Response = container.CommandManager.Execute(command.Command, driverDevice.DeviceId.ToString(), command.Parameter);
                 response.Success = true;
@@ -60,26 +61,27 @@ namespace VideoOS.Platform.StandIn
             EnvironmentManager.Instance.PostMessage(new Message(MessageId.Control.DriverResponse, response), null, destination);
         }
 
-        /// <summary>The driver of the driver folder whose name the hardware's driver has, or null.</summary>
-        private static DriverDefinition FindDriver(ConfigurationAPI.ConfigurationItem driverItem)
+        /// <summary>The driver connected to the hardware at the address (a bare host is http://host/), as the recording server connects it.</summary>
+        public static Container Connect(DriverDefinition driver, string address, string userName, string password)
         {
-            return driverItem == null ? null : RetrievalTaskManager.LoadDrivers().FirstOrDefault(d => d.GetDriverInfo().Name == driverItem.DisplayName);
+            var securePassword = new SecureString();
+            foreach (var c in password ?? string.Empty)
+            {
+                securePassword.AppendChar(c);
+            }
+
+            var uri = Uri.TryCreate(address, UriKind.Absolute, out var parsed) ? parsed : new Uri("http://" + address + "/");
+            return driver.Connect(uri, userName, securePassword, new List<HardwareSetting>());
         }
 
-        private static Container Connect(DriverDefinition driver, string address, string userName, string password)
+        /// <summary>The connection made on the hardware's first command, kept for the next ones.</summary>
+        private static Container ConnectOnce(DriverDefinition driver, string address, string userName, string password)
         {
             lock (Containers)
             {
                 if (!Containers.TryGetValue(address, out var container))
                 {
-                    var securePassword = new SecureString();
-                    foreach (var c in password ?? string.Empty)
-                    {
-                        securePassword.AppendChar(c);
-                    }
-
-                    var uri = Uri.TryCreate(address, UriKind.Absolute, out var parsed) ? parsed : new Uri("http://" + address + "/");
-                    container = driver.Connect(uri, userName, securePassword, new List<HardwareSetting>());
+                    container = Connect(driver, address, userName, password);
                     Containers[address] = container;
                 }
 

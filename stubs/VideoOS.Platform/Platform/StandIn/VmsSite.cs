@@ -266,13 +266,7 @@ namespace VideoOS.Platform.StandIn
         /// <summary>The kind and driver device id of each device the driver's container offers for the hardware.</summary>
         private static List<KeyValuePair<string, string>> DevicesOf(DriverDefinition driver, string address, string userName, string password)
         {
-            var securePassword = new System.Security.SecureString();
-            foreach (var c in password ?? string.Empty)
-            {
-                securePassword.AppendChar(c);
-            }
-
-            using (var container = driver.Connect(new Uri(address), userName, securePassword, new List<HardwareSetting>()))
+            using (var container = DriverHost.Connect(driver, address, userName, password))
             {
                 return container.ConfigurationManager.GetDevices()
                     .Select(d => new KeyValuePair<string, string>(d.DeviceType.ToString(), d.DeviceId.ToString())).ToList();

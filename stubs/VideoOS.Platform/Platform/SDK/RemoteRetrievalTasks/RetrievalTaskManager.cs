@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security;
 using System.Threading.Tasks;
 using VideoOS.Platform.DriverFramework;
 using VideoOS.Platform.DriverFramework.Managers;
@@ -82,24 +81,17 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
             }
 
             var address = Value(hardware, "Address");
-            var uri = Uri.TryCreate(address, UriKind.Absolute, out var parsed) ? parsed : new Uri("http://" + address + "/");
             var driverName = vms.Find(Value(hardware, "HardwareDriverPath"))?.DisplayName;
             var password = vms.GetHardwarePassword(hardwarePath);
-            Task.Run(() => Run(task, driverName, device.ItemType, uri, Value(hardware, "UserName"), password, start, end));
+            Task.Run(() => Run(task, driverName, device.ItemType, address, Value(hardware, "UserName"), password, start, end));
             return task;
         }
 
-        private static void Run(RetrievalTask task, string driverName, string deviceKind, Uri uri, string userName, string password, DateTime start, DateTime end)
+        private static void Run(RetrievalTask task, string driverName, string deviceKind, string address, string userName, string password, DateTime start, DateTime end)
         {
             try
             {
-                var securePassword = new SecureString();
-                foreach (var c in password ?? string.Empty)
-                {
-                    securePassword.AppendChar(c);
-                }
-
-                using (var container = LoadDriver(driverName).Connect(uri, userName, securePassword, new List<HardwareSetting>()))
+                using (var container = DriverHost.Connect(LoadDriver(driverName), address, userName, password))
                 {
                     var driverDevice = container.ConfigurationManager.GetDevices()
                         .First(d => d.DeviceType.ToString() == deviceKind && d.SupportsRemoteRetrieval);
@@ -162,9 +154,6 @@ namespace VideoOS.Platform.SDK.RemoteRetrievalTasks
         {
             return Definitions(out _).FirstOrDefault(d => string.Equals(d.GetDriverInfo().DriverId.ToString(), driverId, StringComparison.OrdinalIgnoreCase));
         }
-
-        /// <summary>The drivers of the driver folder.</summary>
-        internal static List<DriverDefinition> LoadDrivers() => Definitions(out _);
 
         private static List<DriverDefinition> Definitions(out string folder)
         {
