@@ -7,6 +7,7 @@ using Telvonex.BodyWornCamera.ItemStore;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
 using Telvonex.Tests.BodyWornCameraService;
 using Telvonex.Tests.OptimizerCommon;
+using Telvonex.Tests.RecordingTransferDriver;
 using VideoOS.Platform.DriverFramework;
 using VideoOS.Platform.DriverFramework.Data;
 using VideoOS.Platform.DriverFramework.Managers;
@@ -58,16 +59,16 @@ namespace Telvonex.Tests.LiveStreaming
                     var audioSession = driver.StreamManager.Create(Constants.AudioPlayback.ToString(), Guid.NewGuid());
                     var metadataSession = driver.StreamManager.Create(Constants.MetadataPlayback.ToString(), Guid.NewGuid());
 
-                    var videoFrame = NextFrame(driver, videoSession);
+                    var videoFrame = LiveTests.NextFrame(driver, videoSession);
                     Assert.True(Assert.IsType<VideoHeader>(videoFrame.Header).SyncFrame);
                     Assert.EndsWith(BitConverter.ToString(SignalingServerStandIn.MediaSample.Idr), BitConverter.ToString(videoFrame.Data));
-                    var audioFrame = NextFrame(driver, audioSession);
+                    var audioFrame = LiveTests.NextFrame(driver, audioSession);
                     Assert.Equal(18u, Assert.IsType<AudioHeader>(audioFrame.Header).CodecType);
                     Assert.Equal(SignalingServerStandIn.MediaSample.Aac, audioFrame.Data.Skip(7));
                     Assert.Contains("setSdpAnswer", server.Received);
 
                     server.Run($"position {Camera} session-1 55.605 13.003");
-                    var position = Encoding.UTF8.GetString(NextFrame(driver, metadataSession).Data);
+                    var position = Encoding.UTF8.GetString(LiveTests.NextFrame(driver, metadataSession).Data);
                     Assert.Contains("NavigationalData", position);
                     Assert.Contains("55.605", position);
                     Assert.Contains("13.003", position);
@@ -112,20 +113,6 @@ namespace Telvonex.Tests.LiveStreaming
             }
 
             throw new TimeoutException("No driver event");
-        }
-
-        private static GetLiveFrameResult NextFrame(Container driver, Guid session)
-        {
-            for (var i = 0; i < 20; i++)
-            {
-                var frame = driver.StreamManager.GetLiveFrame(session, TimeSpan.FromSeconds(1));
-                if (frame.Status == StreamLiveStatus.ok)
-                {
-                    return frame;
-                }
-            }
-
-            throw new TimeoutException("No live frame");
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Telvonex.Tests.RecordingTransferDriver
                 })));
                 Assert.Equal(Constants.LiveStreamStarted, NextEvent(video));
 
-                var videoFrame = NextFrame(videoSession);
+                var videoFrame = NextFrame(container, videoSession);
                 var videoHeader = Assert.IsType<VideoHeader>(videoFrame.Header);
                 Assert.True(videoHeader.SyncFrame);
                 Assert.Equal(10u, videoHeader.CodecType);
@@ -66,7 +66,7 @@ namespace Telvonex.Tests.RecordingTransferDriver
                 var startCode = new byte[] { 0, 0, 0, 1 };
                 Assert.Equal(startCode.Concat(MediaSample.Sps).Concat(startCode).Concat(MediaSample.Pps).Concat(startCode).Concat(MediaSample.Idr), videoFrame.Data);
 
-                var audioFrame = NextFrame(audioSession);
+                var audioFrame = NextFrame(container, audioSession);
                 var audioHeader = Assert.IsType<AudioHeader>(audioFrame.Header);
                 Assert.Equal(18u, audioHeader.CodecType);
                 Assert.Equal(48000, audioHeader.Frequency);
@@ -108,7 +108,8 @@ namespace Telvonex.Tests.RecordingTransferDriver
             return eventId;
         }
 
-        private GetLiveFrameResult NextFrame(Guid session)
+        /// <summary>The session's next live frame, waited for up to 20 seconds.</summary>
+        internal static GetLiveFrameResult NextFrame(Container container, Guid session)
         {
             for (var i = 0; i < 20; i++)
             {
