@@ -33,7 +33,7 @@ namespace Telvonex.Tests.LiveStreaming
         }
 
         [Fact]
-        public void StreamAndPositionEventsReachTheCamerasDriverAndABrokenConnectionIsTheLiveConnectionError()
+        public void StreamAndPositionEventsReachTheCamerasDriverSkippingAWearerWithoutHardwareAndABrokenConnectionIsTheLiveConnectionError()
         {
             ServiceRun.Forget(SignalingConnectionTests.SignalConnectionFile);
             File.Delete(Constants.DeviceDataFile);
@@ -50,11 +50,15 @@ namespace Telvonex.Tests.LiveStreaming
                     Assert.Equal(LoginResult.Success, run.Service.ConnectSignalingServer(SignalingConnectionTests.Connection("https://127.0.0.1:" + server.Port, SignalingConnectionTests.Password, server.PublicKey)).Result);
                     ServiceRun.Until(() => server.Subscribers == 1, "event subscription");
 
+                    // A wearer without VMS hardware: the events are skipped and the connection stays.
+                    server.Run($"start {Camera} session-0 nobody-live Nobody");
+                    server.Run($"position {Camera} session-0 55.605 13.003");
                     server.Run($"start {Camera} session-1 {Wearer} Alice");
                     ServiceRun.Until(() => DriverHost.Find("http://" + Wearer + "/") != null, "driver of the wearer's hardware");
                     var driver = DriverHost.Find("http://" + Wearer + "/");
                     var video = Constants.VideoPlayback.ToString();
                     Assert.Equal(Constants.LiveStreamStarted, NextEvent(driver, video));
+                    Assert.True(run.Service.IsSignalingServerConnected);
                     var videoSession = driver.StreamManager.Create(video, Guid.NewGuid());
                     var audioSession = driver.StreamManager.Create(Constants.AudioPlayback.ToString(), Guid.NewGuid());
                     var metadataSession = driver.StreamManager.Create(Constants.MetadataPlayback.ToString(), Guid.NewGuid());

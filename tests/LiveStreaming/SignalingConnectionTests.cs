@@ -47,7 +47,7 @@ namespace Telvonex.Tests.LiveStreaming
         }
 
         [Fact]
-        public void AfterARestartAndVmsLoginItReconnectsAndADisconnectKeepsThePassword()
+        public void AfterARestartAndVmsLoginItReconnectsUnlessDisconnectedAndADisconnectKeepsThePassword()
         {
             ServiceRun.Forget(SignalConnectionFile);
             ServiceRun.Forget(ServiceRun.ConnectionFile);
@@ -74,6 +74,17 @@ namespace Telvonex.Tests.LiveStreaming
                     var stored = run.Control.SignalingServerConnectionInfo;
                     Assert.Equal(address, stored.ServerAddress);
                     Assert.Equal(Password, new Telvonex.OptimizerCommon.Util.StringProtector(true).Unprotect(stored.EncPassword));
+                }
+
+                // The disconnected connection stays disconnected after a restart, until it is connected again.
+                using (var run = new ServiceRun())
+                {
+                    ServiceRun.Until(() => run.Control.IsVmsConnected, "VMS login from the stored connection");
+                    System.Threading.Thread.Sleep(3000);
+                    Assert.False(run.Control.IsSignalingServerConnected);
+                    Assert.Equal(0, server.Subscribers);
+                    Assert.Equal(LoginResult.Success, run.Control.ConnectSignalingServer(Connection(address, Password, server.PublicKey)).Result);
+                    Assert.True(run.Control.IsSignalingServerConnected);
                 }
             }
 

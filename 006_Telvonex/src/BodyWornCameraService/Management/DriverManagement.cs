@@ -284,7 +284,7 @@ namespace Telvonex.BodyWornCameraService.Management
                     .FirstOrDefault();
 
             camera =
-                hardware.CameraFolder.Cameras
+                hardware?.CameraFolder.Cameras
                     .Where(i => hardwareConfigurationService.GetDeviceDriverId(i.Id).Contains(Constants.VideoPlayback.ToString()))
                     .FirstOrDefault();
 

@@ -572,7 +572,8 @@ namespace Telvonex.BodyWornCameraService.Service
                 if (this.signalingServerConnectionInfoStore.IsConnectionInfoAvailable)
                 {
                     var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: true);
-                    this.ConnectSignalingServerAsync(connectionInfo, systemSettings).Track(TrackerFactory.Instance, "Connect Signaling Server");
+                    if (connectionInfo.IsEnabled)
+                        this.ConnectSignalingServerAsync(connectionInfo, systemSettings).Track(TrackerFactory.Instance, "Connect Signaling Server");
                 }
 
                 // Initialize remote system control.

@@ -142,9 +142,10 @@ namespace Telvonex.BodyWornCameraService.WebRTC
                 sourceId = factory.CreateNew(e.StreamEvent.LiveTargetId, 0);
             }
 
-            driverManagement.GetCamera(sourceId, out Camera camera);
-
-            SendDriverMessage(e.StreamEvent, camera);
+            if (TryGetCamera(driverManagement, sourceId, out Camera camera))
+            {
+                SendDriverMessage(e.StreamEvent, camera);
+            }
         }
 
         void SignalingServerWebSocketCloudEvents_OnPositionEvent(object sender, PositionEventArgs e)
@@ -163,9 +164,29 @@ namespace Telvonex.BodyWornCameraService.WebRTC
                 sourceId = factory.CreateNew(e.LiveTargetId, 0);
             }
 
-            driverManagement.GetCamera(sourceId, out Camera camera);
+            if (TryGetCamera(driverManagement, sourceId, out Camera camera))
+            {
+                SendGPSDriverMessage(camera, e.LiveTargetId, e.Time, e.Latitude, e.Longitude);
+            }
+        }
 
-            SendGPSDriverMessage(camera, e.LiveTargetId, e.Time, e.Latitude, e.Longitude);
+        /// <summary>
+        /// An event for a wearer without VMS hardware is logged and skipped, so the event
+        /// connection stays.
+        /// </summary>
+        static bool TryGetCamera(IDriverManagement driverManagement, SourceId sourceId, out Camera camera)
+        {
+            try
+            {
+                driverManagement.GetCamera(sourceId, out camera);
+                return true;
+            }
+            catch (DriverManagementException ex)
+            {
+                LoggerRegistryConfig.Log.Error("Cloud event skipped: " + ex.Message);
+                camera = null;
+                return false;
+            }
         }
 
         void SessionCounter(LiveStreamEventType type)
