@@ -14,7 +14,8 @@ namespace Telvonex.ApplicationTracking
     /// </summary>
     class TelemetryProxy
     {
-        private const string DestinationUrl = "https://dc.services.visualstudio.com:443/v2/track";
+        // The channel's endpoint as configured, before the relay took its place.
+        public string DestinationUrl { get; set; }
 
         private HttpListener listener = new HttpListener();
         private AutoResetEvent stoppedListening = new AutoResetEvent(false);

@@ -104,6 +104,7 @@ namespace Telvonex.ApplicationTracking
             {
                 telemetryProxy = new TelemetryProxy();
                 telemetryProxy.WebProxy = webProxy;
+                telemetryProxy.DestinationUrl = telemetryConfiguration.TelemetryChannel.EndpointAddress;
                 telemetryProxy.Start();
 
                 // A relay failure is only logged; telemetry then goes straight to the default

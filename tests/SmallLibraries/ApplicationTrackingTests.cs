@@ -44,7 +44,8 @@ namespace Telvonex.Tests.SmallLibraries
 
         /// <summary>
         /// Init with a web proxy, in an app domain of its own: the local relay sends the telemetry on
-        /// through the proxy (here a listener that reads the request's first line).
+        /// through the proxy (here a listener that reads the request's first line) to the configured
+        /// ingestion endpoint (not a loopback address, which a web proxy never serves).
         /// </summary>
         [Fact]
         public async Task WithAWebProxyTelemetryGoesThroughTheRelayAndTheProxy()
@@ -62,7 +63,7 @@ namespace Telvonex.Tests.SmallLibraries
             domain.DoCallBack(TrackerWithWebProxy.InitAndTrack);
 
             Assert.Same(firstLine, await Task.WhenAny(firstLine, Task.Delay(10000)));
-            Assert.StartsWith("CONNECT ", await firstLine);
+            Assert.StartsWith("POST http://ingestion.invalid/v2/track ", await firstLine);
             proxy.Stop();
         }
     }
@@ -190,7 +191,7 @@ namespace Telvonex.Tests.SmallLibraries
     {
         public static void InitAndTrack()
         {
-            TrackerFactory.Init(new TrackerConfiguration("InstrumentationKey=11111111-2222-3333-4444-555555555555;IngestionEndpoint=http://127.0.0.1:1/"),
+            TrackerFactory.Init(new TrackerConfiguration("InstrumentationKey=11111111-2222-3333-4444-555555555555;IngestionEndpoint=http://ingestion.invalid/"),
                 "Relay", null, null, new WebProxy((string)AppDomain.CurrentDomain.GetData("proxy")));
             TrackerFactory.DeveloperMode = true;
             TrackerFactory.Instance.TrackEvent("Relayed");
