@@ -1,9 +1,9 @@
 /*
  * Opens one window with a few of the library's WinForms controls. It logs in to the VMS (here the
- * stand-in site on this machine), adds one camera device through the library's recording server
- * service when the site has none, and shows the site's cameras: a notification bar counts them
- * and its link opens the library's device picker; the progress bar shows how many of them were
- * picked. Usage: OptimizerCommonUI.Example.exe [management server address], default
+ * stand-in site on this machine), adds one camera of a TELVONEX model through the library's
+ * recording server service when the site has none, and shows the site's cameras: a notification
+ * bar counts them and its link opens the library's device picker; the progress bar shows how many
+ * of them were picked. Usage: OptimizerCommonUI.Example.exe [management server address], default
  * http://127.0.0.1:8081/; the user and password are those VMS_USER and VMS_PASSWORD name.
  */
 using System;
@@ -36,7 +36,7 @@ namespace Telvonex.Examples.OptimizerCommonUI
             {
                 var recordingServer = new ConfigApiUtilityService().GetAllRecordingServers().First();
                 new RecordingServerConfigurationService(EnvironmentManager.Instance.MasterSite.ServerId)
-                    .AddHardware(recordingServer, "http://127.0.0.1:1/", "HardwareDriver[1]", user, password);
+                    .AddHardware(recordingServer, "http://127.0.0.1:1/", "HardwareDriver[2]", user, password);
             }
 
             Application.EnableVisualStyles();

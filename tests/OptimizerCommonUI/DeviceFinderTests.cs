@@ -8,8 +8,8 @@ using Xunit;
 namespace Telvonex.Tests.OptimizerCommonUI
 {
     /// <summary>
-    /// The device finders over the VMS stand-in's configuration. The stand-in's hardware carries no
-    /// model name, so no device counts as the maker's: what shows is the progress over the site's
+    /// The device finders over the VMS stand-in's configuration. The site holds no hardware of the
+    /// maker's models, so no device counts as the maker's: what shows is the progress over the site's
     /// recording servers and the cancellation.
     /// </summary>
     public class DeviceFinderTests

@@ -17,9 +17,13 @@ namespace Telvonex.Tests.OptimizerCommonUI
         {
             Vms.Login();
             var recordingServer = new ConfigApiUtilityService().GetAllRecordingServers().First();
-            new RecordingServerConfigurationService(EnvironmentManager.Instance.MasterSite.ServerId)
-                .AddHardware(recordingServer, "http://127.0.0.1:1/", "HardwareDriver[1]", "root", "pass");
-            var cameras = Configuration.Instance.GetItemsByKind(Kind.Camera);
+            var recordingServers = new RecordingServerConfigurationService(EnvironmentManager.Instance.MasterSite.ServerId);
+            var hardware = recordingServers.AddHardware(recordingServer, "http://127.0.0.1:1/", "HardwareDriver[2]", "root", "pass");
+            var hardwareId = hardware.Properties.Single(p => p.Key == "Id").Value;
+            var cameras = Configuration.Instance.GetItemsByKind(Kind.Camera).Where(c => c.FQID.ParentId.ToString() == hardwareId).ToList();
+            // The picker's filter checks the VMS version: a standalone program by its own version, which
+            // a test host lacks (the check throws and every item stays); the VMS client by the site's.
+            EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
 
             using (var picker = new DevicePickerForm("Cameras"))
             {
@@ -39,6 +43,9 @@ namespace Telvonex.Tests.OptimizerCommonUI
 
                 Assert.Contains(picker.SelectedFqids.Single().ObjectId, cameras.Where(c => c.Name == list.Items[0].ToString()).Select(c => c.FQID.ObjectId));
             }
+
+            EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
+            recordingServers.DeleteHardware(hardware);
         });
     }
 }

@@ -121,6 +121,8 @@ namespace VideoOS.Platform.StandIn
             Add(Folder(rs + "/StorageFolder", rs, "StorageFolder", "Storages"));
             Add(Folder("Storage[" + Guid.NewGuid() + "]", rs + "/StorageFolder", "Storage", "Local default"));
             Add(Folder("HardwareDriver[1]", rs + "/HardwareDriverFolder", "HardwareDriver", "Universal 1 channel driver", P("Id", "1"), P("Name", "Universal 1 channel driver")));
+            // A driver for one camera model, named after it; hardware added on a driver keeps the driver's model.
+            Add(Folder("HardwareDriver[2]", rs + "/HardwareDriverFolder", "HardwareDriver", "TELVONEX P1", P("Id", "2"), P("Name", "TELVONEX P1")));
             // A plug-in driver's id is the GUID its definition names (the Recording Transfer Driver's here).
             Add(Folder(DriverPath, rs + "/HardwareDriverFolder", "HardwareDriver", DriverName, P("Id", RecordingTransferDriverId), P("Name", DriverName)));
             var admin = Folder("Role[" + Util.SecurityAccess.AdministratorRoleId + "]", "/RoleFolder", "Role", "Administrators",
@@ -216,7 +218,7 @@ namespace VideoOS.Platform.StandIn
                 Add(Folder(hardware, recordingServerPath + "/HardwareFolder", "Hardware", address,
                     new[] { "ReadPasswordHardware", "ChangePasswordHardware" },
                     P("Id", id), P("Name", address), P("Address", address), P("UserName", userName),
-                    P("HardwareDriverPath", driver.Path), P("CustomData", customData ?? string.Empty)));
+                    P("HardwareDriverPath", driver.Path), P("Model", driver.DisplayName), P("CustomData", customData ?? string.Empty)));
                 passwords[hardware] = password;
                 Add(Folder(hardware + "/CameraFolder", hardware, "CameraFolder", "Cameras"));
                 Add(Folder(hardware + "/MetadataFolder", hardware, "MetadataFolder", "Metadata"));
