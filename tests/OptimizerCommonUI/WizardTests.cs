@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Telvonex.OptimizerCommon.Properties;
 using Telvonex.OptimizerCommon.UI.Controls.Wizard;
 using Xunit;
 using static Telvonex.Tests.OptimizerCommonUI.WinFormsControlsTests;
@@ -36,6 +35,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.True(steps[1].IsActive);
                 Assert.False(steps[0].IsActive);
                 Assert.Equal(2, Descendants(wizard).OfType<WizardProgress>().Single().ActiveStepNumber);
+                Assert.Equal("Next", next.Text);
 
                 steps[1].PreventBackAction = true;
                 Assert.False(back.Enabled);
@@ -43,7 +43,7 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 steps[1].IsValid = true;
                 Raise(next, "OnClick", EventArgs.Empty);
                 Assert.True(steps[2].IsActive);
-                Assert.Equal(Resources.DoneLabel, next.Text);
+                Assert.Equal("Done", next.Text);
                 Assert.True(next.Enabled);
                 Assert.Equal(0, completed);
 
