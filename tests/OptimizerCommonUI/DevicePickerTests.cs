@@ -25,27 +25,32 @@ namespace Telvonex.Tests.OptimizerCommonUI
             // a test host lacks (the check throws and every item stays); the VMS client by the site's.
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
 
-            using (var picker = new DevicePickerForm("Cameras"))
+            try
             {
-                picker.Show();
-                var list = WinFormsControlsTests.Find<CheckedListBox>(picker);
-                var until = DateTime.Now.AddSeconds(30);
-                while (list.Items.Count < cameras.Count && DateTime.Now < until)
+                using (var picker = new DevicePickerForm("Cameras"))
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(20);
+                    picker.Show();
+                    var list = WinFormsControlsTests.Find<CheckedListBox>(picker);
+                    var until = DateTime.Now.AddSeconds(30);
+                    while (list.Items.Count < cameras.Count && DateTime.Now < until)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+
+                    Assert.Equal(cameras.Select(c => c.Name).OrderBy(n => n), list.Items.Cast<object>().Select(i => i.ToString()).OrderBy(n => n));
+
+                    list.SetItemChecked(0, true);
+                    picker.Close();
+
+                    Assert.Contains(picker.SelectedFqids.Single().ObjectId, cameras.Where(c => c.Name == list.Items[0].ToString()).Select(c => c.FQID.ObjectId));
                 }
-
-                Assert.Equal(cameras.Select(c => c.Name).OrderBy(n => n), list.Items.Cast<object>().Select(i => i.ToString()).OrderBy(n => n));
-
-                list.SetItemChecked(0, true);
-                picker.Close();
-
-                Assert.Contains(picker.SelectedFqids.Single().ObjectId, cameras.Where(c => c.Name == list.Items[0].ToString()).Select(c => c.FQID.ObjectId));
             }
-
-            EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
-            recordingServers.DeleteHardware(hardware);
+            finally
+            {
+                EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Standalone;
+                recordingServers.DeleteHardware(hardware);
+            }
         });
     }
 }
