@@ -56,7 +56,8 @@ namespace Telvonex.Examples.OptimizerCommonUI
         public ExampleForm()
         {
             Text = "OptimizerCommon UI";
-            ClientSize = new Size(460, 200);
+            // As tall as the device picker, which opens centred on it: Mono keeps no centred dialog on the screen.
+            ClientSize = new Size(460, 380);
             BackColor = Color.White;
             Controls.Add(status);
             Controls.Add(onlyChannel1);
