@@ -107,7 +107,9 @@ namespace System.ServiceProcess
             }
 
             // The service gets the framework's own System.ServiceProcess (ServiceBase), not this one.
-            var info = new ProcessStartInfo("mono-service", $"-l:{LockFile} {imagePath}") { UseShellExecute = false };
+            // It runs in a folder of no program's own, as the SCM's in System32: mono-service loads
+            // the assemblies that the working folder holds before those beside the service.
+            var info = new ProcessStartInfo("mono-service", $"-l:{LockFile} {imagePath}") { UseShellExecute = false, WorkingDirectory = "/" };
             info.EnvironmentVariables.Remove("MONO_PATH");
             // As the SCM's, the start returns once the service's process is launched; the caller
             // waits for the status.

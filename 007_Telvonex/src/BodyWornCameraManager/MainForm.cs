@@ -321,6 +321,9 @@ namespace Telvonex.BodyWornCameraManager
 
         private void ExitToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            // The loop has no main form whose closing would dispose the icon: it is hidden first, or
+            // ending the process fails on it.
+            this.notifyIcon.Visible = false;
             Application.Exit();
         }
 

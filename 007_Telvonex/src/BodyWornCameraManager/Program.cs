@@ -47,7 +47,10 @@ namespace Telvonex.BodyWornCameraManager
 				{
 					Application.EnableVisualStyles();
 					Application.SetCompatibleTextRenderingDefault(false);
-					Application.Run(new MainForm());
+					// Mono ticks the loop's timers only once its main form has loaded, and this form never
+					// shows: the loop runs without a main form, once the form's own handle is made.
+					var handle = new MainForm().Handle;
+					Application.Run();
 				}
 				catch (Exception ex)
 				{
@@ -139,8 +142,10 @@ namespace Telvonex.BodyWornCameraManager
 
 			foreach (var cert in store.Certificates)
 			{
-				// Matches on friendly name alone and removes only the first match.
-				if (cert.FriendlyName == Constants.SelfSignedCertName)
+				// Matches on friendly name or, as a store need not keep that (Mono's does not), on the
+				// subject's common name, and removes only the first match.
+				if (cert.FriendlyName == Constants.SelfSignedCertName ||
+					cert.GetNameInfo(X509NameType.SimpleName, false) == Constants.SelfSignedCertName)
 				{
 					store.Remove(cert);
 					return;
