@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using Telvonex.LoggerRegistryConfig;
 using Telvonex.OptimizerCommon;
-using Telvonex.OptimizerCommon.Util;
 using Xunit;
 
 namespace Telvonex.Tests.AdminTasks
@@ -44,16 +43,25 @@ namespace Telvonex.Tests.AdminTasks
             Assert.DoesNotContain("not written", File.ReadAllText(logFile));
         }
 
+        // Reads the settings in a new process, as the program's other processes do: Mono keeps a registry key's values
+        // in a process for as long as it holds the key open.
+        private static string ReadUsageDataSettings() => ProgramRunner.Run(
+            Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "csharp.exe"),
+            null,
+            "-r:" + typeof(Settings).Assembly.Location,
+            "-e",
+            "print(Telvonex.OptimizerCommon.Settings.DeviceDataCollectionEnabled + \" \" + Telvonex.OptimizerCommon.Settings.UsageDataCollectionEnabled)").Output.Trim();
+
         [Fact]
         public void UsageDataSettingsAreWrittenToTheRegistry()
         {
-            IRegistryService registry = new RegistryService("SOFTWARE\\Telvonex Communications\\TELVONEX Optimizer for Milestone XProtect");
+            Assert.Equal(0, Run("/uuds", "device", "0").ExitCode);
+            Assert.Equal(0, Run("/uuds", "general", "1").ExitCode);
+            Assert.Equal("False True", ReadUsageDataSettings());
 
             Assert.Equal(0, Run("/uuds", "device", "1").ExitCode);
             Assert.Equal(0, Run("/uuds", "general", "0").ExitCode);
-
-            Assert.True(registry.ReadBool("DeviceDataCollection", false));
-            Assert.False(registry.ReadBool("UsageDataCollection", true));
+            Assert.Equal("True False", ReadUsageDataSettings());
 
             Assert.Equal(1, Run("/uuds", "device").ExitCode);
             Assert.Contains("Missing arguments for /uuds", RemoteLog);
