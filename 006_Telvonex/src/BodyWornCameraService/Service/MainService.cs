@@ -573,7 +573,9 @@ namespace Telvonex.BodyWornCameraService.Service
                 {
                     var connectionInfo = this.signalingServerConnectionInfoStore.Load(decryptPassword: true);
                     if (connectionInfo.IsEnabled)
+                    {
                         this.ConnectSignalingServerAsync(connectionInfo, systemSettings).Track(TrackerFactory.Instance, "Connect Signaling Server");
+                    }
                 }
 
                 // Initialize remote system control.
