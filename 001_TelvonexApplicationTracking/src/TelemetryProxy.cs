@@ -66,9 +66,11 @@ namespace Telvonex.ApplicationTracking
 
                                     // The response body is read fully and then closed so the
                                     // connection can be reused.
-                                    var repsonse = (HttpWebResponse)authRequest.GetResponse();
-                                    var _ = new StreamReader(repsonse.GetResponseStream()).ReadToEnd();
-                                    repsonse.Close();
+                                    using (var repsonse = (HttpWebResponse)authRequest.GetResponse())
+                                    {
+                                        var _ = new StreamReader(repsonse.GetResponseStream()).ReadToEnd();
+                                        repsonse.Close();
+                                    }
                                 }
                                 else
                                 {
@@ -77,6 +79,9 @@ namespace Telvonex.ApplicationTracking
                             }
                             catch (Exception ex)
                             {
+                                var webEx = ex as WebException;
+                                if (webEx != null && webEx.Response != null)
+                                    webEx.Response.Close();
                                 Log.Error("Failed to send application telemetry data", ex);
                             }
                             finally
@@ -119,7 +124,7 @@ namespace Telvonex.ApplicationTracking
             // Only active TCP listeners are checked; the port can still be taken between this
             // check and listener.Start.
             var ipEndPoints = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners();
-            if (ipEndPoints == null || ipEndPoints.Length == 0)
+            if (ipEndPoints == null)
                 throw new Exception("Failed to get end-points");
 
             int port = start;
