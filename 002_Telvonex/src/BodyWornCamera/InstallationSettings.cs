@@ -20,16 +20,21 @@ namespace Telvonex.BodyWornCamera
         {
             var id = string.Empty;
 
-            var managementClass = new ManagementClass("win32_processor");
-            ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
-            // Only the first processor instance is read because the loop breaks after the first
-            // assignment. With no instances the result stays empty.
-            foreach (ManagementObject managementObject in managementObjectCollection)
+            using (var managementClass = new ManagementClass("win32_processor"))
+            using (ManagementObjectCollection managementObjectCollection = managementClass.GetInstances())
             {
-                if (id == string.Empty)
+                // Only the first processor instance is read because the loop breaks after the first
+                // assignment. With no instances the result stays empty.
+                foreach (ManagementObject managementObject in managementObjectCollection)
                 {
-                    id = managementObject.Properties["processorID"].Value.ToString();
-                    break;
+                    using (managementObject)
+                    {
+                        if (id == string.Empty)
+                        {
+                            id = managementObject.Properties["processorID"].Value.ToString();
+                            break;
+                        }
+                    }
                 }
             }
 
