@@ -104,9 +104,9 @@ namespace Telvonex.BodyWornCamera
 
         public override int GetHashCode()
         {
-            // Unchecked lets the multiplication wrap on overflow. The id is lowercased so ids that
-            // differ only in case hash the same, which matches Equals.
-            return unchecked(((1618468294 * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Id.ToLower())) * -1521134295) + Port.GetHashCode());
+            // Unchecked lets the multiplication wrap on overflow. The id is hashed ignoring case so
+            // ids that differ only in case hash the same, which matches Equals.
+            return unchecked(((1618468294 * -1521134295 + StringComparer.OrdinalIgnoreCase.GetHashCode(Id)) * -1521134295) + Port.GetHashCode());
         }
 
         private bool Equals(SourceId other)
