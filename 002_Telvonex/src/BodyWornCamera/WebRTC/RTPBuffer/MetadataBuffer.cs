@@ -19,7 +19,10 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
 
         public void NewSession()
         {
-            this.newSession = true;
+            lock (this.metadataDataLock)
+            {
+                this.newSession = true;
+            }
         }
         
         public void AddMetadata(DateTime utcTime, string metadata, string targetId)
