@@ -57,6 +57,18 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
             var rTCPData = GetRTCPData(millisecondsTimeout);
             if (rTCPData == null)
             {
+                lock (rtpFrameBufferLock)
+                {
+                    for (int i = 0; i < this.rtpFrameBuffer.Count; i++)
+                    {
+                        if (this.rtpFrameBuffer[i].Type == RTPFrameDataType.Stop)
+                        {
+                            RTPFrameData stopData = this.rtpFrameBuffer[i];
+                            this.rtpFrameBuffer.RemoveAt(i);
+                            return stopData;
+                        }
+                    }
+                }
                 return null;
             }
 
@@ -102,6 +114,10 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
             lock (rtpFrameBufferLock)
             {
                 rtpFrameBuffer.Add(new RTPFrameData(RTPFrameDataType.Stop));
+                if (!disposedValue)
+                {
+                    rtpDataEvent.Set();
+                }
             }
         }
 
