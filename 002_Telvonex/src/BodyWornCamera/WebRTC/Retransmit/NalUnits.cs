@@ -18,7 +18,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.Retransmit
         static bool IsNALHeader(byte[] data, int index)
         {
             return (data[index] == 0 && data[index + 1] == 0 && data[index + 2] == 0 && data[index + 3] == 1)
-                || (data[index] == 0 && data[index + 1] == 0 && data[index + 3] == 1);
+                || (data[index] == 0 && data[index + 1] == 0 && data[index + 2] == 1);
         }
 
         static int FindNALType(byte[] data, int index, out int newIndex)
@@ -27,8 +27,8 @@ namespace Telvonex.BodyWornCamera.WebRTC.Retransmit
             {
                 if (IsNALHeader(data, i))
                 {
-                    newIndex = i + 4;
-                    return data[i + 4] & 0x1F; // Returnera NAL-enhetstypen
+                    newIndex = i + (data[i + 2] == 1 ? 3 : 4);
+                    return data[newIndex] & 0x1F; // Returnera NAL-enhetstypen
                 }
             }
             newIndex = -1;
