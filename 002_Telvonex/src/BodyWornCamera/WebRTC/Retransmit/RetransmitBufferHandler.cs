@@ -95,7 +95,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.Retransmit
                     {
                         // Check that the incoming packages sequence numbers is a non-breaking asc numbered sequence
                         if (!sequenceNumbersInFrame.Zip(sequenceNumbersInFrame.Skip(1),
-                            (a, b) => b - a).All(diff => diff == 1))
+                            (a, b) => (ushort)(b - a)).All(diff => diff == 1))
                         {
                             this.webRtcLog.Debug("Incomplete I frame request new");
                             this.RequestKeyFrame(peer);
