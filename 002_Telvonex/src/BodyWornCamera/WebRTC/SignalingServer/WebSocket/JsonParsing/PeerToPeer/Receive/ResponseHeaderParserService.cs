@@ -38,7 +38,9 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.JsonParsing.P
 			}
 			catch (JsonSerializationException e)
 			{
-				throw e;
+				webRtcLog.Debug($"Unknown message type {e.Message}");
+				targetId = string.Empty;
+				return MessageType.Unknown;
 			}
 			catch (JsonReaderException e) { throw e; }
 		}
