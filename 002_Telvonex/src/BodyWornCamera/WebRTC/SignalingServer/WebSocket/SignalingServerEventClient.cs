@@ -89,7 +89,9 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
                     // connection it is no longer Connected and a new socket is built.
                     if (signalingServerInfo.Status != SignalingServerStatus.Connected)
                     {
+                        AutoResetEvent previousEvent = disconnectedEvent;
                         disconnectedEvent = new AutoResetEvent(false);
+                        previousEvent.Dispose();
                         signalingServerWebSocket = new WebSocketClient(webRTCConnectionInfo, webRtcLog);
                         signalingServerWebSocket.OnSignalingServerState += SignalingServerWebSocket_OnSignalingServerState;
                         signalingServerWebSocket.OnMessageEvent += SignalingServerWebSocket_OnMessageEvent;
@@ -288,6 +290,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket
             {
                 if (disposing)
                 {
+                    Stop();
                     cts.Dispose();
                     disconnectedEvent.Dispose();
                     signalingServerWebSocket?.Dispose();
