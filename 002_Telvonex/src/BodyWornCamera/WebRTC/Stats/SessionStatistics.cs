@@ -21,8 +21,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.Stats
         public const int KB = 1024;
 
         /// <summary>
-        /// Connection type until a connection has been classified; it also gates the bitrate and
-        /// connected-time math.
+        /// Connection type until a connection has been classified; it also gates the bitrate math.
         /// </summary>
         public const string NotConnected = "not-connected";
         private readonly WebRtcLog webRtcLog;
@@ -39,6 +38,8 @@ namespace Telvonex.BodyWornCamera.WebRTC.Stats
         private long totalBytesReceived;
 
         private DateTime connectedTime;
+
+        private bool connectedPeriodOpen;
 
         /// <summary>
         /// Sum of finished connected periods; the open period is added on the fly in
@@ -96,10 +97,11 @@ namespace Telvonex.BodyWornCamera.WebRTC.Stats
 
         public void Disconnected()
         {
-            // Only a classified connection has a meaningful connectedTime to close out.
-            if (sessionStatisticsData.ConnectionType != NotConnected)
+            // Only an open connected period has a meaningful connectedTime to close out.
+            if (connectedPeriodOpen)
             {
                 accumulatedConnectedTime += (DateTime.UtcNow - connectedTime);
+                connectedPeriodOpen = false;
             }
         }
 
@@ -120,6 +122,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.Stats
             // Starts a new connected period; any earlier period must already have been added by
             // Disconnected.
             connectedTime = DateTime.UtcNow;
+            connectedPeriodOpen = true;
         }
 
         public SessionStatisticsData GetStats()
@@ -132,7 +135,11 @@ namespace Telvonex.BodyWornCamera.WebRTC.Stats
         {
             if (sessionStatisticsData.ConnectionType != NotConnected)
             {
-                TimeSpan currentConnectedTime = accumulatedConnectedTime + (DateTime.UtcNow - connectedTime);
+                TimeSpan currentConnectedTime = accumulatedConnectedTime + (connectedPeriodOpen ? DateTime.UtcNow - connectedTime : TimeSpan.Zero);
+                if (currentConnectedTime.TotalSeconds <= 0)
+                {
+                    return 0;
+                }
                 // Example: 1,280,000 bytes over 10 connected seconds gives 10,240,000 bits / 10 =
                 // 1,024,000, then / 1024 = 1000 Kbps; integer division rounds down.
                 return (int)(totalBytesReceived * 8 / currentConnectedTime.TotalSeconds) / KB;
