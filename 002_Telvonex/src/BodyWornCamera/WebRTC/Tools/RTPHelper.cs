@@ -47,7 +47,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.Tools
             DateTime firstDateTime = DateTime.MinValue;
             // Milliseconds since DateTime.MinValue in 64 ms steps, masked to the low 24 bits, so
             // the result is within 0..16777215.
-            return (uint)((currentTime - firstDateTime).TotalMilliseconds / incrementBase) & 0xffffff;
+            return (uint)((long)((currentTime - firstDateTime).TotalMilliseconds / incrementBase) & 0xffffff);
         }
 
         private const int StepMicroSeconds = 250;
