@@ -48,7 +48,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.WebRTCClientHandler
                     strings.Insert(i++, $"a=rtcp-fb:{sdpOfferData.VideoChannel} transport-cc");
                     strings.Insert(i++, $"a=rtcp-fb:{sdpOfferData.VideoChannel} nack");
                     strings.Insert(i++, $"a=rtcp-fb:{sdpOfferData.VideoChannel} nack pli");
-                    strings.Insert(i++, "a=rtcp-fb:96 ccm fir");
+                    strings.Insert(i++, $"a=rtcp-fb:{sdpOfferData.VideoChannel} ccm fir");
                     strings.Insert(i++, "a=extmap:3 http://www.ietf.org/id/draft-holmer-rmcat-transport-wide-cc-extensions-01");
                 }
             }
