@@ -50,7 +50,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.WebRTCClientHandler.Stats.Ice
             var candidateList = iceCandidates.Where(c =>
                 NormalizeIpAddress(c.Address) == NormalizeIpAddress(address)).ToList();
 
-            if (candidateList != null && candidateList.All(c => c.Type == candidateList[0].Type))
+            if (candidateList != null && candidateList.Count > 0 && candidateList.All(c => c.Type == candidateList[0].Type))
             {
                 return candidateList[0].Type.ToString();
             }
