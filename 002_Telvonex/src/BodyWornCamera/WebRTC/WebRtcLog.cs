@@ -17,7 +17,7 @@ namespace Telvonex.BodyWornCamera.WebRTC
         }
         public void Debug(string text, params object[] args)
         {
-            Log.Info($"{logPrefix}: {text}", args);
+            Log.Debug($"{logPrefix}: {text}", args);
         }
         public void Warn(string text, params object[] args)
         {
