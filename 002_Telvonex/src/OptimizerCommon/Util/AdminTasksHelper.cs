@@ -118,21 +118,34 @@ namespace Telvonex.OptimizerCommon.Util
             try
             {
                 Telvonex.LoggerRegistryConfig.Log.Debug(file.FullName + " " + arguments);
-                Process process = Process.Start(new ProcessStartInfo
+                using (Process process = Process.Start(new ProcessStartInfo
                 {
                     WindowStyle = ProcessWindowStyle.Hidden,
                     Verb = "runas",
                     FileName = file.FullName,
                     Arguments = arguments
-                });
-
-                process.WaitForExit((int)timeout.TotalMilliseconds);
-                if (process.ExitCode != 0)
+                }))
                 {
-                    throw new Exception(string.Format("Error, exitcode: {0} {1}", process.ExitCode, ReadRemoteLog()));
-                }
+                    if (!process.WaitForExit((int)timeout.TotalMilliseconds))
+                    {
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (Exception)
+                        {
+                        }
 
-                return true;
+                        throw new TimeoutException(string.Format("AdminTasks did not finish within {0}", timeout));
+                    }
+
+                    if (process.ExitCode != 0)
+                    {
+                        throw new Exception(string.Format("Error, exitcode: {0} {1}", process.ExitCode, ReadRemoteLog()));
+                    }
+
+                    return true;
+                }
             }
             catch (Exception ex)
             {
