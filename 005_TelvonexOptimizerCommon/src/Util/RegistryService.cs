@@ -17,10 +17,10 @@ namespace Telvonex.OptimizerCommon.Util
             var value = defaultValue;
             try
             {
-                var key =
+                using (var key =
                     isUserSpecific
                     ? Registry.CurrentUser.OpenSubKey(baseKeyPath)
-                    : Registry.LocalMachine.OpenSubKey(baseKeyPath);
+                    : Registry.LocalMachine.OpenSubKey(baseKeyPath))
                 if (key != null)
                 {
                     value = (string)key.GetValue(name, defaultValue);
@@ -41,14 +41,14 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 if (isUserSpecific)
                 {
-                    GetAppKey(RegistryHive.CurrentUser, RegistryView.Default).SetValue(name, value, RegistryValueKind.String);
+                    using (var appKey = GetAppKey(RegistryHive.CurrentUser, RegistryView.Default)) appKey.SetValue(name, value, RegistryValueKind.String);
                 }
                 else
                 {
-                    GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32).SetValue(name, value, RegistryValueKind.String);
+                    using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32)) appKey.SetValue(name, value, RegistryValueKind.String);
                     if (Environment.Is64BitOperatingSystem)
                     {
-                        GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64).SetValue(name, value, RegistryValueKind.String);
+                        using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64)) appKey.SetValue(name, value, RegistryValueKind.String);
                     }
                 }
             }
@@ -63,10 +63,10 @@ namespace Telvonex.OptimizerCommon.Util
             var value = defaultValue;
             try
             {
-                var key =
+                using (var key =
                     isUserSpecific
                     ? Registry.CurrentUser.OpenSubKey(baseKeyPath)
-                    : Registry.LocalMachine.OpenSubKey(baseKeyPath);
+                    : Registry.LocalMachine.OpenSubKey(baseKeyPath))
                 if (key != null)
                 {
                     value = (((int)key.GetValue(name, 0)) != 0);
@@ -88,14 +88,14 @@ namespace Telvonex.OptimizerCommon.Util
                 var i = boolean ? 1 : 0;
                 if (isUserSpecific)
                 {
-                    GetAppKey(RegistryHive.CurrentUser, RegistryView.Default).SetValue(name, i, RegistryValueKind.DWord);
+                    using (var appKey = GetAppKey(RegistryHive.CurrentUser, RegistryView.Default)) appKey.SetValue(name, i, RegistryValueKind.DWord);
                 }
                 else
                 {
-                    GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32).SetValue(name, i, RegistryValueKind.DWord);
+                    using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32)) appKey.SetValue(name, i, RegistryValueKind.DWord);
                     if (Environment.Is64BitOperatingSystem)
                     {
-                        GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64).SetValue(name, i, RegistryValueKind.DWord);
+                        using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64)) appKey.SetValue(name, i, RegistryValueKind.DWord);
                     }
                 }
             }
@@ -112,14 +112,14 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 if (isUserSpecific)
                 {
-                    GetAppKey(RegistryHive.CurrentUser, RegistryView.Default).DeleteValue(name);
+                    using (var appKey = GetAppKey(RegistryHive.CurrentUser, RegistryView.Default)) appKey.DeleteValue(name);
                 }
                 else
                 {
-                    GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32).DeleteValue(name);
+                    using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry32)) appKey.DeleteValue(name);
                     if (Environment.Is64BitOperatingSystem)
                     {
-                        GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64).DeleteValue(name);
+                        using (var appKey = GetAppKey(RegistryHive.LocalMachine, RegistryView.Registry64)) appKey.DeleteValue(name);
                     }
                 }
             }
@@ -131,7 +131,10 @@ namespace Telvonex.OptimizerCommon.Util
 
         public RegistryKey GetAppKey(RegistryHive registryHive, RegistryView registryView)
         {
-            return RegistryKey.OpenBaseKey(registryHive, registryView).CreateSubKey(baseKeyPath, true);
+            using (var baseKey = RegistryKey.OpenBaseKey(registryHive, registryView))
+            {
+                return baseKey.CreateSubKey(baseKeyPath, true);
+            }
         }
     }
 }
