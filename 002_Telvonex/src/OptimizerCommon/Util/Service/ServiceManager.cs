@@ -94,9 +94,11 @@ namespace Telvonex.OptimizerCommon.Util.Service
             get
             {
                 var escapedName = this.serviceName.Replace("\\", "\\\\").Replace("'", "\\'");
-                var wmiService = new System.Management.ManagementObject("Win32_Service.Name='" + escapedName + "'");
-                wmiService.Get();
-                return wmiService["StartName"].ToString();
+                using (var wmiService = new System.Management.ManagementObject("Win32_Service.Name='" + escapedName + "'"))
+                {
+                    wmiService.Get();
+                    return wmiService["StartName"].ToString();
+                }
             }
         }
 
@@ -207,7 +209,7 @@ namespace Telvonex.OptimizerCommon.Util.Service
                 {
                     if (ct.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(100)))
                     {
-                        return;
+                        ct.ThrowIfCancellationRequested();
                     }
 
                     this.serviceController.Refresh();
