@@ -102,7 +102,7 @@ namespace Telvonex.OptimizerCommon.Administration
                 var stateProperty = result.Properties.FirstOrDefault(p => p.Key == "State");
                 if (stateProperty != null && stateProperty.Value != "Success")
                 {
-                    if (timeout != default(TimeSpan) && stateProperty?.Value == "Idle")
+                    if (timeout != default(TimeSpan) && (stateProperty.Value == "Idle" || stateProperty.Value == "InProgress"))
                     {
                         string currentState = null;
                         var pathProperty = result.Properties.FirstOrDefault(p => p.Key == "Path");
