@@ -34,9 +34,9 @@ namespace Telvonex.OptimizerCommon.Administration
                 if (validateResult.ValidatedOk)
                 {
                     configItem = client.SetItem(configItem).ResultItem;
-                    if (!ConfigApiHelper.TryGetProperty(configItem, propertyKey, out property) || property.Value != newValue)
+                    if (configItem == null || !ConfigApiHelper.TryGetProperty(configItem, propertyKey, out property) || property.Value != newValue)
                     {
-                        throw new Exception(property.DisplayName + " could not be set");
+                        throw new Exception((property?.DisplayName ?? propertyKey) + " could not be set");
                     }
                 }
                 else
@@ -76,9 +76,9 @@ namespace Telvonex.OptimizerCommon.Administration
             if (validateResult.ValidatedOk)
             {
                 configItem = client.SetItem(configItem).ResultItem;
-                if (configItem.EnableProperty.Enabled != enabled)
+                if (configItem == null || configItem.EnableProperty.Enabled != enabled)
                 {
-                    throw new Exception("Enabled property for '" + configItem.DisplayName + "' could not be set");
+                    throw new Exception("Enabled property for '" + configItem?.DisplayName + "' could not be set");
                 }
             }
             else
@@ -95,7 +95,7 @@ namespace Telvonex.OptimizerCommon.Administration
         public ConfigurationItem GetFolderItems(ConfigurationItem parentItem, string folderItemType)
         {
             ConfigurationItem folderItem = client.GetChildItems(parentItem.Path)?.FirstOrDefault(f => f.ItemType == folderItemType);
-            return client.GetChildItems(folderItem.Path)?.FirstOrDefault();
+            return folderItem == null ? null : client.GetChildItems(folderItem.Path)?.FirstOrDefault();
         }
 
         public List<ConfigurationItem> GetAllRecordingServers()
