@@ -16,8 +16,8 @@ namespace Telvonex.OptimizerCommon.Administration
         private static readonly ConcurrentDictionary<string, ConfigApiClient> ConfigApiClients =
             new ConcurrentDictionary<string, ConfigApiClient>();
 
-        private static readonly Dictionary<string, ConfigApiClient> InterconnectedConfigApiClients =
-            new Dictionary<string, ConfigApiClient>();
+        private static readonly ConcurrentDictionary<string, ConfigApiClient> InterconnectedConfigApiClients =
+            new ConcurrentDictionary<string, ConfigApiClient>();
 
         private readonly SiteFinder siteFinder;
         private string lastConfigApiClientsKey;
@@ -275,7 +275,7 @@ namespace Telvonex.OptimizerCommon.Administration
                 else
                 {
                     interconnectedConfigurationApiClient = CreateConfigApiClient(interconnectedHost, interconnectedPort);
-                    InterconnectedConfigApiClients.Add(lastInterconnectedConfigApiClientsKey,
+                    InterconnectedConfigApiClients.TryAdd(lastInterconnectedConfigApiClientsKey,
                         interconnectedConfigurationApiClient);
                 }
 
