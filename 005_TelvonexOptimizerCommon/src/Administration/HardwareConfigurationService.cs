@@ -121,6 +121,10 @@ namespace Telvonex.OptimizerCommon.Administration
                 if (motionDetection.EnableProperty.Enabled)
                     throw new Exception("Motion detection could not be disabled");
             }
+            else
+            {
+                throw new Exception("Motion detection could not be disabled");
+            }
         }
 
         public void SetRelatedDevice(string cameraDeviceId, string relatedPath)
