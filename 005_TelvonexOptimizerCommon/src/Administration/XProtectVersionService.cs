@@ -123,8 +123,9 @@ namespace Telvonex.OptimizerCommon.Administration
                     }
                 }
             }
-            // If no year was found, the result is "0.0".
-            return major + "." + minor;
+            // If no year was found, the result is "00.0". Single-digit majors get a leading zero
+            // so they sort before two-digit majors.
+            return major.ToString("00") + "." + minor;
         }
     }
 }
