@@ -18,6 +18,7 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 	{
 		private static int requestIdCounter;
 		private readonly FQID fqid;
+		private readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
 
 		public DriverCommandSender(FQID cameraFqid)
 		{
@@ -58,18 +59,37 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 			}
 		}
 
+		/// <summary>
+		/// Takes the send lock, so one command at a time has a service listening on this sender,
+		/// and starts that service; the lock is released again if the service can't start.
+		/// </summary>
+		private async Task<IDriverCommandService> StartCommandServiceAsync(CancellationToken ct)
+		{
+			await sendLock.WaitAsync(ct);
+			try
+			{
+				IDriverCommandService commandService = new DriverCommandService();
+				commandService.AddSender(this);
+				commandService.Start();
+				return commandService;
+			}
+			catch
+			{
+				sendLock.Release();
+				throw;
+			}
+		}
+
 		public async Task<string> SendGetCommandAsync(string path, string query, CancellationToken ct = default(CancellationToken))
 		{
 			var stopwatch = new Stopwatch();
 			stopwatch.Start();
 
-			IDriverCommandService commandService = new DriverCommandService();
-			commandService.AddSender(this);
-			commandService.Start();
+			IDriverCommandService commandService = await StartCommandServiceAsync(ct);
 
 			try
 			{
-				int requestId = requestIdCounter++;
+				int requestId = Interlocked.Increment(ref requestIdCounter) - 1;
 				if (LoggingEnabled)
 				{
 					Log.Debug($"[{requestId}]Sending GET command: {path}?{query}");
@@ -90,6 +110,7 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 			finally
 			{
 				commandService.Stop();
+				sendLock.Release();
 			}
 		}
 
@@ -98,13 +119,11 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 			var stopwatch = new Stopwatch();
 			stopwatch.Start();
 
-			IDriverCommandService commandService = new DriverCommandService();
-			commandService.AddSender(this);
-			commandService.Start();
+			IDriverCommandService commandService = await StartCommandServiceAsync(ct);
 
 			try
 			{
-				int requestId = requestIdCounter++;
+				int requestId = Interlocked.Increment(ref requestIdCounter) - 1;
 				if (LoggingEnabled)
 				{
 					Log.Debug($"[{requestId}]Sending POST command: {path}: {postData.Replace('\n', ' ')}");
@@ -125,6 +144,7 @@ namespace Telvonex.OptimizerCommon.DriverCommands
 			finally
 			{
 				commandService.Stop();
+				sendLock.Release();
 			}
 		}
 
