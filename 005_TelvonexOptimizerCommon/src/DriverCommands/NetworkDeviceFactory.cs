@@ -10,6 +10,7 @@ namespace Telvonex.OptimizerCommon.DriverCommands
     [Localizable(false)]
     public class NetworkDeviceFactory
     {
+        [ThreadStatic]
         private static DeviceConfigurationItems deviceConfigurationItems;
 
         public static NetworkDevice Create(FQID device)
