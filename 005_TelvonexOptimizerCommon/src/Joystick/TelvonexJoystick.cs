@@ -35,6 +35,7 @@ namespace Telvonex.OptimizerCommon.Joystick
 		private static readonly int[] Directions = new int[Enum.GetNames(typeof(TelvonexIndex)).Length];
 		private static Window mainWindow;
 		private static BackgroundWorker joystickPollWorker;
+		private static readonly object JoystickDevicesLock = new object();
 
 		private enum TelvonexIndex
 		{
@@ -220,24 +221,27 @@ namespace Telvonex.OptimizerCommon.Joystick
 			{
 				joystickToRemove.Clear();
 
-				foreach (var telvonexJoystickDevice in JoystickDevices.Values)
+				lock (JoystickDevicesLock)
 				{
-					try
+					foreach (var telvonexJoystickDevice in JoystickDevices.Values)
 					{
-						telvonexJoystickDevice.JoystickDevice.Poll();
-						joystickPollWorker.ReportProgress(0, telvonexJoystickDevice);
-					}
-					catch (SharpDX.SharpDXException e)
-					{
-						joystickToRemove.TryAdd(telvonexJoystickDevice.GetHashCode(), telvonexJoystickDevice);
-						Log.Info("Joystick poll failed {0}", e);
-						joystickPollWorker.ReportProgress(0);
-					}
-					catch (NullReferenceException e)
-					{
-						joystickToRemove.TryAdd(telvonexJoystickDevice.GetHashCode(), telvonexJoystickDevice);
-						Log.Info("Joystick error {0}", e);
-						joystickPollWorker.ReportProgress(0);
+						try
+						{
+							telvonexJoystickDevice.JoystickDevice.Poll();
+							joystickPollWorker.ReportProgress(0, telvonexJoystickDevice);
+						}
+						catch (SharpDX.SharpDXException e)
+						{
+							joystickToRemove.TryAdd(telvonexJoystickDevice.GetHashCode(), telvonexJoystickDevice);
+							Log.Info("Joystick poll failed {0}", e);
+							joystickPollWorker.ReportProgress(0);
+						}
+						catch (NullReferenceException e)
+						{
+							joystickToRemove.TryAdd(telvonexJoystickDevice.GetHashCode(), telvonexJoystickDevice);
+							Log.Info("Joystick error {0}", e);
+							joystickPollWorker.ReportProgress(0);
+						}
 					}
 				}
 
@@ -249,10 +253,13 @@ namespace Telvonex.OptimizerCommon.Joystick
 					return;
 				}
 
-				foreach (var pair in joystickToRemove)
+				lock (JoystickDevicesLock)
 				{
-					pair.Value.JoystickDevice.Dispose();
-					JoystickDevices.TryRemove(pair.Key, out _);
+					foreach (var pair in joystickToRemove)
+					{
+						pair.Value.JoystickDevice.Dispose();
+						JoystickDevices.TryRemove(pair.Key, out _);
+					}
 				}
 			}
 		}
@@ -261,15 +268,18 @@ namespace Telvonex.OptimizerCommon.Joystick
 		{
 			Log.Info("Dispose");
 
-			foreach (var value in JoystickDevices)
+			lock (JoystickDevicesLock)
 			{
-				if (JoystickDevices.TryRemove(value.Key, out var telvonexJoystickDevice))
+				foreach (var value in JoystickDevices)
 				{
-					telvonexJoystickDevice.JoystickDevice.Dispose();
+					if (JoystickDevices.TryRemove(value.Key, out var telvonexJoystickDevice))
+					{
+						telvonexJoystickDevice.JoystickDevice.Dispose();
+					}
 				}
-			}
 
-			JoystickDevices.Clear();
+				JoystickDevices.Clear();
+			}
 		}
 
 		private static void ProcessJoystickState(object sender, ProgressChangedEventArgs eventArgs)
@@ -284,6 +294,7 @@ namespace Telvonex.OptimizerCommon.Joystick
 					if (telvonexJoystickDevice == null || telvonexJoystickDevice.JoystickDevice?.Information?.InstanceName == null)
 					{
 						SendJoystickErrorEvent(sender);
+						return;
 					}
 
 					var isTelvonexJoystick = telvonexJoystickDevice.JoystickDevice.Information.InstanceName.StartsWith(TelvonexJoystickName, StringComparison.Ordinal);
