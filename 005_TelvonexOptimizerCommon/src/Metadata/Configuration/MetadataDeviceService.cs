@@ -69,7 +69,7 @@ namespace Telvonex.OptimizerCommon.Metadata.Configuration
             if (validated.ValidatedOk)
             {
                 var setResult = ConfigurationService.SetItem(deviceStreamSettings);
-                var resultSettings = GetDeviceStreamSettings(setResult.ResultItem);
+                var resultSettings = setResult.ResultItem;
                 string actualState = resultSettings?.Properties?.FirstOrDefault(p => p.Key == driverProp.Key )?.Value;
                 if (actualState != newState)
                 {
