@@ -41,10 +41,12 @@ namespace Telvonex.OptimizerCommon.Metadata
         {
             var parameters = obj as DeviceParameters;
             return parameters != null &&
-                   Device.FQID.Equals(parameters.Device.FQID) &&
+                   Equals(IdentityKey, parameters.IdentityKey) &&
                    TimeRanges.Equals(parameters.TimeRanges);
         }
 
-        public override int GetHashCode() => unchecked((1495858004 * -1521134295 + Device.FQID.GetHashCode()) * -1521134295 + TimeRanges.GetHashCode());
+        public override int GetHashCode() => unchecked((1495858004 * -1521134295 + (IdentityKey?.GetHashCode() ?? 0)) * -1521134295 + TimeRanges.GetHashCode());
+
+        private object IdentityKey => Device != null ? (object)Device.FQID : DeviceId;
     }
 }
