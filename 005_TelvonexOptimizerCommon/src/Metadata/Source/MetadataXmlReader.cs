@@ -37,8 +37,9 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
                         RegisterKnownDataType(dataType);
                         if (!types.HasFlag(dataType))
                         {
+                            // Skip ends with this Read, which checks and counts the next node.
                             Skip();
-                            continue;
+                            return !EOF;
                         }
                     }
                 }
