@@ -23,7 +23,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
         public static ImageMask CreateFromSelection(RegionSelection selection)
         {
-            if (selection.Size.Width != dimension && selection.Size.Height != dimension)
+            if (selection.Size.Width != dimension || selection.Size.Height != dimension)
             {
                 throw new ArgumentException("Selection size doesn't match");
             }
