@@ -62,10 +62,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
         public DateTime GetTime(T item)
         {
-            var kvp = items.FirstOrDefault(i => i.Value.Equals(item));
-            if (!Equals(kvp.Value, null))
+            var matches = items.Where(i => i.Value.Equals(item)).Take(1).ToList();
+            if (matches.Count > 0)
             {
-                return StartTime.AddMilliseconds(kvp.Key);
+                return StartTime.AddMilliseconds(matches[0].Key);
             }
             throw new KeyNotFoundException("Item was not found");
         }
