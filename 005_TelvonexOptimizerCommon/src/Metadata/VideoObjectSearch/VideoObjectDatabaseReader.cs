@@ -74,7 +74,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                     var request = new VideoObjectQueryData(new SafeEnum<MessageType>(MessageType.DiscoveryQuery));
                     var cookie = Guid.NewGuid().ToString();
 
-                    await directoryClient.SendMessageAsync(request, null, true, discoveryTimeoutSec, cookie, ct);
+                    await directoryClient.SendMessageAsync(request, null, true, (int)Math.Ceiling(timeout.TotalSeconds), cookie, ct);
                 }
                 catch (MIPException e)
                 {
