@@ -181,7 +181,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             {
                 completeObjects = frameCache
                     .Where(f => f.Key.DeviceId == deviceId)
-                    .Where(f => vmsUtcTime - f.Value.First().VmsUtcTime < TimeSpan.FromMinutes(-10))
+                    .Where(f => vmsUtcTime - f.Value.Last().VmsUtcTime < TimeSpan.FromMinutes(-10))
                     .Select(k => k.Key);
             }
             completeObjects
