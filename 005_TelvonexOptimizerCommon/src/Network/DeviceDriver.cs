@@ -159,7 +159,19 @@ namespace Telvonex.OptimizerCommon.Network
             HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(uri);
             httpRequest.AllowAutoRedirect = false;
             httpRequest.Credentials = credentials;
-            httpRequest.ServerCertificateValidationCallback = ValidateServerCertificate;
+            bool certificateValidationFailed = false;
+            httpRequest.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
+            {
+                try
+                {
+                    return ValidateServerCertificate(sender, certificate, chain, sslPolicyErrors);
+                }
+                catch
+                {
+                    certificateValidationFailed = true;
+                    throw;
+                }
+            };
 
             if (contentType != null)
             {
@@ -202,7 +214,8 @@ namespace Telvonex.OptimizerCommon.Network
             {
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse response = (HttpWebResponse)ex.Response;
+                    using (HttpWebResponse response = (HttpWebResponse)ex.Response)
+                    {
                     if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         if (securityOptions.HasFlag(SecurityOptions.ForceDigest) && !IsDigestSupported(response))
@@ -227,6 +240,7 @@ namespace Telvonex.OptimizerCommon.Network
                     {
                         throw new DeviceDriverException($"The proxy could not establish a connection to the device. The device could be unreachable or this could be related to the SSL configuration. HTTP status: {response.StatusCode}", ex);
                     }
+                    }
                 }
                 else if (ex.Status == WebExceptionStatus.ReceiveFailure)
                 {
@@ -244,7 +258,7 @@ namespace Telvonex.OptimizerCommon.Network
                 {
                     throw new OperationCanceledException();
                 }
-                else if (isCertificateValidationException)
+                else if (certificateValidationFailed)
                 {
                     throw new AggregateException("Unexpected validation exception", ex);
                 }
