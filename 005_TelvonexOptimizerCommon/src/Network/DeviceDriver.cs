@@ -36,7 +36,7 @@ namespace Telvonex.OptimizerCommon.Network
 
         public bool LoggingEnabled { get; set; }
         public int LoggingMaxResponseLength { get; set; }
-        public DeviceDriverCapability Capabilities => DeviceDriverCapability.CustomMethod;
+        public DeviceDriverCapability Capabilities => DeviceDriverCapability.ContentType | DeviceDriverCapability.BinaryPost | DeviceDriverCapability.CustomMethod;
 
         public async Task<string> SendGetCommandAsync(string path, string query, CancellationToken ct = default(CancellationToken))
         {

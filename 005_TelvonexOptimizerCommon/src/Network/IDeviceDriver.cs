@@ -24,6 +24,6 @@ namespace Telvonex.OptimizerCommon.Network
 		None = 0,
 		ContentType = 1,
 		BinaryPost = 2,
-		CustomMethod = 3
+		CustomMethod = 4
 	}
 }
