@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -150,13 +151,12 @@ namespace Telvonex.OptimizerCommon.Persistence.DeviceData.Private
         {
             foreach(var data in pendingChanges.ToArray())
             {
-                if(pendingChanges.TryRemove(data.Key, out var newValue))
+                var newValue = data.Value;
+                cache.DeviceMap.AddOrUpdate(data.Key, newValue, (k, oldValue) =>
                 {
-                    cache.DeviceMap.AddOrUpdate(data.Key, newValue, (k, oldValue) =>
-                    {
-                        return newValue.TimestampUtc > oldValue.TimestampUtc ? newValue : oldValue;
-                    });
-                }
+                    return newValue.TimestampUtc > oldValue.TimestampUtc ? newValue : oldValue;
+                });
+                ((ICollection<KeyValuePair<Guid, DeviceData<T>>>)pendingChanges).Remove(data);
             }
         }
 
