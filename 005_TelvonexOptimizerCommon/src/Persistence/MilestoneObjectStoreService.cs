@@ -56,7 +56,7 @@ namespace Telvonex.OptimizerCommon.Persistence
         {
             get
             {
-                return TryLoad(out _, out _);
+                return EnvironmentManager.Instance.ApplicationLoggedOn && TryLoad(out _, out _);
             }
         }
 
