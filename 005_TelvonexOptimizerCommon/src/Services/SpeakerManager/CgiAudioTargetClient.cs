@@ -113,7 +113,7 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager
                     // Do not report to user, as this may be a device without media clip support
                     return new List<MediaClip>();
                 }
-                catch (FaultException)
+                catch (FaultException e) when (!IsHotFixError(e))
                 {
                     FireErrorOccurred(Properties.Resources.SpeakerAccessDenied, audioTarget);
                     return null;
