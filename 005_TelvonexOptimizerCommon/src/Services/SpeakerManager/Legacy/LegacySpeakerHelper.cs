@@ -46,8 +46,8 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager.Legacy
                         audioConfiguration = audioConfigurationService.Load();
                     }
 
-                    CleanUpAudioConfiguration(audioGroups);
                     audioGroups.AddRange(audioConfiguration.FolderToAudioGroupMap.Values.ToList());
+                    CleanUpAudioConfiguration(audioGroups);
                 }
                 catch (MIPException e)
                 {
@@ -78,7 +78,7 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager.Legacy
 
         private static void CleanUpAudioConfiguration(List<AudioGroup> audioGroups)
         {
-            if (audioGroups.Count == 1 && audioGroups[0].Id == null) // List contains only a null entry
+            if (audioGroups.Count == 1 && audioGroups[0]?.Id == null) // List contains only a null entry
             {
                 audioGroups.Clear();
                 return;
