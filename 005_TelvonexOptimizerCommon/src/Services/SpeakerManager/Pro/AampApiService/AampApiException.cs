@@ -36,11 +36,14 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager.Pro.AampApiService
         }
 
         /// <summary>
-        /// Restores only the base exception data; ErrorType, StatusCode and CertificateInfo are not
-        /// read back from info.
+        /// Restores the base exception data together with ErrorType, StatusCode and CertificateInfo
+        /// from info.
         /// </summary>
         protected AampApiException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            ErrorType = (AampApiErrorType)info.GetValue("errorType", typeof(AampApiErrorType));
+            StatusCode = (HttpStatusCode)info.GetValue("statusCode", typeof(HttpStatusCode));
+            CertificateInfo = (CertificateInfo)info.GetValue("certificateInfo", typeof(CertificateInfo));
         }
 
         public AampApiErrorType ErrorType { get; }
