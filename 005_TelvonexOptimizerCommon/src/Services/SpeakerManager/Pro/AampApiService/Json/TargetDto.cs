@@ -9,7 +9,7 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager.Pro.AampApiService.Js
         [JsonConstructor]
         public TargetDto(
             string id,
-            bool isEnabled,
+            [JsonProperty("enabled")] bool isEnabled,
             string niceName,
             string status,
             string type,
