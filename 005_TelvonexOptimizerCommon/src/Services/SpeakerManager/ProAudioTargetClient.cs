@@ -317,6 +317,10 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager
             var speakerId = speakerIds.ElementAt(reservation.VmsSpeakerChannel);
 
             var speakerItem = VideoOS.Platform.Configuration.Instance.GetItem(speakerId, VideoOS.Platform.Kind.Speaker);
+            if (speakerItem == null)
+            {
+                throw new DeviceDriverException(Resources.AampHardwareError);
+            }
             // Replacing the list leaves exactly one speaker, the one the device reserved.
             proAudioTarget.Speakers.Clear();
             proAudioTarget.Speakers.Add(speakerItem.FQID);
