@@ -81,6 +81,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.DeviceDiscovery
                 cts.CancelAfter(discoveryDuration);
                 ct = linkedCts.Token;
 
+                deviceInfoQueue?.Dispose();
                 deviceInfoQueue = new DataQueue<DeviceInfo>(int.MaxValue);
 
                 discoverDevices.OnDeviceInfo += DiscoverDevices_OnDeviceInfo;
@@ -149,7 +150,16 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.DeviceDiscovery
 
             while (!ct.IsCancellationRequested)
             {
-                var (success, newDeviceInfo) = await deviceInfoQueue.TryDequeueAsync(batchSendInterval, ct);
+                bool success;
+                DeviceInfo newDeviceInfo;
+                try
+                {
+                    (success, newDeviceInfo) = await deviceInfoQueue.TryDequeueAsync(batchSendInterval, ct);
+                }
+                catch (OperationCanceledException)
+                {
+                    break;
+                }
 
                 if (success && IsMatch(newDeviceInfo, filterText))
                 {
@@ -164,6 +174,8 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.DeviceDiscovery
                     batch.Clear();
                 }
             }
+
+            simpleMessageServer.SendResponse(new DeviceDiscoveryData(null, new DeviceDiscoveryResponse(batch)), cookie, currentPartIndex, true);
         }
 
         private bool IsMatch(DeviceInfo deviceInfo, string filterText)
