@@ -24,6 +24,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SecureConnection
         readonly IAuthorizer authorizer;
         readonly JwtSecurityTokenHandler jwtTokenHandler = new JwtSecurityTokenHandler();
         static Uri idpAddress;
+        static readonly HttpClient sharedHttpClient = new HttpClient();
 
         bool disposedValue;
 
@@ -164,7 +165,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SecureConnection
         {
             var idpUri = await GetIdpAddressAsync();
 
-            var httpClient = new HttpClient();
+            var httpClient = sharedHttpClient;
             var discoveryRequest = new DiscoveryDocumentRequest
             {
                 Address = idpUri.ToString(),
