@@ -21,6 +21,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
         private readonly SimpleMessagePayloadCoder<T> payloadCoder = new SimpleMessagePayloadCoder<T>();
         private readonly ConcurrentDictionary<string, ServerRequestContext> requestContextMap = new ConcurrentDictionary<string, ServerRequestContext>();
 
+        private readonly ConcurrentDictionary<Communicator, bool> subscribedCommunicators = new ConcurrentDictionary<Communicator, bool>();
         private bool isSubscribed;
         private bool trackedError;
 
@@ -69,7 +70,11 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
         {
             if (disposing)
             {
-                communicatorList.ForEach(c => c.RemoveFilter(messageId, OnMessage));
+                communicatorList.ForEach(c =>
+                {
+                    c.OnConnectedStateChanged -= Communicator_OnConnectedStateChanged;
+                    c.RemoveFilter(messageId, OnMessage);
+                });
                 requestContextMap.Values.ToList().ForEach(r => r.Dispose());
             }
         }
@@ -122,7 +127,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
 
         private void SubscribeToMessages(Communicator communicator)
         {
-            if (!isSubscribed)
+            if (subscribedCommunicators.TryAdd(communicator, true))
             {
                 isSubscribed = true;
                 communicator.AddFilter(messageId, OnMessage);
@@ -132,9 +137,9 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
 
         private void UnsubscribeToMessages(Communicator communicator)
         {
-            if (isSubscribed)
+            if (subscribedCommunicators.TryRemove(communicator, out _))
             {
-                isSubscribed = false;
+                isSubscribed = !subscribedCommunicators.IsEmpty;
                 communicator.RemoveFilter(messageId, OnMessage);
                 Log.Debug("SimpleMessageServer - stopped listening on " + messageId + " from site: " + communicator.ServerId.ServerHostname);
             }
