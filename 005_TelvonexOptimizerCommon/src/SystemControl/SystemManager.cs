@@ -152,6 +152,7 @@ namespace Telvonex.OptimizerCommon.SystemControl
             {
                 foreach (var communicator in this.communicatorList)
                 {
+                    communicator.OnConnectedStateChanged -= this.Communicator_OnConnectedStateChanged;
                     this.helloMessageServiceList.ForEach(service =>
                         communicator.RemoveFilter(service.RequestMessageId, OnOptimizerHello));
                 }
