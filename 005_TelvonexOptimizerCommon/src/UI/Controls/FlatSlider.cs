@@ -76,7 +76,10 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             Rectangle rectangle = new Rectangle(0, 0, Bounds.Width, Bounds.Height);
-            e.Graphics.FillRectangle(new SolidBrush(BackColor), rectangle);
+            using (SolidBrush backBrush = new SolidBrush(BackColor))
+            {
+                e.Graphics.FillRectangle(backBrush, rectangle);
+            }
 
             DrawChannel(e.Graphics, rectangle);
             DrawThumb(e.Graphics, rectangle);
@@ -168,6 +171,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             Rectangle thumbRectangle = GetThumbRect(rectangle);
             g.FillEllipse(fillBrush, thumbRectangle);
             g.DrawEllipse(borderPen, thumbRectangle);
+            fillBrush.Dispose();
+            borderPen.Dispose();
         }
 
         private void DrawChannel(Graphics g, Rectangle rectangle)
@@ -196,6 +201,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 
             g.FillRectangle(backgroundBrush, channelRectangle);
             g.FillRectangle(fillBrush, channelEndRectangle);
+            backgroundBrush.Dispose();
+            fillBrush.Dispose();
         }
 
         /// <summary>
