@@ -86,6 +86,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             Rectangle rectangle = new Rectangle(0, 0, Bounds.Width, Bounds.Height);
 
             e.Graphics.FillRectangle(backgroundBrush, rectangle);
+            backgroundBrush.Dispose();
 
             if (Image != null)
             {
@@ -93,7 +94,13 @@ namespace Telvonex.OptimizerCommon.UI.Controls
                 // by -4, giving the rectangle (4, 4, 32, 32). A larger image widens the rectangle,
                 // and the drawing is clipped.
                 rectangle.Inflate((Image.Width - Bounds.Width) / 2, (Image.Height - Bounds.Height) / 2);
-                e.Graphics.DrawImageUnscaledAndClipped(GetIcon(), rectangle);
+                Image icon = GetIcon();
+                e.Graphics.DrawImageUnscaledAndClipped(icon, rectangle);
+                // Colorize recolours the button's own image; only a brightness copy is disposed.
+                if (icon != Image)
+                {
+                    icon.Dispose();
+                }
             }
         }
 
