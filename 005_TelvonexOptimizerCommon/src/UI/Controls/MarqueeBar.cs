@@ -22,6 +22,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 		private System.Windows.Forms.Timer timer = null;
 		public void Start()
 		{
+			this.timer?.Dispose();
 			this.timer = new System.Windows.Forms.Timer();
 			this.timer.Interval = 10;
 			this.timer.Tick += (s, a) => this.Invalidate();
@@ -50,7 +51,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			var g = e.Graphics;
-			g.FillRectangle(new SolidBrush(this.BackColor), e.ClipRectangle);
+			using (var backBrush = new SolidBrush(this.BackColor))
+				g.FillRectangle(backBrush, e.ClipRectangle);
 			if (this.timer != null
 				&& this.timer.Enabled)
 			{
@@ -62,7 +64,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 				// s: 0.5 × 300 - 50 = 100.
 				var x = (int)(elapsed.TotalSeconds * this.revPerSec % 1 * (e.ClipRectangle.Width + 2 * barRect.Width)) - barRect.Width;
 				barRect.Location = new Point(x, 0);
-				g.FillRectangle(new SolidBrush(this.ForeColor), barRect);
+				using (var foreBrush = new SolidBrush(this.ForeColor))
+					g.FillRectangle(foreBrush, barRect);
 			}
 			// Outlines the control in the designer so it is visible there when idle.
 			if (this.DesignMode)
