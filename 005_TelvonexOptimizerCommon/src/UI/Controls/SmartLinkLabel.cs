@@ -86,7 +86,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 		{
 			Links.Clear();
 
-			MatchCollection matches = linkPatternRegex.Matches(markupText);
+			MatchCollection matches = linkPatternRegex.Matches(markupText ?? string.Empty);
 			int idx = 0;
 			foreach (Match match in matches)
 			{
@@ -97,7 +97,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 				Links.Add(link);
 				idx++;
 			}
-			Text = linkMarkupSymbolsRegex.Replace(markupText, string.Empty);
+			Text = linkMarkupSymbolsRegex.Replace(markupText ?? string.Empty, string.Empty);
 		}
 	}
 }
