@@ -57,7 +57,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            if (ContextMenuStrip != null && e.Button == MouseButtons.Left)
+            if (ContextMenuStrip != null && ContextMenuStrip.Items.Count > 0 && e.Button == MouseButtons.Left)
             {
                 //Rectangle that represents the icon, we invented the numbers by doing arithmatic at different window dpi settings
                 Rectangle iconRectangle = new Rectangle(new Point(ClientRectangle.Width - ButtonIconWidth, 0), new Size(ButtonIconWidth, ClientRectangle.Height));
@@ -71,7 +71,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
                     OnClick(e);
                 }
             }
-            else
+            else if (e.Button == MouseButtons.Left)
             {
                 OnClick(e);
             }
@@ -81,7 +81,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         {
             base.OnPaint(e);
             //Draw icon only if it is a split button
-            if (ContextMenuStrip != null || ForceIcon)
+            if ((ContextMenuStrip != null && ContextMenuStrip.Items.Count > 0) || ForceIcon)
             {
                 //Use the text color, or a dimmed color when the button is disabled
                 Color iconColor = Enabled ? ForeColor : SystemColors.ControlDark;
