@@ -163,7 +163,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             }
 
             //If key up while at the top of the list, set focus to search box
-            if (e.Key == Key.Up && TagList.SelectedItem == TagList.Items[0])
+            if (e.Key == Key.Up && TagList.Items.Count != 0 && TagList.SelectedItem == TagList.Items[0])
             {
                 //Unselect 
                 TagList.SelectedItem = null;
@@ -173,7 +173,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             }
 
             //If key down is pressed while at the bottom of the list, set focus to first element
-            if (e.Key == Key.Down && TagList.SelectedItem == TagList.Items[TagList.Items.Count - 1])
+            if (e.Key == Key.Down && TagList.Items.Count != 0 && TagList.SelectedItem == TagList.Items[TagList.Items.Count - 1])
             {
                 TagList.SelectedItem = TagList.Items[0];
                 TagList.ScrollIntoView(TagList.SelectedItem);
