@@ -40,17 +40,26 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics graphics = e.Graphics;
-            graphics.FillRectangle(new SolidBrush(this.BackColor), e.ClipRectangle);
-            Rectangle borderRectangle = e.ClipRectangle;
+            using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+            {
+                graphics.FillRectangle(backBrush, this.ClientRectangle);
+            }
+            Rectangle borderRectangle = this.ClientRectangle;
             // DrawRectangle covers one pixel beyond its width and height, so shrinking by one
             // keeps the right and bottom edges visible.
             borderRectangle.Size -= new Size(1, 1);
-            graphics.DrawRectangle(new Pen(Color.LightGray), borderRectangle);
+            using (Pen borderPen = new Pen(Color.LightGray))
+            {
+                graphics.DrawRectangle(borderPen, borderRectangle);
+            }
 
-            Rectangle result = e.ClipRectangle;
+            Rectangle result = this.ClientRectangle;
             // Progress is a fraction: 0.5 on a 200-pixel area fills 100 pixels.
-            result.Width = (int)(this.Progress * e.ClipRectangle.Width);
-            graphics.FillRectangle(new SolidBrush(this.ForeColor), result);
+            result.Width = (int)(this.Progress * this.ClientRectangle.Width);
+            using (SolidBrush foreBrush = new SolidBrush(this.ForeColor))
+            {
+                graphics.FillRectangle(foreBrush, result);
+            }
         }
     }
 }
