@@ -75,12 +75,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             get { return iconLeft.Image; }
             set
             {
-                // Only a non-null image replaces the current one; a null value leaves the existing
-                // image in the box.
-                if (value != null)
-                {
-                    iconLeft.Image = value;
-                }
+                // A null value clears the box.
+                iconLeft.Image = value;
 
                 iconContainerLeft.Visible = value != null;
                 UpdateUi();
@@ -91,10 +87,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             get { return iconRight.Image; }
             set
             {
-                if (value != null)
-                {
-                    iconRight.Image = value;
-                }
+                iconRight.Image = value;
 
                 iconContainerRight.Visible = value != null;
                 UpdateUi();
