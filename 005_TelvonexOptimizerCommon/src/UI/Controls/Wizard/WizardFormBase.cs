@@ -194,7 +194,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls.Wizard
 
         private void NewWizardStep_BackEnabledChanged(object sender, EventArgs e)
         {
-            backBtn.Enabled = false;
+            backBtn.Enabled = !steps[currentStepIndex].PreventBackAction;
         }
     }
 }
