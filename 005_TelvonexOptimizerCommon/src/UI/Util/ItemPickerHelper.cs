@@ -192,18 +192,19 @@ namespace Telvonex.OptimizerCommon.UI.Util
 
         private Item GetItemByWinFormsItemPicker(List<Item> topLevelItems)
         {
-            var itemPicker = new ItemPickerForm()
+            using (var itemPicker = new ItemPickerForm()
             {
                 KindFilter = FilterKinds.FirstOrDefault(),
                 AutoAccept = AutoAcceptOnSingleSelection,
                 Text = Title
-            };
+            })
+            {
+                // Init must run after KindFilter is set and before ShowDialog, so that the tree is
+                // built from these top-level items.
+                itemPicker.Init(topLevelItems);
 
-            // Init must run after KindFilter is set and before ShowDialog, so that the tree is
-            // built from these top-level items.
-            itemPicker.Init(topLevelItems);
-
-            return itemPicker.ShowDialog() == System.Windows.Forms.DialogResult.OK ? itemPicker.SelectedItem : null;
+                return itemPicker.ShowDialog() == System.Windows.Forms.DialogResult.OK ? itemPicker.SelectedItem : null;
+            }
         }
     }
 }
