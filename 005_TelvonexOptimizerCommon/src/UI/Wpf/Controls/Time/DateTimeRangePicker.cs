@@ -113,6 +113,7 @@ namespace Telvonex.OptimizerCommon.UI.Wpf.Controls.Time
                 {
                     if (dateTimeRangePicker.TimeRange.IsEmpty)
                     {
+                        dateTimeRangePicker.applyCommand.NotifyCanExecuteChanged();
                         return;
                     }
 
