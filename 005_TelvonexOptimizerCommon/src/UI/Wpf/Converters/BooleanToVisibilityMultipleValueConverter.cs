@@ -21,7 +21,7 @@ namespace Telvonex.OptimizerCommon.UI.Wpf.Converters
         {
             if (targetType == typeof(Visibility) && values.OfType<bool>().Any())
             {
-                return values.Cast<bool>().All(x => x)
+                return values.All(x => x is bool && (bool)x)
                     ? TrueValue
                     : FalseValue;
             }
