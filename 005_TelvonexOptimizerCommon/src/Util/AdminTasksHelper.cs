@@ -113,25 +113,37 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 Log.Debug($"{adminTasksProgram.FullName} {arguments}");
 
-                var adTasksProcess = Process.Start(new ProcessStartInfo
+                using (var adTasksProcess = Process.Start(new ProcessStartInfo
                 {
                     WindowStyle = ProcessWindowStyle.Hidden,
                     Verb = "runas",
                     FileName = adminTasksProgram.FullName,
                     Arguments = arguments,
-                });
-
-                if (!adTasksProcess.WaitForExit((int)timeout.TotalMilliseconds))
+                }))
                 {
-                    throw new TimeoutException($"The operation didn't complete within the set timeout period: {timeout.TotalSeconds}");
-                }
+                    if (!adTasksProcess.WaitForExit((int)timeout.TotalMilliseconds))
+                    {
+                        try
+                        {
+                            adTasksProcess.Kill();
+                        }
+                        catch (Win32Exception)
+                        {
+                        }
+                        catch (InvalidOperationException)
+                        {
+                        }
 
-                if (adTasksProcess.ExitCode != 0)
-                {
-                    throw new Exception($"Error, exitcode: {adTasksProcess.ExitCode} {ReadRemoteLog()}");
-                }
+                        throw new TimeoutException($"The operation didn't complete within the set timeout period: {timeout.TotalSeconds}");
+                    }
 
-                return true;
+                    if (adTasksProcess.ExitCode != 0)
+                    {
+                        throw new Exception($"Error, exitcode: {adTasksProcess.ExitCode} {ReadRemoteLog()}");
+                    }
+
+                    return true;
+                }
             }
             catch (Exception ex)
             {
