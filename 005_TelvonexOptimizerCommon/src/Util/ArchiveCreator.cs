@@ -32,15 +32,21 @@ namespace Telvonex.OptimizerCommon.Util
         public static Task<FileInfo> CreateAsync(DirectoryInfo directory, string defaultName, bool openFolder = false)
         {
             // GUI.
-            var fileDialog = new SaveFileDialog();
-            fileDialog.Filter = $"{Properties.Resources.ZipArchives} | *.zip";
-            fileDialog.FileName = defaultName + ZipExtension;
+            DialogResult dialogResult;
+            string fileName;
+            using (var fileDialog = new SaveFileDialog())
+            {
+                fileDialog.Filter = $"{Properties.Resources.ZipArchives} | *.zip";
+                fileDialog.FileName = defaultName + ZipExtension;
+                dialogResult = fileDialog.ShowDialog();
+                fileName = fileDialog.FileName;
+            }
 
-            if (fileDialog.ShowDialog() == DialogResult.OK)
+            if (dialogResult == DialogResult.OK)
             {
                 return Task.Run(() =>
                 {
-                    var file = new FileInfo(fileDialog.FileName);
+                    var file = new FileInfo(fileName);
                     if (file.Exists)
                     {
                         file.Delete();
