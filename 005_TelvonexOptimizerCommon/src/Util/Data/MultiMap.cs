@@ -22,7 +22,7 @@ namespace Telvonex.OptimizerCommon.Util.Data
             {
                 if (!v.Contains(newValue))
                 {
-                    v.Add(newValue);
+                    return new List<TValue>(v) { newValue };
                 }
                 return v;
             });
