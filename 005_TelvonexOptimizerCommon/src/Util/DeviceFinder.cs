@@ -56,6 +56,10 @@ namespace Telvonex.OptimizerCommon.Util
             var startTime = DateTime.Now;
             var measureTrace = Tracker.Instance.StartMeasureOperation("Find All Devices");
 
+            telvonexDeviceCount = 0;
+            nonTelvonexDeviceCount = 0;
+            interconnectedDeviceCount = 0;
+
             FillNodesCamera(path);
 
             TimeSpan deltaTime = DateTime.Now - startTime;
@@ -98,7 +102,14 @@ namespace Telvonex.OptimizerCommon.Util
                     {
                         if (childItem.ItemType == "Hardware")
                         {
-                            FillDeviceItems(childItem);
+                            try
+                            {
+                                FillDeviceItems(childItem);
+                            }
+                            catch (Exception ex)
+                            {
+                                Tracker.Instance.TrackError("Fill Nodes Error", ex);
+                            }
                         }
                         else
                         {
