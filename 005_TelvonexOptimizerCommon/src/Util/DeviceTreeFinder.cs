@@ -67,10 +67,22 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 try
                 {
-                    Folder newFolder = GetFoldersAndDevices(item, depth, folder, ct).First();
-                    folder.FolderList = newFolder.FolderList;
-                    folder.DeviceList = newFolder.DeviceList;
-                    folder.IsLoaded = newFolder.IsLoaded;
+                    IEnumerable<Folder> newFolderList = new List<Folder>();
+                    IEnumerable<Device> newDeviceList = new List<Device>();
+                    foreach (ConfigurationItem subItem in GetItemChildren(item))
+                    {
+                        if (IsGroupFolder(subItem.ItemType))
+                        {
+                            newFolderList = GetFoldersAndDevices(subItem, depth, folder, ct);
+                        }
+                        else if (IsDeviceFolder(subItem.ItemType))
+                        {
+                            newDeviceList = GetDevices(subItem, folder, ct);
+                        }
+                    }
+                    folder.FolderList = newFolderList;
+                    folder.DeviceList = newDeviceList;
+                    folder.IsLoaded = true;
                 }
                 // If for example in standalone mode the user switches to a remote server the find action will be cancelled
                 catch (ObjectDisposedException) { }
