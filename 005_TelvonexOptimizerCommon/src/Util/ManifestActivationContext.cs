@@ -39,7 +39,9 @@ namespace Telvonex.OptimizerCommon.Util
 
             if (!NativeMethods.ActivateActCtx(handle, out cookie))
             {
-                throw new Exception($"Failed to activate context. Error: {Marshal.GetLastWin32Error()}");
+                var error = Marshal.GetLastWin32Error();
+                NativeMethods.ReleaseActCtx(handle);
+                throw new Exception($"Failed to activate context. Error: {error}");
             }
         }
 
