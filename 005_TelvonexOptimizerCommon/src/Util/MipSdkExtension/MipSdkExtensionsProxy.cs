@@ -61,7 +61,7 @@ namespace Telvonex.OptimizerCommon.Util.MipSdkExtension
             }
             catch (Exception)
             {
-                process.Kill();
+                if (!process.HasExited) process.Kill();
                 throw;
             }
         }
@@ -106,6 +106,8 @@ namespace Telvonex.OptimizerCommon.Util.MipSdkExtension
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
+            process.EnableRaisingEvents = true;
+            process.Exited += (sender, args) => communicationTaskCompletionSource.TrySetResult(false);
             process.OutputDataReceived += new DataReceivedEventHandler(
                 (sender, args) =>
                 {
@@ -120,6 +122,7 @@ namespace Telvonex.OptimizerCommon.Util.MipSdkExtension
 
             process.Start();
             process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             await communicationTaskCompletionSource.Task.ConfigureAwait(false);
 
@@ -157,6 +160,11 @@ namespace Telvonex.OptimizerCommon.Util.MipSdkExtension
 
                     Log.Debug("Failed to setup process communications. Retrying...");
                 }
+            }
+
+            if (process.HasExited)
+            {
+                throw new Exception($"MIP SDK Extension process exited during communication setup. Error code: {process.ExitCode}");
             }
 
             return mipSdkExtensions;
