@@ -107,7 +107,7 @@ namespace Telvonex.Tests.BodyWornCameraService
         }
 
         /// <summary>
-        /// Each IpcCommunicator type registers its client channel under the one name "ipc" and
+        /// Each IpcCommunicator type registers its client channel once, under its own name, and
         /// remembers it: another test's channel is taken down and ours registered anew.
         /// </summary>
         private static IServiceControl ConnectClient()
@@ -121,7 +121,7 @@ namespace Telvonex.Tests.BodyWornCameraService
 
         private static void UnregisterClientChannel()
         {
-            var channel = ChannelServices.GetChannel("ipc");
+            var channel = ChannelServices.GetChannel($"IpcCommunicatorClient_{typeof(IServiceControl).FullName}_{typeof(ServiceControlRemoteObjectImpl).FullName}");
             if (channel != null)
             {
                 ChannelServices.UnregisterChannel(channel);

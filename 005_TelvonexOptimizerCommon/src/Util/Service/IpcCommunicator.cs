@@ -97,7 +97,9 @@ namespace Telvonex.OptimizerCommon.Util.Service
             if (IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel == null)
             {
                 // Setup IPC client
-                IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel = new IpcChannel();
+                System.Collections.IDictionary clientProps = new System.Collections.Hashtable();
+                clientProps["name"] = $"IpcCommunicatorClient_{typeof(TInterface).FullName}_{typeof(TRemoteObjectImpl).FullName}";
+                IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel = new IpcChannel(clientProps, null, null);
                 ChannelServices.RegisterChannel(IpcCommunicator<TInterface, TRemoteObjectImpl>.clientChannel, false);
             }
 
