@@ -125,9 +125,11 @@ namespace Telvonex.OptimizerCommon.Util.Service
             get
             {
                 string escapedName = serviceName.Replace("\\", "\\\\").Replace("'", "\\'");
-                var result = new System.Management.ManagementObject("Win32_Service.Name='" + escapedName + "'");
-                result.Get();
-                return result["StartName"].ToString();
+                using (var result = new System.Management.ManagementObject("Win32_Service.Name='" + escapedName + "'"))
+                {
+                    result.Get();
+                    return result["StartName"].ToString();
+                }
             }
         }
         #endregion
@@ -137,25 +139,27 @@ namespace Telvonex.OptimizerCommon.Util.Service
         /// </summary>
         public void EnableRecovery()
         {
-            Process process = new Process();
-            process.StartInfo.FileName = "sc";
-            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            process.StartInfo.Arguments = string.Format(@"failure ""{0}"" reset= 0 actions= restart/60000", serviceName.Replace("\"", string.Empty));
-            process.Start();
-            process.WaitForExit();
-
-            if (process.ExitCode != 0)
+            using (Process process = new Process())
             {
-                if (process.ExitCode == 5)
+                process.StartInfo.FileName = "sc";
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.StartInfo.Arguments = string.Format(@"failure ""{0}"" reset= 0 actions= restart/60000", serviceName.Replace("\"", string.Empty));
+                process.Start();
+                process.WaitForExit();
+
+                if (process.ExitCode != 0)
                 {
-                    // Tolerant failure mode: If we are not port of the administrator group then
-                    // we cannot set this, but it is not a mandatory setting for configuring and
-                    // running the service successfully.
-                    Telvonex.LoggerRegistryConfig.Log.Error("Failed to enable service recovery (access denied)");
-                }
-                else
-                {
-                    throw new Exception("Exit code was non-zero: " + process.ExitCode.ToString());
+                    if (process.ExitCode == 5)
+                    {
+                        // Tolerant failure mode: If we are not port of the administrator group then
+                        // we cannot set this, but it is not a mandatory setting for configuring and
+                        // running the service successfully.
+                        Telvonex.LoggerRegistryConfig.Log.Error("Failed to enable service recovery (access denied)");
+                    }
+                    else
+                    {
+                        throw new Exception("Exit code was non-zero: " + process.ExitCode.ToString());
+                    }
                 }
             }
         }
