@@ -28,7 +28,7 @@ namespace Telvonex.OptimizerCommon.Util {
 
         public bool IsOptimizerSetup(string file, out string error) {
             var fileVersion = FileVersionInfo.GetVersionInfo(file);
-            if(fileVersion.ProductName.StartsWith(Definitions.TelvonexProductName)) {
+            if(fileVersion.ProductName != null && fileVersion.ProductName.StartsWith(Definitions.TelvonexProductName)) {
                 error = string.Empty;
                 return true;
             }
@@ -60,12 +60,12 @@ namespace Telvonex.OptimizerCommon.Util {
             return gscVer_retVal == 0;
         }
 
-        readonly Regex telvonexCertSubjectRegex = new Regex("O=Telvonex Communications AB(,|$)");
+        readonly Regex telvonexCertSubjectRegex = new Regex("^O=Telvonex Communications AB\r?$", RegexOptions.Multiline);
         private bool IsTelvonexCertificate(string file, out string error) {
             X509Certificate cert = null;
             try {
                 cert = X509Certificate.CreateFromSignedFile(file);
-                if(telvonexCertSubjectRegex.IsMatch(cert.Subject)) {
+                if(telvonexCertSubjectRegex.IsMatch(new X509Certificate2(cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines))) {
                     error = string.Empty;
                     return true;
                 }
