@@ -59,9 +59,9 @@ namespace Telvonex.OptimizerCommon.Vapix.Widgets
             var path = AxDisplayPath + EndpointPreviewWidget;
             var payload = JsonConvert.SerializeObject(new PreviewWidgetRequest(widgetData.Id));
             var response = await SendRequestAsync(path, payload);
-            var responseObject = JsonConvert.DeserializeObject<PreviewWidgetResponse>(response);
+            var responseObject = string.IsNullOrEmpty(response) ? null : JsonConvert.DeserializeObject<PreviewWidgetResponse>(response!);
             var file = responseObject?.ImageFile;
-            if(file.ContentType != "image/png")
+            if(file?.ContentType != "image/png")
             {
                 throw new NotSupportedException("Unsupported image type");
             }
