@@ -308,6 +308,11 @@ namespace Telvonex.BodyWornCameraService.Management
                     .Where(x => x.HardwareDriverPath.ToLower().Contains(Constants.DriverId) && userSourceIdFactory.ParseFromUrl(x.Address.ToLower()).Equals(sourceId))
                     .FirstOrDefault();
 
+            if (hardware == null)
+            {
+                throw new DriverManagementException($"Could not find hardware for source: '{sourceId}'");
+            }
+
             camera =  
                 hardware.CameraFolder.Cameras
                     .Where(i => hardwareConfigurationService.GetDeviceDriverId(i.Id).Contains(Constants.VideoPlayback.ToString()))
@@ -332,7 +337,7 @@ namespace Telvonex.BodyWornCameraService.Management
 
         private void WaitForTask(ServerTask task)
         {
-            while (task.State != StateEnum.Error && task.State != StateEnum.Success)
+            while (task.State != StateEnum.Error && task.State != StateEnum.Success && task.State != StateEnum.Completed)
             {
                 task.UpdateState();
                 Thread.Sleep(TimeSpan.FromMilliseconds(1000));
