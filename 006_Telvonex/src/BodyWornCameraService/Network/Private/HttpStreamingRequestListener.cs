@@ -145,6 +145,20 @@ namespace Telvonex.BodyWornCameraService.Network.Private
                 catch (ObjectDisposedException)
                 {
                 }
+                finally
+                {
+                    try
+                    {
+                        context.Response.Close();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
+                    catch (HttpListenerException)
+                    {
+                        // Can happen when the listener has been shutdown. Ignore this
+                    }
+                }
 
                 throw;
             }
