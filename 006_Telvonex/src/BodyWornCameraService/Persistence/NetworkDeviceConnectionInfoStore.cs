@@ -78,7 +78,15 @@ namespace Telvonex.BodyWornCameraService.Persistence
             {
                 Directory.CreateDirectory(Constants.ApplicationDataDirectory);
                 xmlDataStore.Save(connectionInfo);
+            }
+            catch (Exception ex)
+            {
+                TrackerFactory.Instance.TrackError("Save Connection Info Failed", ex);
+                throw;
+            }
 
+            try
+            {
                 if (!isExistingFile)
                 {
                     FilePermissionService.SetFullControlForLocalUserGroup(ConnectionFile);
