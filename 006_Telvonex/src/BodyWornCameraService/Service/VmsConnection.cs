@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Telvonex.ApplicationTracking;
 using Telvonex.BodyWornCamera;
@@ -37,6 +38,8 @@ namespace Telvonex.BodyWornCameraService.Service
         /// Null until the first successful login.
         /// </summary>
         private XProtectStatusMonitor xProtectStatusMonitor;
+
+        private int connectGeneration;
 
         public IDictionary<string, string> SystemInfo { get; private set; } = new Dictionary<string, string>();
 
@@ -189,7 +192,8 @@ namespace Telvonex.BodyWornCameraService.Service
         }
 
         /// <summary>
-        /// Runs until IsLoggedIn becomes true or a non-timeout error ends it. Each pass builds a
+        /// Runs until IsLoggedIn becomes true, a non-timeout error ends it, or a newer call
+        /// supersedes it. Each pass builds a
         /// service from the stored info: if it reports a session, the logged-in steps run;
         /// otherwise LoginAsync is tried and the loop checks again. Timeout and server-not-found
         /// errors wait 30 seconds and retry without limit, so this task stays alive while the
@@ -197,9 +201,11 @@ namespace Telvonex.BodyWornCameraService.Service
         /// </summary>
         private async Task ConnectAsync()
         {
+            var generation = Interlocked.Increment(ref connectGeneration);
+
             Log.Info("Started VMS login procedure");
 
-            while (!IsLoggedIn)
+            while (!IsLoggedIn && generation == Volatile.Read(ref connectGeneration))
             {
                 xProtectVmsService = new XProtectVmsService(xProtectConnectionInfoStore.Load());
 
@@ -226,6 +232,11 @@ namespace Telvonex.BodyWornCameraService.Service
                     }
                     catch (Exception exception)
                     {
+                        if (generation != Volatile.Read(ref connectGeneration))
+                        {
+                            break;
+                        }
+
                         var loginResult = HandleXProtectLoginException(exception);
                         xProtectVmsService = null;
 
@@ -302,7 +313,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 IsSupportedSystem = true;
 
                 // Unknown server types and empty versions are accepted. Otherwise a server type
-                // ordered below StandardCorporate, or a version string that sorts before 20.2
+                // ordered below StandardCorporate, or a product version below 20.2
                 // (such as 19.2), marks the system unsupported; the type check wins when both
                 // apply.
                 if (serverType != ServerType.Unknown && serverType < ServerType.StandardCorporate)
@@ -311,7 +322,10 @@ namespace Telvonex.BodyWornCameraService.Service
 
                     IsSupportedSystem = false;
                 }
-                else if (!string.IsNullOrEmpty(productVersion) && productVersion.CompareTo("20.2") < 0)
+                else if (!string.IsNullOrEmpty(productVersion) &&
+                         (Version.TryParse(productVersion, out var parsedVersion)
+                             ? parsedVersion < new Version(20, 2)
+                             : string.CompareOrdinal(productVersion, "20.2") < 0))
                 {
                     Log.Error($"Unsupported VMS product version: {productVersion}");
 
