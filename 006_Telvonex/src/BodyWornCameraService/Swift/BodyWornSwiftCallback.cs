@@ -65,37 +65,41 @@ namespace Telvonex.BodyWornCameraService.Swift
 
         public bool IsFlushing { get; set; }
         public int PendingTransferCount { get; private set; }
+        private readonly object pendingTransferLock = new object();
 
         public SwiftError Error
         {
             get
             {
-                if (recordingErrors.Values.Any(e => e.Error == SwiftError.DeviceNotFound))
+                lock (recordingErrors)
                 {
-                    return SwiftError.DeviceNotFound;
-                }
-                if (isSourceManagementError || recordingErrors.Values.Any(e => e.Error == SwiftError.SourceManagementError))
-                {
-                    return SwiftError.SourceManagementError;
-                }
-                if (recordingErrors.Values.Any(e => e.Error == SwiftError.ClockSyncError))
-                {
-                    return SwiftError.ClockSyncError;
-                }
-                if (isLowDiskSpaceError)
-                {
-                    return SwiftError.LowDiskSpaceError;
-                }
-                if (recordingErrors.Values.Any(e => e.Error == SwiftError.CorruptRecordingError))
-                {
-                    return SwiftError.CorruptRecordingError;
-                }
-                if (recordingErrors.Count > 0)
-                {
-                    return SwiftError.TransferError;
-                }
+                    if (recordingErrors.Values.Any(e => e.Error == SwiftError.DeviceNotFound))
+                    {
+                        return SwiftError.DeviceNotFound;
+                    }
+                    if (isSourceManagementError || recordingErrors.Values.Any(e => e.Error == SwiftError.SourceManagementError))
+                    {
+                        return SwiftError.SourceManagementError;
+                    }
+                    if (recordingErrors.Values.Any(e => e.Error == SwiftError.ClockSyncError))
+                    {
+                        return SwiftError.ClockSyncError;
+                    }
+                    if (isLowDiskSpaceError)
+                    {
+                        return SwiftError.LowDiskSpaceError;
+                    }
+                    if (recordingErrors.Values.Any(e => e.Error == SwiftError.CorruptRecordingError))
+                    {
+                        return SwiftError.CorruptRecordingError;
+                    }
+                    if (recordingErrors.Count > 0)
+                    {
+                        return SwiftError.TransferError;
+                    }
 
-                return SwiftError.None;
+                    return SwiftError.None;
+                }
             }
         }
 
@@ -171,13 +175,18 @@ namespace Telvonex.BodyWornCameraService.Swift
 
             if (contentDestinationCheckEventArgs.IsReady)
             {
-                UpdateAuthenticationTokens();
+                string token;
+                lock (authTokenBuffer)
+                {
+                    UpdateAuthenticationTokens();
+                    token = authTokenBuffer.Last().Value;
+                }
 
                 return Task.FromResult<ISwiftAuthenticationResponse>(new SwiftAuthenticationResponseDto()
                 {
                     HttpStatusCode = HttpStatusCode.OK,
                     Message = $"Authentication successful.",
-                    AuthenticationResponse = new SwiftAuthenticationDto() { Token = authTokenBuffer.Last().Value, ApiPath = Constants.BodyWornApiPath },
+                    AuthenticationResponse = new SwiftAuthenticationDto() { Token = token, ApiPath = Constants.BodyWornApiPath },
                 });
             }
 
@@ -452,7 +461,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             RecordingData recordingData = null;
             try
             {
-                PendingTransferCount++;
+                lock (pendingTransferLock) { PendingTransferCount++; }
 
                 var freeSpace = DiskHelper.GetFreeDiskSpaceOnApplicationDataDisk();
                 if (freeSpace < Constants.MinFreeSystemDiskSpace)
@@ -586,7 +595,7 @@ namespace Telvonex.BodyWornCameraService.Swift
             }
             finally
             {
-                PendingTransferCount--;
+                lock (pendingTransferLock) { PendingTransferCount--; }
             }
         }
 
@@ -1128,22 +1137,28 @@ namespace Telvonex.BodyWornCameraService.Swift
 
         private SwiftErrorInfo AddErrorForRecording(RecordingId recordingId, SwiftError error)
         {
-            if (recordingErrors.ContainsKey(recordingId))
+            lock (recordingErrors)
             {
-                recordingErrors[recordingId].ErrorCount++;
+                if (recordingErrors.ContainsKey(recordingId))
+                {
+                    recordingErrors[recordingId].ErrorCount++;
+                }
+                else
+                {
+                    recordingErrors[recordingId] = new SwiftErrorInfo(error);
+                }
+                return recordingErrors[recordingId];
             }
-            else
-            {
-                recordingErrors[recordingId] = new SwiftErrorInfo(error);
-            }
-            return recordingErrors[recordingId];
         }
 
         private void ClearErrorsForRecording(RecordingId recordingId)
         {
-            if (recordingErrors.ContainsKey(recordingId))
+            lock (recordingErrors)
             {
-                recordingErrors.Remove(recordingId);
+                if (recordingErrors.ContainsKey(recordingId))
+                {
+                    recordingErrors.Remove(recordingId);
+                }
             }
         }
 
@@ -1196,7 +1211,12 @@ namespace Telvonex.BodyWornCameraService.Swift
 
         private bool IsRequestAuthenticated(IBodyWornRequestDto request, out ISwiftResponseDto swiftResponseDto)
         {
-            if (!authTokenBuffer.Any(i => i.Value == request.AuthenticationDto.Token && i.Key.ElapsedMilliseconds < authTokenDuration.TotalMilliseconds))
+            bool isValidToken;
+            lock (authTokenBuffer)
+            {
+                isValidToken = authTokenBuffer.Any(i => i.Value == request.AuthenticationDto.Token && i.Key.ElapsedMilliseconds < authTokenDuration.TotalMilliseconds);
+            }
+            if (!isValidToken)
             {
                 swiftResponseDto = SetFailedResponseDto("Unauthorized. Token is invalid.", HttpStatusCode.Unauthorized);
                 return false;
@@ -1218,14 +1238,17 @@ namespace Telvonex.BodyWornCameraService.Swift
 
         private void UpdateAuthenticationTokens()
         {
-            if (authTokenBuffer.IsEmpty() || authTokenBuffer.Last().Key.ElapsedMilliseconds > (authTokenDuration.TotalMilliseconds / 2))
+            lock (authTokenBuffer)
             {
-                authTokenBuffer.Enqueue(new KeyValuePair<Stopwatch, string>(Stopwatch.StartNew(), new PasswordGenerator().Generate(16)));
-            }
+                if (authTokenBuffer.IsEmpty() || authTokenBuffer.Last().Key.ElapsedMilliseconds > (authTokenDuration.TotalMilliseconds / 2))
+                {
+                    authTokenBuffer.Enqueue(new KeyValuePair<Stopwatch, string>(Stopwatch.StartNew(), new PasswordGenerator().Generate(16)));
+                }
 
-            if (authTokenBuffer.Count > 2)
-            {
-                authTokenBuffer.Dequeue();
+                if (authTokenBuffer.Count > 2)
+                {
+                    authTokenBuffer.Dequeue();
+                }
             }
         }
     }
