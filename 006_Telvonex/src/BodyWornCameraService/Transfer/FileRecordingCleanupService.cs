@@ -31,7 +31,19 @@ namespace Telvonex.BodyWornCameraService.Transfer
                             //if directory is older than offloadRetentionTimeDays remove directory
                             if (dri.CreationTime.AddDays(systemSettings.OffloadRetentionTimeDays) < DateTime.Now)
                             {
-                                Directory.Delete(dri.FullName, true);
+                                try
+                                {
+                                    Directory.Delete(dri.FullName, true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Log.Debug("Could not delete recording folder " + dri.FullName + ": " + ex.Message);
+                                    if (!tracked)
+                                    {
+                                        TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", ex);
+                                        tracked = true;
+                                    }
+                                }
                             }
                         }
                     }
@@ -44,6 +56,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
             }
             catch (Exception e)
             {
+                Log.Debug("Error when cleaning up transferred files: " + e.Message);
                 if (!tracked)
                 {
                     TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", e);
