@@ -237,6 +237,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
                 Log.Debug("Wait while Inactive state " + task.State.ToString() + " PercentCompleted " + task.PercentCompleted.ToString()
                     + " Creation Time  " + task.CreationTime.ToString() + " NAME " + task.DeviceName);
                 ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(10));
+                ct.ThrowIfCancellationRequested();
                 task.Refresh();
                 if (maxdelay.ElapsedMilliseconds > 60000)
                 {
@@ -267,6 +268,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
                 }
 
                 ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(1));
+                ct.ThrowIfCancellationRequested();
                 task.Refresh();
             }
         }
