@@ -38,16 +38,23 @@ namespace Telvonex.BodyWornCameraService.Transfer
             if (!sessionStarted)
                 Connect();
 
-            var task = manager.Retrieve(deviceId, start, end);
-            if (!sessionStarted)
-                Dispose();
-
-            return task;
+            try
+            {
+                var task = manager.Retrieve(deviceId, start, end);
+                return task;
+            }
+            finally
+            {
+                if (!sessionStarted)
+                    Dispose();
+            }
         }
 
         public async Task CleanupOldTasksAsync()
         {
             Connect();
+            try
+            {
             var deviceGuidList = new List<Guid>();
             IDriverManagement driverManagement = new DriverManagement();
             var sources = await driverManagement.GetSourcesAsync();
@@ -85,7 +92,11 @@ namespace Telvonex.BodyWornCameraService.Transfer
                 }
             }
             Log.Info($"Cleaned up {countTaskCleaned} jobs on RecordingServer");
-            Dispose();
+            }
+            finally
+            {
+                Dispose();
+            }
         }
 
         private void Connect()
