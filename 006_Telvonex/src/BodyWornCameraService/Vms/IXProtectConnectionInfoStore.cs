@@ -67,7 +67,15 @@ namespace Telvonex.BodyWornCameraService.Vms
             {
                 Directory.CreateDirectory(Constants.ApplicationDataDirectory);
                 xmlDataStore.Save(xProtectConnectionInfo);
+            }
+            catch (Exception e)
+            {
+                TrackerFactory.Instance.TrackError("Save Connection Info Failed", e);
+                throw;
+            }
 
+            try
+            {
                 if (!exists)
                 {
                     FilePermissionService.SetFullControlForLocalUserGroup(ConnectionFile);
