@@ -83,7 +83,7 @@ namespace Telvonex.BodyWornCameraService.Vms
                     catch (Exception ex)
                     {
                         LoggerRegistryConfig.Log.Error("Login failed. " + ex.Message);
-                        VideoOS.Platform.SDK.Environment.RemoveServer(new Uri(connectionInfo.ServerAddress));
+                        VideoOS.Platform.SDK.Environment.RemoveServer(uri);
                         throw;
                     }
                 }
