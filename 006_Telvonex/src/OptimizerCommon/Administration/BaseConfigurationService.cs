@@ -133,7 +133,7 @@ namespace Telvonex.OptimizerCommon.Administration
 
                 var state = result.Properties.FirstOrDefault(p => p.Key == "State");
 
-                if (state != null && state.Value != "Success")
+                if (state != null && state.Value != "Success" && state.Value != "Completed")
                 {
                     if (timeout != new TimeSpan())
                     {
