@@ -112,6 +112,10 @@ namespace Telvonex.OptimizerCommon.Administration
                     throw new Exception("Motion detection could not be disabled");
                 }
             }
+            else
+            {
+                throw new Exception(string.Format("Motion detection could not be disabled: {0}", result));
+            }
         }
 
         /// <summary>
