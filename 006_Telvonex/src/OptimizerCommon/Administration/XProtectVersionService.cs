@@ -40,6 +40,10 @@ namespace Telvonex.OptimizerCommon.Administration
                 return false;
             }
             var updatedVersion = ParseServerVersion(productPropertyPair.Value);
+            if (updatedVersion.IndexOf('.') == 1)
+            {
+                updatedVersion = "0" + updatedVersion;
+            }
             return updatedVersion.CompareTo(requiredVersion.Value) >= 0;
         }
 
