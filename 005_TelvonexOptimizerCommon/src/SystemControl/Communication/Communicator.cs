@@ -98,9 +98,16 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication
                 {
                     if (messageFilterMap.TryGetValue(message.MessageId, out MessageFilterInfo filterInfo))
                     {
-                        foreach (var receiver in filterInfo.MessageReceivers)
+                        foreach (var receiver in new List<MessageReceiver>(filterInfo.MessageReceivers))
                         {
-                            receiver(message, destination, sender);
+                            try
+                            {
+                                receiver(message, destination, sender);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Error("Error handling message. " + ex.Message);
+                            }
                         }
                     }
                 }
