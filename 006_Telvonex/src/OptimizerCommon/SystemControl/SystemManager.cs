@@ -139,6 +139,7 @@ namespace Telvonex.OptimizerCommon.SystemControl
             {
                 foreach (var communicator in communicatorList)
                 {
+                    communicator.OnConnectedStateChanged -= Communicator_OnConnectedStateChanged;
                     helloMessageServiceList.ForEach(service =>
                     {
                         communicator.RemoveFilter(service.RequestMessageId, OnOptimizerHello);
