@@ -54,6 +54,7 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
             catch (Exception x)
             {
                 Log.Warn($"Failed to initiate system monitor. {x.Message}");
+                Dispose();
                 processorTimePerformanceCounter = null;
                 availableMemoryKBPerformanceCounter = null;
                 applicationProcessorTimeCounters.Clear();
