@@ -31,6 +31,7 @@ namespace Telvonex.BodyWornCameraManager
         private bool allowClose;
         private string lastBalloonTipText;
         private ServiceState lastServiceState = new ServiceState(default(ServiceStatus));
+        private Font setupMenuFont;
 
         public MainForm()
         {
@@ -214,17 +215,25 @@ namespace Telvonex.BodyWornCameraManager
             if (state.ServiceStatus == ServiceStatus.NotReady)
             {
                 // Make setup option stand out to attract users attention
-                this.setupToolStripMenuItem.Font = new Font(this.setupToolStripMenuItem.Font, FontStyle.Bold);
+                this.SetSetupMenuFontStyle(FontStyle.Bold);
             }
             else
             {
-                this.setupToolStripMenuItem.Font = new Font(this.setupToolStripMenuItem.Font, FontStyle.Regular);
+                this.SetSetupMenuFontStyle(FontStyle.Regular);
             }
 
             this.setupToolStripMenuItem.Enabled = this.serviceControl != null;
             this.settingsToolStripMenuItem.Enabled = (state.ServiceStatus == ServiceStatus.Ready ||
                                                       state.ServiceStatus == ServiceStatus.Failed);
             this.showErrorInformationToolStripMenuItem.Visible = state.ServiceStatus == ServiceStatus.Failed;
+        }
+
+        private void SetSetupMenuFontStyle(FontStyle style)
+        {
+            var previousFont = this.setupMenuFont;
+            this.setupMenuFont = new Font(this.setupToolStripMenuItem.Font, style);
+            this.setupToolStripMenuItem.Font = this.setupMenuFont;
+            previousFont?.Dispose();
         }
 
         private void UpdateNotificationIcon(Image image)
@@ -234,6 +243,7 @@ namespace Telvonex.BodyWornCameraManager
                 var oldIcon = this.notifyIcon.Icon;
                 var bitmap = new Bitmap(image);
                 var icon = Icon.FromHandle(bitmap.GetHicon());
+                bitmap.Dispose();
                 this.notifyIcon.Icon = icon;
 
                 if (oldIcon != null)
@@ -292,9 +302,20 @@ namespace Telvonex.BodyWornCameraManager
                     ConnectionSetupForm.ShowForm(this.serviceControl);
                 }
             }
-            catch (System.Runtime.Remoting.RemotingException)
+            catch (System.Runtime.Remoting.RemotingException ex)
             {
+                this.ShowServiceUnreachable("connection setup", ex);
             }
+        }
+
+        private void ShowServiceUnreachable(string what, Exception ex)
+        {
+            Log.Error("Could not open " + what + ": " + ex.Message);
+            MessageBox.Show(
+                "Could not communicate with the service. " + ex.Message,
+                Constants.ProductName,
+                MessageBoxButtons.OK,
+                MessageBoxIcon.Error);
         }
 
         private void ShowErrorInfo()
@@ -425,8 +446,14 @@ namespace Telvonex.BodyWornCameraManager
                 }
 
                 // Give service some time to start before initinating service monitoring
-                Thread.Sleep(3000);
-                this.InitServiceControl();
+                var delayTimer = new Timer { Interval = 3000 };
+                delayTimer.Tick += (s, args) =>
+                {
+                    delayTimer.Stop();
+                    delayTimer.Dispose();
+                    this.InitServiceControl();
+                };
+                delayTimer.Start();
             }
         }
 
