@@ -21,14 +21,15 @@ namespace Telvonex.OptimizerCommon.Util {
         /// <param name="openFolder">If true, open the folder the user have choosen.</param>
         /// <returns>Task with save result.</returns>
         public static Task<FileInfo> CreateAsync(DirectoryInfo directory, string defaultName, bool openFolder = false){
-            var fileDialog = new SaveFileDialog(){
+            using (var fileDialog = new SaveFileDialog(){
                 Filter = Telvonex.OptimizerCommon.ResourcesCommon.ZipArchives + " | *.zip",
                 FileName = defaultName+ZipExtension
-            };
+            }) {
 
             if(DialogResult.OK == fileDialog.ShowDialog()){
+                var fileName = fileDialog.FileName;
                 return Task.Run(() => {
-                    var resultFile = new FileInfo(fileDialog.FileName);
+                    var resultFile = new FileInfo(fileName);
                     
                     if (resultFile.Exists)
                         resultFile.Delete();
@@ -43,6 +44,7 @@ namespace Telvonex.OptimizerCommon.Util {
             }
             else
                 return Task.FromResult<FileInfo>(null);
+            }
         }
 
       
