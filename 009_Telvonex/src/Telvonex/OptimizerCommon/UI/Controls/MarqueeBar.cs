@@ -28,6 +28,7 @@ namespace Telvonex.OptimizerCommon.UI.Controls
         public void Start()
         {
             // position is computed from elapsed time, not from tick count, since ticks may be delayed
+            timer?.Dispose();
             timer = new Timer { Interval = 10 };
             timer.Tick += (s, a) =>
             {
@@ -47,14 +48,22 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             Invalidate();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                timer?.Dispose();
+            base.Dispose(disposing);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             var g = e.Graphics;
-            g.FillRectangle(new SolidBrush(BackColor), e.ClipRectangle);
+            using (var backBrush = new SolidBrush(BackColor))
+                g.FillRectangle(backBrush, e.ClipRectangle);
 
             if (timer != null && timer.Enabled)
             {
-                var rect = e.ClipRectangle;
+                var rect = ClientRectangle;
 
                 // ball size
                 rect.Width = rect.Width / 4;
@@ -63,10 +72,11 @@ namespace Telvonex.OptimizerCommon.UI.Controls
                 var tim = DateTime.Now - startTime;
 
                 // x position
-                var i = (int)(tim.TotalSeconds * revPerSec % 1 * (e.ClipRectangle.Width + 2 * rect.Width)) - rect.Width;
+                var i = (int)(tim.TotalSeconds * revPerSec % 1 * (ClientRectangle.Width + 2 * rect.Width)) - rect.Width;
 
                 rect.Location = new Point(i, 0);
-                g.FillRectangle(new SolidBrush(ForeColor), rect);
+                using (var foreBrush = new SolidBrush(ForeColor))
+                    g.FillRectangle(foreBrush, rect);
             }
 
             // to have a frame at design time
@@ -74,7 +84,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
             {
                 var rect = e.ClipRectangle;
                 rect.Size -= new Size(1, 1);
-                g.DrawRectangle(new Pen(Color.LightGray), rect);
+                using (var pen = new Pen(Color.LightGray))
+                    g.DrawRectangle(pen, rect);
             }
         }
     }
