@@ -346,7 +346,7 @@ namespace UpgradeTasks
                 }
                 catch (Exception e)
                 {
-                    Log($"Could not kill process {proc.StartInfo.FileName}. {e.Message}");
+                    Log($"Could not kill process {processName}. {e.Message}");
                 }
             }
         }
