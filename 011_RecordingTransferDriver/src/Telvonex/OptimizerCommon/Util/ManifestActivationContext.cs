@@ -45,9 +45,16 @@ namespace Telvonex.OptimizerCommon.Util
             actCtx.Size = Marshal.SizeOf(typeof(NativeMethods.ACTCTX));
             handle = NativeMethods.CreateActCtx(ref actCtx);
 
+            if (handle == new IntPtr(-1))
+            {
+                throw new Exception(string.Format("Failed to create context. Error: {0}", Marshal.GetLastWin32Error()));
+            }
+
             if (!NativeMethods.ActivateActCtx(handle, out cookie))
             {
-                throw new Exception(string.Format("Failed to activate context. Error: {0}", Marshal.GetLastWin32Error()));
+                var error = Marshal.GetLastWin32Error();
+                NativeMethods.ReleaseActCtx(handle);
+                throw new Exception(string.Format("Failed to activate context. Error: {0}", error));
             }
         }
 
