@@ -107,7 +107,7 @@ namespace Telvonex.BodyWornCameraService.Swift
         {
             var productVersion = SystemInfoHelper.GetProductVersion();
             uploadMediaClipSemaphore = new SemaphoreSlim(5);
-            transferMediaClipSemaphore = new SemaphoreSlim(productVersion.CompareTo("22.2") >= 0 ? 6 : 1);
+            transferMediaClipSemaphore = new SemaphoreSlim(Version.TryParse(productVersion, out var parsedVersion) && parsedVersion >= new Version(22, 2) ? 6 : 1);
             Log.Info($"Max parallel uploads: {uploadMediaClipSemaphore.CurrentCount} " +
                      $"Max parallel transfers: {transferMediaClipSemaphore.CurrentCount}");
 
