@@ -100,7 +100,7 @@ namespace Telvonex.OptimizerCommon.Administration
                     throw new Exception("Result is null");
                 }
                 var stateProperty = result.Properties.FirstOrDefault(p => p.Key == "State");
-                if (stateProperty != null && stateProperty.Value != "Success")
+                if (stateProperty != null && stateProperty.Value != "Success" && stateProperty.Value != "Completed")
                 {
                     if (timeout != default(TimeSpan) && (stateProperty.Value == "Idle" || stateProperty.Value == "InProgress"))
                     {
