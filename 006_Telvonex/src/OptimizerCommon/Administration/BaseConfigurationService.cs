@@ -137,7 +137,7 @@ namespace Telvonex.OptimizerCommon.Administration
                 {
                     if (timeout != new TimeSpan())
                     {
-                        if (state?.Value == "Idle")
+                        if (state?.Value == "Idle" || state?.Value == "InProgress")
                         {
                             string refreshPath = null;
                             var path = result.Properties.FirstOrDefault(p => p.Key == "Path");
@@ -146,7 +146,7 @@ namespace Telvonex.OptimizerCommon.Administration
                                 refreshPath = path.Value;
                             }
                             var endTime = DateTime.Now.Add(timeout);
-                            while (state.Value == "Idle" && DateTime.Now < endTime)
+                            while ((state.Value == "Idle" || state.Value == "InProgress") && DateTime.Now < endTime)
                             {
                                 result = ConfigurationService.GetItem(refreshPath);
                                 state = result.Properties.FirstOrDefault(p => p.Key == "State");
@@ -155,7 +155,7 @@ namespace Telvonex.OptimizerCommon.Administration
                             {
                                 return result;
                             }
-                            if (state.Value == "Idle")
+                            if (state.Value == "Idle" || state.Value == "InProgress")
                             {
                                 throw new TimeoutException("The operation did not complete within the allocated time");
                             }
