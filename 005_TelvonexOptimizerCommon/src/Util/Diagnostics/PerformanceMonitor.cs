@@ -40,6 +40,9 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
 
                 Log.Warn("Failed to initiate system monitor. " + ex.Message);
 
+                processorTimePerformanceCounter?.Dispose();
+                availableMemoryKBPerformanceCounter?.Dispose();
+                applicationProcessorTimeCounters.ForEach(counter => counter.Dispose());
                 processorTimePerformanceCounter = null;
                 availableMemoryKBPerformanceCounter = null;
                 applicationProcessorTimeCounters.Clear();
