@@ -37,6 +37,11 @@ namespace Telvonex.OptimizerCommon.Util
 
             handle = NativeMethods.CreateActCtx(ref data);
 
+            if (handle == new IntPtr(-1))
+            {
+                throw new Exception($"Failed to create context. Error: {Marshal.GetLastWin32Error()}");
+            }
+
             if (!NativeMethods.ActivateActCtx(handle, out cookie))
             {
                 var error = Marshal.GetLastWin32Error();
