@@ -42,7 +42,7 @@ namespace Telvonex.OptimizerCommon.Persistence
         {
             get
             {
-                return this.TryLoad(out T _, out int _);
+                return EnvironmentManager.Instance.ApplicationLoggedOn && this.TryLoad(out T _, out int _);
             }
         }
 

@@ -24,7 +24,7 @@ namespace Telvonex.OptimizerCommon.Persistence
             this.name = string.IsNullOrEmpty(name) ? id.ToString() : name;
         }
 
-        public virtual bool Exists => TryLoad(out _, out _);
+        public virtual bool Exists => EnvironmentManager.Instance.ApplicationLoggedOn && TryLoad(out _, out _);
 
         public virtual T Load()
         {
