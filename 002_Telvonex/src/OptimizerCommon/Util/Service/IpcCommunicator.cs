@@ -86,7 +86,9 @@ namespace Telvonex.OptimizerCommon.Util.Service
         {
             if (this.channel == null)
             {
-                this.channel = new IpcChannel();
+                System.Collections.IDictionary clientProps = new System.Collections.Hashtable();
+                clientProps["name"] = $"IpcCommunicatorClient_{typeof(TInterface).FullName}_{typeof(TRemoteObjectImpl).FullName}";
+                this.channel = new IpcChannel(clientProps, null, null);
                 ChannelServices.RegisterChannel(this.channel, true);
 
                 if (RemotingConfiguration.IsWellKnownClientType(typeof(TRemoteObjectImpl)) == null)
