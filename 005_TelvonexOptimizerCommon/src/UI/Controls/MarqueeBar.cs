@@ -45,6 +45,12 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 				this.Invalidate();
 			}
 		}
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				this.timer?.Dispose();
+			base.Dispose(disposing);
+		}
 		DateTime startTime;
 		int startCount;
 		double revPerSec = 0.5;
@@ -56,13 +62,13 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 			if (this.timer != null
 				&& this.timer.Enabled)
 			{
-				var barRect = e.ClipRectangle;
+				var barRect = this.ClientRectangle;
 				barRect.Width /= 4;
 				var elapsed = DateTime.Now - startTime;
 				// At 0.5 rev/s each sweep takes 2 s. For a 200 px width the block is 50 px and
 				// travels 300 px, from -50 (hidden on the left) to 250 (hidden on the right). At 1
 				// s: 0.5 × 300 - 50 = 100.
-				var x = (int)(elapsed.TotalSeconds * this.revPerSec % 1 * (e.ClipRectangle.Width + 2 * barRect.Width)) - barRect.Width;
+				var x = (int)(elapsed.TotalSeconds * this.revPerSec % 1 * (this.ClientRectangle.Width + 2 * barRect.Width)) - barRect.Width;
 				barRect.Location = new Point(x, 0);
 				using (var foreBrush = new SolidBrush(this.ForeColor))
 					g.FillRectangle(foreBrush, barRect);
@@ -72,7 +78,8 @@ namespace Telvonex.OptimizerCommon.UI.Controls
 			{
 				var rect = e.ClipRectangle;
 				rect.Size -= new Size(1, 1);
-				g.DrawRectangle(new Pen(Color.LightGray), rect);
+				using (var pen = new Pen(Color.LightGray))
+					g.DrawRectangle(pen, rect);
 			}
 		}
 	}
