@@ -320,12 +320,14 @@ namespace Telvonex.BodyWornCameraManager
 
         private void ShowErrorInfo()
         {
-            var errorForm = new ErrorInfoForm(this.lastServiceState.ErrorCaption,
-                this.lastServiceState.ErrorDescription);
-            errorForm.Location =
-                new Point(Screen.PrimaryScreen.WorkingArea.Right - errorForm.Size.Width - 20,
-                    Screen.PrimaryScreen.WorkingArea.Bottom - errorForm.Size.Height - 20);
-            errorForm.ShowDialog();
+            using (var errorForm = new ErrorInfoForm(this.lastServiceState.ErrorCaption,
+                this.lastServiceState.ErrorDescription))
+            {
+                errorForm.Location =
+                    new Point(Screen.PrimaryScreen.WorkingArea.Right - errorForm.Size.Width - 20,
+                        Screen.PrimaryScreen.WorkingArea.Bottom - errorForm.Size.Height - 20);
+                errorForm.ShowDialog();
+            }
         }
 
         #region Event handlers
@@ -474,11 +476,13 @@ namespace Telvonex.BodyWornCameraManager
 
         private void AboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var aboutBox = new AboutBox();
-            aboutBox.Location =
-                new Point(Screen.PrimaryScreen.WorkingArea.Right - aboutBox.Size.Width - 20,
-                    Screen.PrimaryScreen.WorkingArea.Bottom - aboutBox.Size.Height - 20);
-            aboutBox.ShowDialog();
+            using (var aboutBox = new AboutBox())
+            {
+                aboutBox.Location =
+                    new Point(Screen.PrimaryScreen.WorkingArea.Right - aboutBox.Size.Width - 20,
+                        Screen.PrimaryScreen.WorkingArea.Bottom - aboutBox.Size.Height - 20);
+                aboutBox.ShowDialog();
+            }
         }
 
         private void HelpToolStripMenuItem_Click(object sender, EventArgs e)
