@@ -505,8 +505,9 @@ namespace Telvonex.BodyWornCameraManager
             {
                 SettingsDialog.ShowForm(this.serviceControl.ServiceCapabilities);
             }
-            catch (System.Runtime.Remoting.RemotingException)
+            catch (System.Runtime.Remoting.RemotingException ex)
             {
+                this.ShowServiceUnreachable("settings", ex);
             }
         }
 
