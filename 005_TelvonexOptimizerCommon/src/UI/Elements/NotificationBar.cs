@@ -191,6 +191,7 @@ namespace Telvonex.OptimizerCommon.UI.Elements
             infoLabel.Links.Clear();
 
             // Get list of all links.
+            description = description ?? string.Empty;
             MatchCollection links = Regex.Matches(description, linkPattern, RegexOptions.Multiline);
             // Counts the links seen so far and also serves as each link's data, giving indexes 0,
             // 1, 2 in order of appearance.
