@@ -67,6 +67,24 @@ namespace Telvonex.Tests.OptimizerCommon
         }
 
         [Fact]
+        public async Task AnEventThatFollowsASkippedPtzStreamInThePacketIsStillMatched()
+        {
+            var start = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+            var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Dome metadata");
+            MetadataRecording.Record(device.FQID.ObjectId, start, Packet("tns1:Device/Door", "Dome", ("State", "open"))
+                .Replace("<tt:Event>", "<tt:PTZStream><tt:PTZStatus/></tt:PTZStream><tt:Event>"));
+            var searcher = new EventSearcher(new MetadataPlaybackReader());
+            searcher.EventRules.Add(new EventRule("door", "tns1:Device/Door", dataConditions: new[] { new StringCondition("State", "open") }));
+            var matches = new List<MatchEventArgs>();
+            searcher.OnMatch += (s, e) => matches.Add(e);
+
+            var report = await searcher.StartAsync(new SearchParameters(new List<Item> { device }, new TimeRange(start, start.AddMinutes(1)), true));
+
+            Assert.Equal("door", Assert.Single(matches).MatchedRule.Name);
+            Assert.Equal(1, report.DeviceReports[new DeviceId(device)].EventCount);
+        }
+
+        [Fact]
         public async Task LiveMetadataIsSearchedUntilCancelled()
         {
             var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Door metadata");

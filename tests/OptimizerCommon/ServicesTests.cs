@@ -51,6 +51,7 @@ namespace Telvonex.Tests.OptimizerCommon
 
                 var target = Assert.Single((await api.GetAllTargetsAsync()).Data);
                 Assert.Equal("Lobby", target.NiceName);
+                Assert.True(target.Enabled);
 
                 await api.PlayAudioClipAsync(new List<string> { "zone-1" }, "clip-7", "HIGH");
                 var play = server.Requests.Last();

@@ -59,5 +59,24 @@ namespace Telvonex.Tests.OptimizerCommon
             Assert.Contains("\"ObjectAttributes\":\"ObjectType, Color\"", json);
             Assert.Equal(deviceReport.DetectedObjectAttributes, JsonConvert.DeserializeObject<DeviceReport>(json).DetectedObjectAttributes);
         }
+
+        [Fact]
+        public async Task AnObjectSearchedNewestFirstStaysOneObjectWhenItsFramesSpanMoreThanTenMinutes()
+        {
+            var start = new DateTime(2026, 4, 1, 9, 0, 0, DateTimeKind.Utc);
+            var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Camera), "Hall");
+            foreach (var time in new[] { 0, 8, 16, 24 }.Select(m => start.AddMinutes(m)))
+            {
+                MetadataRecording.Record(device.FQID.ObjectId, time, Frame(time, Human(-0.8)));
+            }
+
+            var reader = new VideoObjectReader(new MetadataPlaybackReader());
+            var found = new List<VideoObject>();
+            reader.OnObjectsFound += (s, e) => found.AddRange(e.VideoObjects);
+
+            await reader.StartAsync(new SearchParameters(new List<Item> { device }, new TimeRange(start, start.AddMinutes(30)), false));
+
+            Assert.Equal(TimeSpan.FromMinutes(24), Assert.Single(found).Duration);
+        }
     }
 }

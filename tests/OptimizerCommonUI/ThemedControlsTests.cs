@@ -64,6 +64,13 @@ namespace Telvonex.Tests.OptimizerCommonUI
                 Assert.Equal(button.SelectedTextColor, right.ForeColor);
                 Assert.Equal(button.TextColor, left.ForeColor);
                 Assert.Equal(button.ColorRight, right.Parent.Parent.BackColor);
+
+                using (var icon = new Bitmap(8, 8))
+                {
+                    button.IconLeft = icon;
+                    button.IconLeft = null;
+                    Assert.Null(button.IconLeft);
+                }
             }
         });
 

@@ -62,6 +62,14 @@ namespace Telvonex.Tests.OptimizerCommonUI
 
                 Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(25, 5).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(75, 5).ToArgb());
+
+                // A repaint of the right half only still measures the fill by the whole bar.
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    Raise(bar, "OnPaint", new PaintEventArgs(graphics, new Rectangle(50, 0, 50, 10)));
+                }
+
+                Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(60, 5).ToArgb());
             }
         });
 

@@ -39,6 +39,8 @@ namespace Telvonex.Tests.OptimizerCommonUI
 
                 steps[1].PreventBackAction = true;
                 Assert.False(back.Enabled);
+                steps[1].PreventBackAction = false;
+                Assert.True(back.Enabled);
 
                 steps[1].IsValid = true;
                 Raise(next, "OnClick", EventArgs.Empty);
