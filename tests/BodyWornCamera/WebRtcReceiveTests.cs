@@ -2,10 +2,12 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using SIPSorcery.Net;
 using SIPSorceryMedia.Abstractions;
 using Telvonex.BodyWornCamera.WebRTC;
+using Telvonex.BodyWornCamera.WebRTC.Retransmit;
 using Telvonex.BodyWornCamera.WebRTC.RTPBuffer;
 using Telvonex.BodyWornCamera.WebRTC.SignalingServer.WebSocket.JsonParsing.PeerToPeer.Receive;
 using Telvonex.BodyWornCamera.WebRTC.Stats;
@@ -25,19 +27,10 @@ namespace Telvonex.Tests.BodyWornCamera
         private const int AudioPayloadType = 98;
         private static readonly DateTime SenderReportTime = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc);
 
-        [Fact]
-        public void GapIsNackedAndRetransmittedFrameReachesTheBuffersWithUtcTimes()
+        /// <summary>The camera's side of the SDP exchange; its RTCP feedback goes to feedback.</summary>
+        private static RTCPeerConnection ConnectCamera(WebRTCClient client, RTCPeerConnection receiver, BlockingCollection<RTCPFeedback> feedback)
         {
-            var log = new WebRtcLog("test");
-            var video = new VideoRTPMediaFrameBuffer(100) { FeedEnabled = true };
-            var audio = new AudioRTPMediaFrameBuffer(100) { FeedEnabled = true };
-            video.NewSession(CancellationToken.None, "camera1", log);
-            audio.NewSession(CancellationToken.None, "camera1", log);
-            var client = new WebRTCClient(video, audio, log, new SessionStatistics(string.Empty, TimeSpan.FromMinutes(5), log));
-            var receiver = client.CreatePeerConnection(new List<TurnServers>(), new List<StunServers>());
-
             var camera = new RTCPeerConnection(new RTCConfiguration(), 0);
-            var feedback = new BlockingCollection<RTCPFeedback>();
             camera.OnReceiveReport += (ep, media, report) =>
             {
                 if (report.Feedback != null)
@@ -52,6 +45,22 @@ namespace Telvonex.Tests.BodyWornCamera
             var answer = client.GetSDPResponse(receiver, offer.sdp);
             client.SetDSPData(SDPDataTool.ParseSdpOffer(offer.sdp));
             camera.setRemoteDescription(new RTCSessionDescriptionInit { type = RTCSdpType.answer, sdp = answer });
+            return camera;
+        }
+
+        [Fact]
+        public void GapIsNackedAndRetransmittedFrameReachesTheBuffersWithUtcTimes()
+        {
+            var log = new WebRtcLog("test");
+            var video = new VideoRTPMediaFrameBuffer(100) { FeedEnabled = true };
+            var audio = new AudioRTPMediaFrameBuffer(100) { FeedEnabled = true };
+            video.NewSession(CancellationToken.None, "camera1", log);
+            audio.NewSession(CancellationToken.None, "camera1", log);
+            var client = new WebRTCClient(video, audio, log, new SessionStatistics(string.Empty, TimeSpan.FromMinutes(5), log));
+            var receiver = client.CreatePeerConnection(new List<TurnServers>(), new List<StunServers>());
+
+            var feedback = new BlockingCollection<RTCPFeedback>();
+            var camera = ConnectCamera(client, receiver, feedback);
 
             try
             {
@@ -90,6 +99,10 @@ namespace Telvonex.Tests.BodyWornCamera
                 Assert.Equal(expected, frame.PayloadData);
                 Assert.Equal(SenderReportTime.AddMilliseconds(100), frame.UtcTime, TimeSpan.FromMilliseconds(1));
 
+                // The same key frame with three-byte start codes is a key frame too.
+                var shortStartCode = new byte[] { 0, 0, 1 };
+                Assert.True(NalUnits.IsKeyFrame(shortStartCode.Concat(sps).Concat(shortStartCode).Concat(pps).Concat(shortStartCode).Concat(new byte[] { 0x65 }).Concat(idr).ToArray()));
+
                 // AAC with its AU header section (16 bits of AU headers).
                 var aac = new byte[] { 0x21, 0x10, 0x05, 0x50 };
                 camera.SendRtpRaw(SDPMediaTypesEnum.audio, new byte[] { 0x00, 0x10, 0x00, 0x20 }.Concat(aac).ToArray(), 48000, 1, AudioPayloadType, 1);
@@ -108,6 +121,71 @@ namespace Telvonex.Tests.BodyWornCamera
                 receiver.close();
                 camera.close();
             }
+        }
+
+        [Fact]
+        public void KeyFrameWhosePacketsCrossTheSequenceNumberWrapDoesNotRequestANewKeyFrame()
+        {
+            var log = new WebRtcLog("test");
+            var client = new WebRTCClient(new VideoRTPMediaFrameBuffer(100), new AudioRTPMediaFrameBuffer(100), log, new SessionStatistics(string.Empty, TimeSpan.FromMinutes(5), log));
+            var receiver = client.CreatePeerConnection(new List<TurnServers>(), new List<StunServers>());
+
+            var feedback = new BlockingCollection<RTCPFeedback>();
+            var camera = ConnectCamera(client, receiver, feedback);
+
+            try
+            {
+                // SPS and PPS numbered 65534 and 65535, then an IDR slice in two FU-A fragments numbered
+                // 0 and 1. Number 0 is lost and resent, since the client drops RTP packets numbered 0.
+                const uint frameTime = 900000;
+                var idrStart = new byte[] { 0x7c, 0x85, 0x88, 0x84, 0x21, 0x10, 0x32, 0x54, 0x76, 0x98, 0xba, 0xdc };
+                var keyFrameRequests = 0;
+                Func<RTCPFeedback, bool> nackAfterCountingKeyFrameRequests = f =>
+                {
+                    if (f.Header.PacketType == RTCPReportTypesEnum.PSFB && f.Header.PayloadFeedbackMessageType == PSFBFeedbackTypesEnum.PLI)
+                    {
+                        keyFrameRequests++;
+                    }
+
+                    return f.Header.PacketType == RTCPReportTypesEnum.RTPFB && f.Header.FeedbackMessageType == RTCPFeedbackTypesEnum.NACK;
+                };
+                camera.SendRtpRaw(SDPMediaTypesEnum.video, new byte[] { 0x67, 0x42, 0x00, 0x1f }, frameTime, 0, VideoPayloadType, 65534);
+                camera.SendRtpRaw(SDPMediaTypesEnum.video, new byte[] { 0x68, 0xce, 0x3c, 0x80 }, frameTime, 0, VideoPayloadType, 65535);
+                camera.SendRtpRaw(SDPMediaTypesEnum.video, new byte[] { 0x7c, 0x45, 0xfe, 0xed, 0xca, 0xfe, 0x01, 0x23 }, frameTime, 1, VideoPayloadType, 1);
+                Assert.Equal(0, Take(feedback, nackAfterCountingKeyFrameRequests).PID);
+                camera.SendRtpRaw(SDPMediaTypesEnum.video, new byte[] { 0x00, 0x00 }.Concat(idrStart).ToArray(), frameTime, 0, RtxPayloadType, 1);
+
+                // The next frame skips number 2; its NACK comes after any key frame request for the key frame.
+                camera.SendRtpRaw(SDPMediaTypesEnum.video, new byte[] { 0x41, 0x9a, 0x02, 0x04 }, frameTime + 3000, 1, VideoPayloadType, 3);
+                Assert.Equal(2, Take(feedback, nackAfterCountingKeyFrameRequests).PID);
+
+                // Only the request made when the first packet arrived.
+                Assert.Equal(1, keyFrameRequests);
+            }
+            finally
+            {
+                client.Close();
+                receiver.close();
+                camera.close();
+            }
+        }
+
+        [Fact]
+        public void ConnectionWithoutAMatchingRemoteCandidateIsUnknownAndTheBitrateCountsOnlyTheConnectedTime()
+        {
+            var statistics = new SessionStatistics(string.Empty, TimeSpan.FromMinutes(5), new WebRtcLog("test"));
+
+            // No remote ICE candidate has been added, so none matches the used endpoint.
+            statistics.SetConnectionType(IPAddress.Loopback, 5000);
+            Assert.Equal("Unknown", statistics.GetStats().ConnectionType);
+
+            statistics.ReceivedPackageSize(128000);
+            Thread.Sleep(1000);
+            statistics.Disconnected();
+            Thread.Sleep(1000);
+
+            // 128000 bytes in one connected second is 1000 kbps; the disconnected second does not count.
+            Assert.InRange(statistics.GetStats().AvgBitrateKbps, 700, 1000);
         }
 
         private static RTCPFeedback Take(BlockingCollection<RTCPFeedback> feedback, Func<RTCPFeedback, bool> match)
