@@ -1,3 +1,6 @@
+/*
+ * Loads and saves XProtect connection info, with a flag that tells whether any is stored.
+ */
 using Telvonex.BodyWornCamera;
 using Telvonex.BodyWornCamera.Service.ConnectionInfo;
 using Telvonex.OptimizerCommon.Persistence;
