@@ -87,7 +87,7 @@ namespace Telvonex.BodyWornCamera.WebRTC
             SetConnectionStatus(WebRTCConnectionStatus.Stopped);
 
             var stat = statistics.GetStats();
-            if (!stat.ConnectionType.Equals("not-connected") && sessionId == webRTCSessionInfo.SessionId)
+            if (!stat.ConnectionType.Equals(SessionStatistics.NotConnected) && sessionId == webRTCSessionInfo.SessionId)
             {
                 var stats = new Dictionary<string, string> 
                 {

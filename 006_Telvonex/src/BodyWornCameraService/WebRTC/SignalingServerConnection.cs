@@ -236,7 +236,7 @@ namespace Telvonex.BodyWornCameraService.WebRTC
 
             var drvData = new DriverCommandData()
             {
-                Command = "DefineLiveSessionInfo",
+                Command = DriverCommandDefinitionId.LiveSessionId,
                 Parameter = param,
                 SyncObject = item
             };
