@@ -397,7 +397,7 @@ namespace Telvonex.BodyWornCameraManager
             var elevatedProcess = new ElevatedProcess();
             elevatedProcess.OnExit += this.ElevatedProcess_OnExit;
 
-            if (elevatedProcess.Start("start-service"))
+            if (elevatedProcess.Start(Program.StartServiceVerb))
             {
                 this.serviceControl = null;
                 this.SetServiceState(new ServiceState(ServiceStatus.Starting));
@@ -409,7 +409,7 @@ namespace Telvonex.BodyWornCameraManager
             var elevatedProcess = new ElevatedProcess();
             elevatedProcess.OnExit += this.ElevatedProcess_OnExit;
 
-            if (elevatedProcess.Start("stop-service"))
+            if (elevatedProcess.Start(Program.StopServiceVerb))
             {
                 this.serviceControl = null;
                 this.SetServiceState(new ServiceState(ServiceStatus.Stopping));
@@ -421,7 +421,7 @@ namespace Telvonex.BodyWornCameraManager
             var elevatedProcess = new ElevatedProcess();
             elevatedProcess.OnExit += this.ElevatedProcess_OnExit;
 
-            if (elevatedProcess.Start("restart-service"))
+            if (elevatedProcess.Start(Program.RestartServiceVerb))
             {
                 this.serviceControl = null;
                 this.SetServiceState(new ServiceState(ServiceStatus.Restarting));
