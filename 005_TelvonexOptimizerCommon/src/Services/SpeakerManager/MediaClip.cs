@@ -54,7 +54,7 @@ namespace Telvonex.OptimizerCommon.Services.SpeakerManager
             var locationMatch = locationRegex.Match(input);
 
             if (!numberNameMatch.Success && !locationMatch.Success)
-                throw new System.Exception("Failed to parse media clip information");
+                throw new System.Exception(AudioErrors.EmptyMediaClipBug);
   
             // Temporary hack since some cameras does not return name
             if (!numberNameMatch.Success && locationMatch.Success)

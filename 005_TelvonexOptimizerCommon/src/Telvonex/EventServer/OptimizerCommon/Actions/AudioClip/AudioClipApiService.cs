@@ -9,6 +9,7 @@ namespace Telvonex.EventServer.OptimizerCommon.Actions.AudioClip
   using System.Threading.Tasks;
   using Telvonex.LoggerRegistryConfig;
   using Telvonex.OptimizerCommon.Network;
+  using Telvonex.OptimizerCommon.Services.SpeakerManager;
   using VideoOS.Platform;
 
   /// <summary>
@@ -98,7 +99,7 @@ namespace Telvonex.EventServer.OptimizerCommon.Actions.AudioClip
 
       if (!nameAndNumber.Success && !location.Success)
       {
-        throw new Exception("Failed to parse media clip information");
+        throw new Exception(AudioErrors.EmptyMediaClipBug);
       }
 
       if (!nameAndNumber.Success && location.Success)
