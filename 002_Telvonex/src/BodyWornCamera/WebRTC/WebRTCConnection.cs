@@ -136,7 +136,7 @@ namespace Telvonex.BodyWornCamera.WebRTC
                         bool isFailedState;
                         do
                         {
-                            await WaitCheckConnetionStateAsync();
+                            await WaitCheckConnectionStateAsync();
                             isFailedState = CheckConnectingState();
 
                             if (webRTCConnectionStatus == WebRTCConnectionStatus.Connected)
@@ -188,7 +188,7 @@ namespace Telvonex.BodyWornCamera.WebRTC
             return forStateChange;
         }
 
-        private async Task WaitCheckConnetionStateAsync()
+        private async Task WaitCheckConnectionStateAsync()
         {
             await Task.WhenAny(Task.Delay(maxConnectingTime, cts.Token), Task.Delay(-1, checkConnectionStateCts.Token));
             // Drop the previous token if it was canceled for new API call on app resume

@@ -85,7 +85,7 @@ namespace Telvonex.BodyWornCameraService.Dev
             {
                 // Neither returned task is awaited. EvidenceLockService does all its work before
                 // returning, so its locks are already gone when the call returns.
-                bookmarkService.DeleteAllBookmarsAsync(sourdceId);
+                bookmarkService.DeleteAllBookmarksAsync(sourdceId);
                 evidenceLockService.DeleteAllEvidenceLocksAsync(sourdceId);
             }
         }

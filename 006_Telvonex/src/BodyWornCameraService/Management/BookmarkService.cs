@@ -32,7 +32,7 @@ namespace Telvonex.BodyWornCameraService.Management
             return Task.CompletedTask;
         }
 
-        public Task DeleteAllBookmarsAsync(SourceId sourceId, CancellationToken ct = default(CancellationToken))
+        public Task DeleteAllBookmarksAsync(SourceId sourceId, CancellationToken ct = default(CancellationToken))
         {
             IDriverManagement driverManagement = new DriverManagement();
             driverManagement.GetCamera(sourceId, out var camera);
@@ -159,7 +159,7 @@ namespace Telvonex.BodyWornCameraService.Management
             var existingBookmark = this.FindBookmark(item.FQID, startTime);
             if (existingBookmark != null && existingBookmark.TimeBegin == startTime && existingBookmark.TimeEnd == endTime)
             {
-                var oldProperties = this.GetBookmarkProperies(existingBookmark.Description);
+                var oldProperties = this.GetBookmarkProperties(existingBookmark.Description);
                 var mergedProperties = propertyCollection.Merge(oldProperties);
                 existingBookmark.Header = this.CreateBookmarkHeaderText(camera, mergedProperties);
                 existingBookmark.Description = this.CreateBookmarkText(mergedProperties);
@@ -178,7 +178,7 @@ namespace Telvonex.BodyWornCameraService.Management
                 this.CreateBookmarkText(propertyCollection));
         }
 
-        private PropertyCollection GetBookmarkProperies(string bookmarkText)
+        private PropertyCollection GetBookmarkProperties(string bookmarkText)
         {
             var properties = new PropertyCollection("Bookmark");
             var propNamesAsStr = KnownProperties.PropNameNotes + ": ";

@@ -17,7 +17,7 @@ namespace Telvonex.BodyWornCameraService.Management
     internal interface IBookmarkService
     {
         Task CreateBookmarkAsync(DateTime startTime, DateTime endTime, SourceId sourceId, PropertyCollection propertyCollection, CancellationToken ct = default(CancellationToken));
-        Task DeleteAllBookmarsAsync(SourceId sourceId, CancellationToken ct = default(CancellationToken));
+        Task DeleteAllBookmarksAsync(SourceId sourceId, CancellationToken ct = default(CancellationToken));
         string CreateBookmarkText(PropertyCollection propertyCollection);
     }
 }

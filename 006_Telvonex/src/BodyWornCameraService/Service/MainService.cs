@@ -90,7 +90,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 // Check overall VMS and listener status.
                 if (!this.vmsConnection.IsLoggedIn)
                 {
-                    errorState = this.vmsConnection.IsAuhenticationError ?
+                    errorState = this.vmsConnection.IsAuthenticationError ?
                         new ServiceState(ServiceStatus.NotReady) :
                         new ServiceState(ServiceStatus.NoConnection);
                 }

@@ -56,7 +56,7 @@ namespace Telvonex.BodyWornCameraService.Service
                 Log.Info("No credentials available for VMS");
 
                 IsLoggedIn = false;
-                IsAuhenticationError = true;
+                IsAuthenticationError = true;
 
                 return;
             }
@@ -72,7 +72,7 @@ namespace Telvonex.BodyWornCameraService.Service
 
         public bool IsLoggedIn { get; private set; }
 
-        public bool IsAuhenticationError { get; private set; }
+        public bool IsAuthenticationError { get; private set; }
 
         /// <summary>
         /// Returns true while no status monitor exists, so both servers read as running before the
@@ -222,7 +222,7 @@ namespace Telvonex.BodyWornCameraService.Service
                     OnLoggedIn?.Invoke(this, EventArgs.Empty);
 
                     IsLoggedIn = true;
-                    IsAuhenticationError = false;
+                    IsAuthenticationError = false;
                 }
                 else
                 {
@@ -243,7 +243,7 @@ namespace Telvonex.BodyWornCameraService.Service
                         IsLoggedIn = false;
                         // Only credential and permission failures count as authentication errors;
                         // a malformed URL, for example, leaves the flag false and ends the loop.
-                        IsAuhenticationError = loginResult == LoginResult.InvalidCredentials ||
+                        IsAuthenticationError = loginResult == LoginResult.InvalidCredentials ||
                                                loginResult == LoginResult.NotAuthorized;
 
                         if (loginResult != LoginResult.ServerNotFound)

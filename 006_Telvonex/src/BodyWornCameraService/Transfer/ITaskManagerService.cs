@@ -10,7 +10,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
 {
     internal interface ITaskManagerService
     {
-        void StartRetreiveSession();
+        void StartRetrieveSession();
         RetrievalTask Retrieve(Guid deviceId, DateTime start, DateTime end);
         Task CleanupOldTasksAsync();
     }

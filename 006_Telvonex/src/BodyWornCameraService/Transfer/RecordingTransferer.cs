@@ -111,7 +111,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
 
             using (var manager = new TaskManagerService())
             {
-                manager.StartRetreiveSession();
+                manager.StartRetrieveSession();
                 driverManagement.GetDevices(sourceId, out var videoDevice, out var audioDevice, out var metadataDevice);
 
                 if (videoDevice.Enabled && mediaClip.MediaTypes.HasFlag(MediaTypeFlag.Video))

@@ -27,7 +27,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
             }
         }
 
-        public void StartRetreiveSession()
+        public void StartRetrieveSession()
         {
             Connect();
             sessionStarted = true;
