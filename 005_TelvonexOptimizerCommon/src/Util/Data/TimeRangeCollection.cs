@@ -326,7 +326,7 @@ namespace Telvonex.OptimizerCommon.Util.Data
             DateTime? to = null;
             foreach (var tr in timeRangeList)
             {
-                if (to != null && IsOverlapp(to.Value, tr.From))
+                if (to != null && Overlaps(to.Value, tr.From))
                 {
                     return true;
                 }
@@ -346,7 +346,7 @@ namespace Telvonex.OptimizerCommon.Util.Data
         /// <param name="to"></param>
         /// <param name="from"></param>
         /// <returns></returns>
-        private static bool IsOverlapp(DateTime to, DateTime from)
+        private static bool Overlaps(DateTime to, DateTime from)
         {
             return to >= SubtractOneTick(from);
         }
@@ -370,13 +370,13 @@ namespace Telvonex.OptimizerCommon.Util.Data
         {
             var overlappingTimeRanges = new List<TimeRange>();
 
-            foreach (var trk in this.timeRanges)
+            foreach (var existingRange in this.timeRanges)
             {
-                if (IsOverlapp(timeRange.To, trk.From) && IsOverlapp(trk.To, timeRange.From))
+                if (Overlaps(timeRange.To, existingRange.From) && Overlaps(existingRange.To, timeRange.From))
                 {
-                    overlappingTimeRanges.Add(trk);
+                    overlappingTimeRanges.Add(existingRange);
                 }
-                else if (trk.From > timeRange.To)
+                else if (existingRange.From > timeRange.To)
                 {
                     break;
                 }
