@@ -66,10 +66,10 @@ namespace Telvonex.ApplicationTracking
 
                                     // The response body is read fully and then closed so the
                                     // connection can be reused.
-                                    using (var repsonse = (HttpWebResponse)authRequest.GetResponse())
+                                    using (var response = (HttpWebResponse)authRequest.GetResponse())
                                     {
-                                        var _ = new StreamReader(repsonse.GetResponseStream()).ReadToEnd();
-                                        repsonse.Close();
+                                        var _ = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                                        response.Close();
                                     }
                                 }
                                 else

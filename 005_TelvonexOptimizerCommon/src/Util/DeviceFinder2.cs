@@ -215,14 +215,14 @@ namespace Telvonex.OptimizerCommon.Util
 			var model = device.Model;
 			var secOpts = device.SecurityOptions;
 
-			var dviceId = string.Empty;
+			var deviceId = string.Empty;
 			var decryptedPassword = string.Empty;
 
 			foreach (var prop in item.Properties)
 			{
 				if (prop.Key == "Id")
 				{
-					dviceId = prop.Value;
+					deviceId = prop.Value;
 				}
 				else if (prop.Key == "UserName")
 				{
@@ -232,7 +232,7 @@ namespace Telvonex.OptimizerCommon.Util
 
 			if (serialNumber == null || serialNumber == string.Empty)
             {
-                GetDeviceDetails(dviceId, out model, out firmwareVersion, out serialNumber, out httpsPort, out var newSecOpts);
+                GetDeviceDetails(deviceId, out model, out firmwareVersion, out serialNumber, out httpsPort, out var newSecOpts);
 				secOpts = newSecOpts;
             }
 

@@ -241,7 +241,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
         {
             objectAttributes = ObjectAttribute.None;
             TypeCollection<ClassType> classTypeCollection = new TypeCollection<ClassType>();
-            TypeCollection<ObjectType> objecTypeCollection = new TypeCollection<ObjectType>();
+            TypeCollection<ObjectType> objectTypeCollection = new TypeCollection<ObjectType>();
             TypeCollection<VehicleType> vehicleTypeCollection = new TypeCollection<VehicleType>();
             TypeCollection<KnownColor> objectColorTypeCollection = new TypeCollection<KnownColor>();
             TypeCollection<KnownColor> clothingTopColorTypeCollection = new TypeCollection<KnownColor>();
@@ -257,13 +257,13 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             float maxArea = 0f;
             DateTime videoObjectBestGuessTime = default;
             Transformation transformation = objectFrames.First().Transformation;
-            Rectangle firstRectange = VideoObjectHelper.CreateRectangle(objectFrames.First().Appearance.Shape.BoundingBox, transformation);
+            Rectangle firstRectangle = VideoObjectHelper.CreateRectangle(objectFrames.First().Appearance.Shape.BoundingBox, transformation);
             Rectangle videoObjectPath = new Rectangle
             {
-                Left = firstRectange.CenterOfGravity.X,
-                Right = firstRectange.CenterOfGravity.X,
-                Top = firstRectange.CenterOfGravity.Y,
-                Bottom = firstRectange.CenterOfGravity.Y
+                Left = firstRectangle.CenterOfGravity.X,
+                Right = firstRectangle.CenterOfGravity.X,
+                Top = firstRectangle.CenterOfGravity.Y,
+                Bottom = firstRectangle.CenterOfGravity.Y
             };
             Point previousPosition = default;
             SourceObjectId parentId = default;
@@ -279,7 +279,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                 {
                     if(objectClass.Type is StringLikelihood<ObjectType> newObjectTypeDescriptor)
                     {
-                        objecTypeCollection.Add(newObjectTypeDescriptor.Name, newObjectTypeDescriptor.Likelihood);
+                        objectTypeCollection.Add(newObjectTypeDescriptor.Name, newObjectTypeDescriptor.Likelihood);
                     }
                     else if(objectClass.ClassCandidate?.ClassType != null)
                     {
@@ -350,7 +350,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
             ObjectTrackingInfo objectTrackingInfo = new ObjectTrackingInfo(videoObjectPath, distanceTraveled, videoObjectBoundingBoxes);
 
-            ObjectClassType objectClassType = GetBestGuessObjectClassType(vehicleTypeCollection, objecTypeCollection, classTypeCollection, ref objectAttributes);
+            ObjectClassType objectClassType = GetBestGuessObjectClassType(vehicleTypeCollection, objectTypeCollection, classTypeCollection, ref objectAttributes);
             List<ColorDescriptor> colors = null;
             if (objectColorTypeCollection.Any(t => t != KnownColor.Unknown))
             {
@@ -400,7 +400,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
 
         private ObjectClassType GetBestGuessObjectClassType(
             TypeCollection<VehicleType> vehicleTypeCollection,
-            TypeCollection<ObjectType> objecTypeCollection,
+            TypeCollection<ObjectType> objectTypeCollection,
             TypeCollection<ClassType> classTypeCollection,
             ref ObjectAttribute objectAttributes)
         {
@@ -414,11 +414,11 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                 objectAttributes |= ObjectAttribute.VehicleType;
                 videoObjectClassType = GetObjectClassTypeFromVehicleTypeCollection(vehicleTypeCollection, out vehicleTypeLikelihood);
             }
-            if (objecTypeCollection.Any(t => t != ObjectType.Unknown))
+            if (objectTypeCollection.Any(t => t != ObjectType.Unknown))
             {
-                // Case where we have entries in the objecTypeCollection
+                // Case where we have entries in the objectTypeCollection
                 objectAttributes |= ObjectAttribute.ObjectType;
-                videoObjectClassTypeFromObjectType = GetObjectClassTypeFromObjectTypeCollection(objecTypeCollection, out objectTypeLikelihood);
+                videoObjectClassTypeFromObjectType = GetObjectClassTypeFromObjectTypeCollection(objectTypeCollection, out objectTypeLikelihood);
             }
             else if(classTypeCollection.Any(t => t != ClassType.Unknown))
             {
@@ -474,9 +474,9 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             };
 
         private ObjectClassType GetObjectClassTypeFromObjectTypeCollection(
-            TypeCollection<ObjectType> objecTypeCollection,
+            TypeCollection<ObjectType> objectTypeCollection,
             out double likelihood)
-            => objecTypeCollection.GetBestGuess(out likelihood) switch
+            => objectTypeCollection.GetBestGuess(out likelihood) switch
             {
                 ObjectType.Animal => ObjectClassType.Animal,
                 ObjectType.HumanFace => ObjectClassType.Face,

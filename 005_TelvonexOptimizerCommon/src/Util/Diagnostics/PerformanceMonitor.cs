@@ -14,7 +14,7 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
         private float criticalProcessorTimeLimit = 75;
         private TimeSpan normalLogInterval = TimeSpan.FromMinutes(60);
         private TimeSpan criticalLogInterval = TimeSpan.FromSeconds(5);
-        private DateTime lastMeasurment;
+        private DateTime lastMeasurement;
 
         public void Init(List<string> applicationNames)
         {
@@ -91,13 +91,13 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
                 float processorTime = processorTimePerformanceCounter.NextValue();
                 float availableMemory = availableMemoryKBPerformanceCounter.NextValue() / 1000;
 
-                TimeSpan timeSinceLastMeasure = DateTime.Now - lastMeasurment;
+                TimeSpan timeSinceLastMeasure = DateTime.Now - lastMeasurement;
 
                 bool isCritical = processorTime > criticalProcessorTimeLimit;
 
                 if (timeSinceLastMeasure >= normalLogInterval || (isCritical && timeSinceLastMeasure >= criticalLogInterval))
                 {
-                    lastMeasurment = DateTime.Now;
+                    lastMeasurement = DateTime.Now;
 
                     string timeMessage = $"ProcessorTime: {processorTime:0} % " + (isCritical ? "[CPU overloaded]" : string.Empty);
 
@@ -131,7 +131,7 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
             }
             catch (System.Exception ex)
             {
-                lastMeasurment = DateTime.Now;
+                lastMeasurement = DateTime.Now;
                 Log.Error("Failed to log performance metrics", ex);
             }
         }

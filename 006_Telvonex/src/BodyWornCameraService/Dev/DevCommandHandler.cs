@@ -77,16 +77,16 @@ namespace Telvonex.BodyWornCameraService.Dev
             await driverManagement.RemoveAllHardwareAsync();
         }
 
-        private void RemoveEvidenceLockAndBookmarks(IEnumerable<SourceId> sourdceIds)
+        private void RemoveEvidenceLockAndBookmarks(IEnumerable<SourceId> sourceIds)
         {
             IEvidenceLockService evidenceLockService = new EvidenceLockService();
             IBookmarkService bookmarkService = new BookmarkService(SystemMode.UserCentric);
-            foreach (var sourdceId in sourdceIds)
+            foreach (var sourceId in sourceIds)
             {
                 // Neither returned task is awaited. EvidenceLockService does all its work before
                 // returning, so its locks are already gone when the call returns.
-                bookmarkService.DeleteAllBookmarksAsync(sourdceId);
-                evidenceLockService.DeleteAllEvidenceLocksAsync(sourdceId);
+                bookmarkService.DeleteAllBookmarksAsync(sourceId);
+                evidenceLockService.DeleteAllEvidenceLocksAsync(sourceId);
             }
         }
 

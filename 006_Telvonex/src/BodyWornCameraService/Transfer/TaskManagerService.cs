@@ -60,9 +60,9 @@ namespace Telvonex.BodyWornCameraService.Transfer
             var sources = await driverManagement.GetSourcesAsync();
             foreach (var source in sources)
             {
-                driverManagement.GetDevices(source, out var videoDevice, out var audioDevicE, out var metadataDevice);
+                driverManagement.GetDevices(source, out var videoDevice, out var audioDevice, out var metadataDevice);
                 deviceGuidList.Add(new Guid(videoDevice.Id));
-                deviceGuidList.Add(new Guid(audioDevicE.Id));
+                deviceGuidList.Add(new Guid(audioDevice.Id));
                 if (metadataDevice != null)
                 {
                     deviceGuidList.Add(new Guid(metadataDevice.Id));

@@ -21,7 +21,7 @@ namespace RecordingTransferDriver.DriverFramework
         private readonly AudioRTPMediaFrameBuffer audioRTPMediaFrameBuffer = new AudioRTPMediaFrameBuffer(1000);
         private readonly MetadataBuffer metadataBuffer = new MetadataBuffer(1000);
         private readonly XmlSerializer liveMetadataSerializer = new XmlSerializer(typeof(LiveMetadata));
-        private WebRTCConnection webRTConnection;
+        private WebRTCConnection webRTCConnection;
 
         public LiveSessionEnabledStreamManager(Container container) : base(container)
         {
@@ -38,9 +38,9 @@ namespace RecordingTransferDriver.DriverFramework
             Log.Debug($"LiveSessionCommand {data.LiveSessionType} " + $"TargetId: {data.LiveTargetId}");
             if (data.LiveSessionType == LiveSessionType.Start)
             {
-                webRTConnection?.StopWebRTC(data.LiveSessionId);
-                webRTConnection = null;
-                webRTConnection = new WebRTCConnection(
+                webRTCConnection?.StopWebRTC(data.LiveSessionId);
+                webRTCConnection = null;
+                webRTCConnection = new WebRTCConnection(
                     new WebRTCConnectionInfo(
                         data.ServerAddress,
                         data.ServerPort,
@@ -55,22 +55,22 @@ namespace RecordingTransferDriver.DriverFramework
                         metadataBuffer,
                         data.StatsMaxSimultaneousSessions));
 
-                webRTConnection.StartWebRTC();
+                webRTCConnection.StartWebRTC();
                 Container.EventManager.NewEvent(deviceId, Constants.LiveStreamStarted);
             }
             else if (data.LiveSessionType == LiveSessionType.Resume)
             {
-                webRTConnection?.ResumeWebRTC();
+                webRTCConnection?.ResumeWebRTC();
             }
             else if (data.LiveSessionType == LiveSessionType.Stop)
             {
-                webRTConnection?.StopWebRTC(data.LiveSessionId);
-                webRTConnection = null;
+                webRTCConnection?.StopWebRTC(data.LiveSessionId);
+                webRTCConnection = null;
                 Container.EventManager.NewEvent(deviceId, Constants.LiveStreamStopped);
             }
             else if (data.LiveSessionType == LiveSessionType.Disconnected)
             {
-                webRTConnection?.WebRTCDisconnected();
+                webRTCConnection?.WebRTCDisconnected();
             }
         }
         
@@ -122,7 +122,7 @@ namespace RecordingTransferDriver.DriverFramework
                 {
                     videoRTPMediaFrameBuffer.Dispose();
                     audioRTPMediaFrameBuffer.Dispose();
-                    webRTConnection?.Dispose();
+                    webRTCConnection?.Dispose();
                 }
 
                 disposedValue = true;

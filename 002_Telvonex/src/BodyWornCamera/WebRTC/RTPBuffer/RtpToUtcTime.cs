@@ -16,9 +16,9 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
             double rtcpRtpSeconds = (double)rtcpRtpTimestamp / clockRate; // Interval from startup
             DateTime ntpTime = NtpToUtc(rtcpData.NtpTimestamp);
 
-            long diff_Ticks = (long)((double)(rtpSeconds - rtcpRtpSeconds) /*seconds*/ * 1000 /*millis*/ * 10000 /*ticks*/);
+            long diffTicks = (long)((double)(rtpSeconds - rtcpRtpSeconds) /*seconds*/ * 1000 /*millis*/ * 10000 /*ticks*/);
 
-            return ntpTime.AddTicks(diff_Ticks);
+            return ntpTime.AddTicks(diffTicks);
         }
 
         static uint DetectWrapAround(uint rtpTimestamp, uint rtcpTimestamp)

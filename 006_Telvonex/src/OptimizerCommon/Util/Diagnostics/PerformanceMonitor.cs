@@ -18,7 +18,7 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
 
         private PerformanceCounter processorTimePerformanceCounter;
         private PerformanceCounter availableMemoryKBPerformanceCounter;
-        private DateTime lastMeasurment;
+        private DateTime lastMeasurement;
 
         public void Dispose()
         {
@@ -72,13 +72,13 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
             {
                 var processorTimeInPercent = processorTimePerformanceCounter.NextValue(); // % Processor Time
                 var availableInMBytes = availableMemoryKBPerformanceCounter.NextValue() / 1000; // Available memory MBytes
-                var elapsed = DateTime.Now - lastMeasurment;
+                var elapsed = DateTime.Now - lastMeasurement;
 
                 var isOverloaded = processorTimeInPercent > criticalProcessorTimeLimit;
 
                 if (elapsed >= normalLogInterval || (isOverloaded && elapsed >= criticalLogInterval))
                 {
-                    lastMeasurment = DateTime.Now;
+                    lastMeasurement = DateTime.Now;
                     var message = $"ProcessorTime: {processorTimeInPercent:0} % " + (isOverloaded ? "[CPU overloaded]" : string.Empty);
                     message += " (";
 
@@ -104,7 +104,7 @@ namespace Telvonex.OptimizerCommon.Util.Diagnostics
             }
             catch (Exception e)
             {
-                lastMeasurment = DateTime.Now;
+                lastMeasurement = DateTime.Now;
                 Log.Error("Failed to log performance metrics", e);
             }
         }

@@ -139,7 +139,7 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
             return data;
         }
 
-        private byte[] CreateAudioAdtsHeader(int length, int sampleRate, int audioCannels)
+        private byte[] CreateAudioAdtsHeader(int length, int sampleRate, int audioChannels)
         {
             byte[] aacAdtsHeader = new byte[7];
             int newFrameSize = length + aacAdtsHeader.Length;
@@ -157,7 +157,7 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
             aacAdtsHeader[2] = (byte)(profileAndsampleRateIndex | (byte)Convert.ToUInt16(privateStreamCharacteristics, 2));
 
             // channelCount 3bit + frame len
-            int channelAndFrameLen = audioCannels << 6;
+            int channelAndFrameLen = audioChannels << 6;
             byte c = (byte)((newFrameSize & 0x1800) >> 11);
             aacAdtsHeader[3] = (byte)(channelAndFrameLen | c);
 

@@ -25,16 +25,16 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTCP.Nack
         {
             ushort baseSeq = lostSeq[0];
             currentBitmask = 0; // base seq exists, no need to send it again
-            ushort lastestSeq = baseSeq;
-            lastSeq = lastestSeq;
+            ushort latestSeq = baseSeq;
+            lastSeq = latestSeq;
 
             for (int i = 1; i < lostSeq.Count; i++)
             {
-                lastestSeq = lostSeq[i];
-                if (lastestSeq - baseSeq <= 16)
+                latestSeq = lostSeq[i];
+                if (latestSeq - baseSeq <= 16)
                 {
-                    currentBitmask |= (ushort)(1 << (int)(lastestSeq - baseSeq - 1));
-                    lastSeq = lastestSeq;
+                    currentBitmask |= (ushort)(1 << (int)(latestSeq - baseSeq - 1));
+                    lastSeq = latestSeq;
                     continue;
                 }
 
