@@ -18,7 +18,7 @@ namespace Telvonex.BodyWornCameraService.Management
         private static object hardwareChangedTimeLock = new object();
         private static DateTime hardwareChangedTime;
         private readonly XProtectItemFinder xProtectItemFinder = new XProtectItemFinder();
-        private readonly TimeSpan hardwareTimeoutMs = TimeSpan.FromSeconds(8);
+        private readonly TimeSpan hardwareCoolDown = TimeSpan.FromSeconds(8);
         private IHardwareConfigurationService hardwareConfigurationService = new HardwareConfigurationService(EnvironmentManager.Instance.MasterSite.ServerId);
 
         public Task AddSourceAsync(SourceId sourceId, string displayName, string groupName, bool enableState) 
@@ -372,9 +372,9 @@ namespace Telvonex.BodyWornCameraService.Management
         {
             lock (hardwareChangedTimeLock)
             {
-                var elapsedHardwareChangeTimeMs = DateTime.UtcNow - hardwareChangedTime;
+                var elapsedSinceHardwareChange = DateTime.UtcNow - hardwareChangedTime;
 
-                var waitTime = hardwareTimeoutMs.Subtract(elapsedHardwareChangeTimeMs);
+                var waitTime = hardwareCoolDown.Subtract(elapsedSinceHardwareChange);
 
                 if (waitTime.Ticks > 0) { Thread.Sleep(waitTime); }
 

@@ -229,7 +229,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
 
         private void WaitWhileInactive(RetrievalTask task, CancellationToken ct)
         {
-            var maxdelay = Stopwatch.StartNew();
+            var inactiveTimer = Stopwatch.StartNew();
             ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(1));
             task.Refresh();
             while (task.State == TaskState.Inactive)
@@ -239,7 +239,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
                 ct.WaitHandle.WaitOne(TimeSpan.FromSeconds(10));
                 ct.ThrowIfCancellationRequested();
                 task.Refresh();
-                if (maxdelay.ElapsedMilliseconds > 60000)
+                if (inactiveTimer.ElapsedMilliseconds > 60000)
                 {
                     throw new RecordingTransfererException("Timeout while activating " + task.DeviceName +
                                                       " ", ErrorType.Timeout);

@@ -63,8 +63,8 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
                     if (utcTime > System.DateTime.UtcNow.AddMinutes(5) || utcTime < System.DateTime.UtcNow.AddMinutes(-5))
                     {
                         //use Pc local time if video send a bad time
-                        DateTime localnow = System.DateTime.UtcNow;
-                        TimeSpan timeDiff = localnow.Subtract(utcTime);
+                        DateTime utcNow = System.DateTime.UtcNow;
+                        TimeSpan timeDiff = utcNow.Subtract(utcTime);
                         DriverLog.Error($"Video time diff to large {timeDiff} use local PC time " + $"targetId: " + this.rtpMediaFrameBuffer.TargetId + ".");
                         utcTime = utcTime + timeDiff;
                         this.rtpMediaFrameBuffer.AddRTCPOffset(timeDiff);
