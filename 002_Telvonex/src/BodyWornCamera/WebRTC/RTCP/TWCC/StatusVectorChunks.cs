@@ -17,14 +17,14 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTCP.TWCC
             runLength = 0;
             int index = indexStart;
 
-            bool isTwoBitWords = statusList.Values.Any(data => data.Status.Equals(PacketStatus.LargeDelta));
-            bool isInvalidWord = statusList.Values.Any(data => data.Status.Equals(PacketStatus.Reserved));
-            bool hasAtleastOneLargeDelta = isTwoBitWords | isInvalidWord;
+            bool hasLargeDelta = statusList.Values.Any(data => data.Status.Equals(PacketStatus.LargeDelta));
+            bool hasReservedStatus = statusList.Values.Any(data => data.Status.Equals(PacketStatus.Reserved));
+            bool useTwoBitSymbols = hasLargeDelta | hasReservedStatus;
 
             // Set the first bit to 1 to indicate this is a status vector chunk
-            ushort statusChunk = (ushort)(0x8000 | (hasAtleastOneLargeDelta ? 0x4000 : 0));
-            int itemsPerWordChunk = hasAtleastOneLargeDelta ? 7 : 14;
-            int itemWords = hasAtleastOneLargeDelta ? 2 : 1;
+            ushort statusChunk = (ushort)(0x8000 | (useTwoBitSymbols ? 0x4000 : 0));
+            int itemsPerWordChunk = useTwoBitSymbols ? 7 : 14;
+            int itemWords = useTwoBitSymbols ? 2 : 1;
 
             for (ushort i = 0; i < itemsPerWordChunk && index + i < statusList.Count; i++)
             {
