@@ -16,8 +16,8 @@ namespace Telvonex.OptimizerCommon.DriverCommands
         public static NetworkDevice Create(FQID device)
         {
             var address = "http://0.0.0.0/";
-            var securityCasePortNumber = 80;
-            var securityCaseHttpsPortNumber = 443;
+            var httpPort = 80;
+            var httpsPort = 443;
             var user = "root";
             string pwd;
 
@@ -55,7 +55,7 @@ namespace Telvonex.OptimizerCommon.DriverCommands
                     }
                     else if (prop.Key.StartsWith("hardware/HTTPSPort/"))
                     {
-                        securityCaseHttpsPortNumber = int.Parse(prop.Value);
+                        httpsPort = int.Parse(prop.Value);
                     }
                     else if (prop.Key.StartsWith("hardware/AuthenticationType/"))
                     {
@@ -92,20 +92,20 @@ namespace Telvonex.OptimizerCommon.DriverCommands
                 throw new Exception("LocalDriverCommands only supports Kind.Hardware, Kind.Camera and Kind.Speaker");
             }
 
-            string ip;
+            string host;
             //Update port number to the https port so that if the gw is used we mention wright port
             //if we don't set a cert to be used (self signed checks disabled) and the camera expects
             //https regardless of if we force https or http we still connect to the https port
             if (sec.HasFlag(SecurityOptions.ForceHttps))
             {
-                ip = DeviceHelper.GetHostFromAddress(address, ref securityCaseHttpsPortNumber);
+                host = DeviceHelper.GetHostFromAddress(address, ref httpsPort);
             }
             else
             {
-                ip = DeviceHelper.GetHostFromAddress(address, ref securityCasePortNumber);
+                host = DeviceHelper.GetHostFromAddress(address, ref httpPort);
             }
 
-            return new NetworkDevice(ip, user, pwd, securityCasePortNumber, securityCaseHttpsPortNumber, sec);
+            return new NetworkDevice(host, user, pwd, httpPort, httpsPort, sec);
         }
 
     }

@@ -21,7 +21,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
         private SearchReport searchReport;
         private object sessionCookie;
         private readonly Dictionary<DeviceId, FQID> serverDirectory = new Dictionary<DeviceId, FQID>();
-        private readonly Dictionary<DeviceId, DeviceReport> availableDeviceParametersList = new Dictionary<DeviceId, DeviceReport>();
+        private readonly Dictionary<DeviceId, DeviceReport> deviceReports = new Dictionary<DeviceId, DeviceReport>();
 
         private string requestCookie;
         private readonly object handleResponseLock = new object();
@@ -42,7 +42,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
         public async Task UpdateServerInfoAsync(TimeSpan timeout, CancellationToken ct)
         {
             serverDirectory.Clear();
-            availableDeviceParametersList.Clear();
+            deviceReports.Clear();
 
             if (FeatureFlags.ForensicServerSearch)
             {
@@ -61,7 +61,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
                                 if (!serverDirectory.ContainsKey(deviceId))
                                 {
                                     serverDirectory[deviceId] = e.Source;
-                                    availableDeviceParametersList[deviceId] = deviceReport;
+                                    deviceReports[deviceId] = deviceReport;
                                 }
                                 else
                                 {
@@ -90,7 +90,7 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             var selectedDeviceParams = new List<DeviceParameters>();
             foreach (var targetDeviceParameters in targetDeviceParametersList)
             {
-                var availableDeviceReport = availableDeviceParametersList
+                var availableDeviceReport = deviceReports
                     .FirstOrDefault(p => p.Key == targetDeviceParameters.DeviceId).Value;
 
                 if (availableDeviceReport != null)
