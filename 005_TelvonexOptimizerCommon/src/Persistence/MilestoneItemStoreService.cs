@@ -178,10 +178,10 @@ namespace Telvonex.OptimizerCommon.Persistence
             catch (ServerFaultMIPException e)
             {
                 string reason;
-                if (e.InnerException is FaultException annonymation)
+                if (e.InnerException is FaultException faultException)
                 {
                     // Server side errors on the Configuration API
-                    reason = $" (Error code: {annonymation.Code.Name})";
+                    reason = $" (Error code: {faultException.Code.Name})";
                 }
                 else
                 {

@@ -100,14 +100,14 @@ namespace Telvonex.OptimizerCommon.SystemControl
                 AddServersToMachineList();
 
                 // Ask around which machines are online and which do not
-                foreach (Communicator commu in communicatorList)
+                foreach (Communicator communicator in communicatorList)
                 {
                     // Check that the servers are online
-                    commu.AddFilter(MessageCommunication.WhoAreOnlineResponse, this.OnWhoAreOnlineResponse);
+                    communicator.AddFilter(MessageCommunication.WhoAreOnlineResponse, this.OnWhoAreOnlineResponse);
 
                     // Ask for own defined modules
                     this.helloMessageServiceList.ForEach(service =>
-                        commu.AddFilter(service.ResponseMessageId, OnOptimizerHello));
+                        communicator.AddFilter(service.ResponseMessageId, OnOptimizerHello));
                 }
 
                 try
@@ -126,14 +126,14 @@ namespace Telvonex.OptimizerCommon.SystemControl
                 }
                 finally
                 {
-                    foreach (Communicator commu in communicatorList)
+                    foreach (Communicator communicator in communicatorList)
                     {
                         // Remove handler
-                        commu.RemoveFilter(MessageCommunication.WhoAreOnlineResponse, this.OnWhoAreOnlineResponse);
+                        communicator.RemoveFilter(MessageCommunication.WhoAreOnlineResponse, this.OnWhoAreOnlineResponse);
 
                         // Remove handlers
                         this.helloMessageServiceList.ForEach(service =>
-                            commu.RemoveFilter(service.ResponseMessageId, OnOptimizerHello));
+                            communicator.RemoveFilter(service.ResponseMessageId, OnOptimizerHello));
                     }
                 }
                 return this.machineList.Values;
@@ -202,9 +202,9 @@ namespace Telvonex.OptimizerCommon.SystemControl
 
         private void TransmitMessage(Message message, FQID destinationEndPoint = null)
         {
-            foreach (Communicator commu in communicatorList)
+            foreach (Communicator communicator in communicatorList)
             {
-                commu.TransmitMessage(message, destinationEndPoint);
+                communicator.TransmitMessage(message, destinationEndPoint);
             }
         }
 

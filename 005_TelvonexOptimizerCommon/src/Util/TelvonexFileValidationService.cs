@@ -41,7 +41,7 @@ namespace Telvonex.OptimizerCommon.Util {
 
         private bool IsTrustedSigning(string file)
         {
-            UInt32 gscVer_retVal = 0;
+            UInt32 trustResult = 0;
            
                 using (var wFInfo = new WinTrust.WINTRUST_FILE_INFO(file, Guid.Empty))
                 using (var gPtr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid))), AllocMethod.HGlobal))
@@ -55,9 +55,9 @@ namespace Telvonex.OptimizerCommon.Util {
                     Marshal.StructureToPtr(wintrustActionGenericVerify2, pGuid, true);
                     Marshal.StructureToPtr(wdata, pData, true);
 
-                    gscVer_retVal = NativeMethods.WinVerifyTrust(IntPtr.Zero, pGuid, pData);
+                    trustResult = NativeMethods.WinVerifyTrust(IntPtr.Zero, pGuid, pData);
                 }
-            return gscVer_retVal == 0;
+            return trustResult == 0;
         }
 
         readonly Regex telvonexCertSubjectRegex = new Regex("^O=Telvonex Communications AB\r?$", RegexOptions.Multiline);

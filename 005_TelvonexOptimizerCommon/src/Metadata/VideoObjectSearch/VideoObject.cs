@@ -74,10 +74,10 @@ namespace Telvonex.OptimizerCommon.Metadata.VideoObjectSearch
             {
                 throw new ArgumentException($"Property name {propertyName} does not exist");
             }
-            var vat = (T)property.GetValue(this, null);
-            if (vat != null)
+            var value = (T)property.GetValue(this, null);
+            if (value != null)
             {
-                retVal.Add(vat);
+                retVal.Add(value);
             }
             foreach (var child in Children)
             {

@@ -273,8 +273,8 @@ namespace Telvonex.BodyWornCameraService.Management
         {
             var cameraFqids = new[] { cameraId };
             var kinds = new[] { Kind.Camera };
-            var fastnumberOfDays = 1000;
-            var bookmarks = PlatformBookmarkService.Instance.BookmarkSearchTime(cameraId.ServerId, DateTime.Now.AddDays(-fastnumberOfDays), fastnumberOfDays * 24L * 60 * 60 * 1000 * 1000, 1000, kinds, cameraFqids, null, null);
+            var searchDays = 1000;
+            var bookmarks = PlatformBookmarkService.Instance.BookmarkSearchTime(cameraId.ServerId, DateTime.Now.AddDays(-searchDays), searchDays * 24L * 60 * 60 * 1000 * 1000, 1000, kinds, cameraFqids, null, null);
             if (bookmarks.Count() > 0)
             {
                 foreach (var bookmark in bookmarks)

@@ -24,20 +24,20 @@ namespace Telvonex.BodyWornCameraService.Transfer
                     if (Directory.Exists(systemSettings.OffloadFolder))
                     {
                         var di = new DirectoryInfo(systemSettings.OffloadFolder);
-                        var diArr = di.GetDirectories(Constants.RecordingFolderPrefix + "*");
+                        var recordingFolders = di.GetDirectories(Constants.RecordingFolderPrefix + "*");
 
-                        foreach (var dri in diArr)
+                        foreach (var recordingFolder in recordingFolders)
                         {
                             //if directory is older than offloadRetentionTimeDays remove directory
-                            if (dri.CreationTime.AddDays(systemSettings.OffloadRetentionTimeDays) < DateTime.Now)
+                            if (recordingFolder.CreationTime.AddDays(systemSettings.OffloadRetentionTimeDays) < DateTime.Now)
                             {
                                 try
                                 {
-                                    Directory.Delete(dri.FullName, true);
+                                    Directory.Delete(recordingFolder.FullName, true);
                                 }
                                 catch (Exception ex)
                                 {
-                                    Log.Debug("Could not delete recording folder " + dri.FullName + ": " + ex.Message);
+                                    Log.Debug("Could not delete recording folder " + recordingFolder.FullName + ": " + ex.Message);
                                     if (!tracked)
                                     {
                                         TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", ex);

@@ -161,11 +161,11 @@ namespace RecordingTransferDriver.DriverFramework.StreamSessions
             byte c = (byte)((newFrameSize & 0x1800) >> 11);
             aacAdtsHeader[3] = (byte)(channelAndFrameLen | c);
 
-            byte tt3 = (byte)((newFrameSize & 0x7f8) >> 3);
-            aacAdtsHeader[4] = tt3;
+            byte frameLengthMiddleBits = (byte)((newFrameSize & 0x7f8) >> 3);
+            aacAdtsHeader[4] = frameLengthMiddleBits;
 
-            byte tt4 = (byte)((newFrameSize & 0x07) << 5);
-            aacAdtsHeader[5] = (byte)(Convert.ToUInt16("00000000", 2) | tt4);
+            byte frameLengthLowBits = (byte)((newFrameSize & 0x07) << 5);
+            aacAdtsHeader[5] = (byte)(Convert.ToUInt16("00000000", 2) | frameLengthLowBits);
             aacAdtsHeader[6] = (byte)Convert.ToUInt16("10000000", 2);
 
             return aacAdtsHeader;

@@ -32,16 +32,16 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTCP.TWCC
             List<byte> chunks = tWCCChunks.GenerateChunks(referenceTime, statusListUshort);
             List<byte> deltaList = deltaTimes.CreateDeltaList(referenceTime, statusListUshort);
 
-            var multiplechunk = new List<byte>();
+            var feedbackPacket = new List<byte>();
             List<byte> data = new List<byte>();
             data.AddRange(twccHeader);
             data.AddRange(chunks);
             data.AddRange(deltaList);
-            multiplechunk.AddRange(rTCPHeader.EncapsulateInHeader(FeedbackType.RTPFB,
+            feedbackPacket.AddRange(rTCPHeader.EncapsulateInHeader(FeedbackType.RTPFB,
                 FeedbackMessageType.TWCC,
                 senderSSRC,
                 mediaSSRC, data));
-            return multiplechunk.ToArray();
+            return feedbackPacket.ToArray();
         }
 
         public SortedDictionary<uint, TWCCData> UpdateData(DateTime referenceTime, SortedDictionary<uint, TWCCData> currentList)
