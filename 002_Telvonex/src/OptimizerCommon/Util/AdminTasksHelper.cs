@@ -34,8 +34,8 @@ namespace Telvonex.OptimizerCommon.Util
         {
             get
             {
-                var samProgData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                return new FileInfo(samProgData + @"\Telvonex Communications\TELVONEX Optimizer\AdminTask.log");
+                var programDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                return new FileInfo(programDataFolder + @"\Telvonex Communications\TELVONEX Optimizer\AdminTask.log");
             }
         }
 

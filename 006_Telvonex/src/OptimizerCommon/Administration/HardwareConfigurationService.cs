@@ -203,8 +203,8 @@ namespace Telvonex.OptimizerCommon.Administration
                 var idProperty = hardware.Properties.FirstOrDefault(c => string.Equals(c.Key, "Id", StringComparison.Ordinal));
 
                 var hardwareDriverSettings = ConfigurationService.GetItem($"HardwareDriverSettings[{idProperty.Value}]");
-                var childes = hardwareDriverSettings.Children[0];
-                var prop = childes?.Properties?.FirstOrDefault(p => p.Key.StartsWith("hardware/ProductID/"));
+                var driverSettings = hardwareDriverSettings.Children[0];
+                var prop = driverSettings?.Properties?.FirstOrDefault(p => p.Key.StartsWith("hardware/ProductID/"));
 
                 var value = prop?.Value;
 

@@ -165,9 +165,9 @@ namespace Telvonex.OptimizerCommon.SystemControl
                 machine.ServiceList.AddOrUpdate(recordingService.Id, recordingService, (key, oldValue) => recordingService);
             }
 
-            var machine2 = AddOrGetMachine(managementServer.ComputerName, managementServer.DisplayName);
-            var mgmtService = new Service(managementServer.Id, managementServer.ServerId.ServerType, machine2.IpAddresses.FirstOrDefault()?.ToString() ?? String.Empty);
-            machine2.ServiceList.TryAdd(mgmtService.Id, mgmtService);
+            var managementServerMachine = AddOrGetMachine(managementServer.ComputerName, managementServer.DisplayName);
+            var mgmtService = new Service(managementServer.Id, managementServer.ServerId.ServerType, managementServerMachine.IpAddresses.FirstOrDefault()?.ToString() ?? String.Empty);
+            managementServerMachine.ServiceList.TryAdd(mgmtService.Id, mgmtService);
         }
 
         private void TransmitOptimizerHelloMessage(Message message, FQID destinationEndPoint = null)
@@ -194,10 +194,10 @@ namespace Telvonex.OptimizerCommon.SystemControl
 
         private Machine AddOrGetMachine(string hostname, string displayName = "")
         {
-            var ipAdresses = new List<IPAddress>();
-            if (!machineList.ContainsKey(hostname) && DnsNameHelper.TryGetIpAddressesFromDnsName(hostname, out ipAdresses))
+            var ipAddresses = new List<IPAddress>();
+            if (!machineList.ContainsKey(hostname) && DnsNameHelper.TryGetIpAddressesFromDnsName(hostname, out ipAddresses))
             {
-                foreach (var ipAddress in ipAdresses)
+                foreach (var ipAddress in ipAddresses)
                 {
                     var oldMachines = machineList
                                     .Where(m => m.Value.IpAddresses.Any(ha => ha.Equals(ipAddress)))
@@ -211,7 +211,7 @@ namespace Telvonex.OptimizerCommon.SystemControl
                 }
             }
 
-            return machineList.GetOrAdd(hostname, new Machine(hostname, ipAdresses, displayName));
+            return machineList.GetOrAdd(hostname, new Machine(hostname, ipAddresses, displayName));
         }
 
         private void Communicator_OnConnectedStateChanged(object sender, EventArgs e)
