@@ -185,7 +185,7 @@ namespace RecordingTransferDriver.DriverFramework
             {
                 var playbackData = playbackManagerData[playbackId];
                 var limit = DateTime.Now;
-                if (((TimeSpan)(limit - requestedTime)) > Constants.MaxRecordingAge)
+                if ((limit - requestedTime) > Constants.MaxRecordingAge)
                 {
                     throw new Exception("Requested time too old");
                 }

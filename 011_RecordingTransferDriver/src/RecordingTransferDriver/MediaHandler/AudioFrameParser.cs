@@ -86,8 +86,8 @@ namespace RecordingTransferDriver.MediaHandler
                 Length = (ulong)audioData.SampleArray.Length,
                 CodecSubtype = 0,
                 Timestamp = playbackData.CurrentPosition,
-                ChannelCount = (int)audioData.MediaTypeAudioData.Channels,
-                BitsPerSample = (int)audioData.MediaTypeAudioData.BitsPerSample,
+                ChannelCount = audioData.MediaTypeAudioData.Channels,
+                BitsPerSample = audioData.MediaTypeAudioData.BitsPerSample,
                 Frequency = audioData.MediaTypeAudioData.SamplesPerSec,
                 SampleCount = audioData.SampleArray.Length / 2
             };

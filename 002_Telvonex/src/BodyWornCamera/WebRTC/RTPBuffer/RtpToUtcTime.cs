@@ -16,7 +16,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTPBuffer
             double rtcpRtpSeconds = (double)rtcpRtpTimestamp / clockRate; // Interval from startup
             DateTime ntpTime = NtpToUtc(rtcpData.NtpTimestamp);
 
-            long diffTicks = (long)((double)(rtpSeconds - rtcpRtpSeconds) /*seconds*/ * 1000 /*millis*/ * 10000 /*ticks*/);
+            long diffTicks = (long)((rtpSeconds - rtcpRtpSeconds) /*seconds*/ * 1000 /*millis*/ * 10000 /*ticks*/);
 
             return ntpTime.AddTicks(diffTicks);
         }

@@ -33,7 +33,7 @@ namespace Telvonex.BodyWornCamera.WebRTC.RTCP.Nack
                 latestSeq = lostSeq[i];
                 if (latestSeq - baseSeq <= 16)
                 {
-                    currentBitmask |= (ushort)(1 << (int)(latestSeq - baseSeq - 1));
+                    currentBitmask |= (ushort)(1 << (latestSeq - baseSeq - 1));
                     lastSeq = latestSeq;
                     continue;
                 }
