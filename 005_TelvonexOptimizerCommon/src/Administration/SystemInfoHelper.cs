@@ -16,8 +16,7 @@ namespace Telvonex.OptimizerCommon.Administration
         {
             try
             {
-                ServerType serverType = (ServerType)GetProductCode();
-                return serverType;
+                return (ServerType)GetProductCode();
             }
             // 32 bit running environment gets MissingMethodException. Justified due to GetProductCode() of LicenseInformation being added in VMS2018R3.
             catch (MissingMethodException)

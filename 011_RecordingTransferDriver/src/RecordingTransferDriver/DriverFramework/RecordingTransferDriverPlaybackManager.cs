@@ -135,8 +135,7 @@ namespace RecordingTransferDriver.DriverFramework
                             return null;
                         }
 
-                        var playbackReadResponse = mediaFrameParser.GetPlaybackReadResponse(startTime, playbackData, out var _);
-                        return playbackReadResponse;
+                        return mediaFrameParser.GetPlaybackReadResponse(startTime, playbackData, out _);
                     }
                     catch (Exception exception)
                     {

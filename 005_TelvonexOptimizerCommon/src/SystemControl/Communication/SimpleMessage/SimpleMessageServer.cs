@@ -99,8 +99,7 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
 
         private ServerRequestContext GetRequestContext(string cookie, FQID source)
         {
-            var context = requestContextMap.GetOrAdd(cookie, a => new ServerRequestContext(source));
-            return context;
+            return requestContextMap.GetOrAdd(cookie, a => new ServerRequestContext(source));
         }
 
         private void PurgeRequestContexts()
