@@ -148,7 +148,7 @@ namespace Telvonex.BodyWornCameraService.Swift
 
         public async Task<ISwiftConnectionFileInfo> GetConnectionFileAsync(IBodyWornRequestDto swiftMetadataDto, CancellationToken ct)
         {
-            return await Task.FromResult(new SwiftConnectionFileInfo());
+            return new SwiftConnectionFileInfo();
         }
 
         public Task<ISwiftAuthenticationResponse> AuthenticationCallbackAsync(IBodyWornRequestDto swiftMetadataDto, CancellationToken ct)
@@ -671,7 +671,7 @@ namespace Telvonex.BodyWornCameraService.Swift
 
             if (IsFlushing)
             {
-                return await Task.FromResult(SetSuccessfulResponseDto("Successfully flushed metadata. RecordingId: " + recordingContainerId));
+                return SetSuccessfulResponseDto("Successfully flushed metadata. RecordingId: " + recordingContainerId);
             }
             RecordingData recordingData = null;
             try
@@ -731,14 +731,14 @@ namespace Telvonex.BodyWornCameraService.Swift
                 }
                 else
                 {
-                    return await Task.FromResult(SetFailedResponseDto("Unknown ObjectType, cannot save this data. (RecordingId: " + recordingContainerId + ")", HttpStatusCode.InternalServerError));
+                    return SetFailedResponseDto("Unknown ObjectType, cannot save this data. (RecordingId: " + recordingContainerId + ")", HttpStatusCode.InternalServerError);
                 }
 
-                return await Task.FromResult(SetSuccessfulResponseDto("Successfully uploaded metadata. RecordingId: " + recordingContainerId));
+                return SetSuccessfulResponseDto("Successfully uploaded metadata. RecordingId: " + recordingContainerId);
             }
             catch (Exception ex)
             {
-                return await Task.FromResult(SetFailedResponseDto("Failed to uploaded metadata. " + ex.Message + " (RecordingId: " + recordingContainerId + ")", HttpStatusCode.InternalServerError, ex));
+                return SetFailedResponseDto("Failed to uploaded metadata. " + ex.Message + " (RecordingId: " + recordingContainerId + ")", HttpStatusCode.InternalServerError, ex);
             }
         }
 
