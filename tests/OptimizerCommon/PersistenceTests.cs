@@ -73,7 +73,7 @@ namespace Telvonex.Tests.OptimizerCommon
 
             var speaker = new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Speaker);
             var legacy = new AudioConfiguration();
-            legacy.FolderToAudioGroupMap[Guid.NewGuid()] = new AudioGroup { Name = "Hall", SpeakerList = { speaker }, ZoneList = { new Zone { Name = "Stage", Leader = speaker } } };
+            legacy.FolderToAudioGroupMap[Guid.NewGuid()] = new AudioGroup { Id = new FQID(speaker.ServerId, Guid.Empty, Guid.NewGuid(), FolderType.UserDefined, Kind.Speaker), Name = "Hall", SpeakerList = { speaker }, ZoneList = { new Zone { Name = "Stage", Leader = speaker } } };
             new AudioConfigurationService().Save(legacy);
             var readOnly = new AudioConfigurationServiceReadOnly(EnvironmentManager.Instance.MasterSite.ServerId).Load();
             var group = readOnly.FolderToAudioGroupMap.Values.Single();
