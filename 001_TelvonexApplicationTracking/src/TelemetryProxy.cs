@@ -69,7 +69,6 @@ namespace Telvonex.ApplicationTracking
                                     using (var response = (HttpWebResponse)authRequest.GetResponse())
                                     {
                                         var _ = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                                        response.Close();
                                     }
                                 }
                                 else
