@@ -22,7 +22,6 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
         private readonly ConcurrentDictionary<string, ServerRequestContext> requestContextMap = new ConcurrentDictionary<string, ServerRequestContext>();
 
         private readonly ConcurrentDictionary<Communicator, bool> subscribedCommunicators = new ConcurrentDictionary<Communicator, bool>();
-        private bool isSubscribed;
         private bool trackedError;
 
         public SimpleMessageServer(string messageId, List<ServerId> serverIdList)
@@ -128,7 +127,6 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
         {
             if (subscribedCommunicators.TryAdd(communicator, true))
             {
-                isSubscribed = true;
                 communicator.AddFilter(messageId, OnMessage);
                 Log.Debug("SimpleMessageServer - listening on " + messageId + " from site: " + communicator.ServerId.ServerHostname);
             }
@@ -138,7 +136,6 @@ namespace Telvonex.OptimizerCommon.SystemControl.Communication.SimpleMessage
         {
             if (subscribedCommunicators.TryRemove(communicator, out _))
             {
-                isSubscribed = !subscribedCommunicators.IsEmpty;
                 communicator.RemoveFilter(messageId, OnMessage);
                 Log.Debug("SimpleMessageServer - stopped listening on " + messageId + " from site: " + communicator.ServerId.ServerHostname);
             }
