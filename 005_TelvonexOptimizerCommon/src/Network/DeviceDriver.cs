@@ -17,7 +17,6 @@ namespace Telvonex.OptimizerCommon.Network
     {
         static UnsafeHeaderService unsafeHeaderService;
         NetworkDevice networkDevice;
-        bool isCertificateValidationException;
 
         public DeviceDriver(NetworkDevice networkDevice)
         {
@@ -302,46 +301,37 @@ namespace Telvonex.OptimizerCommon.Network
 
         bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            isCertificateValidationException = false;
-            try
+            if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch))
             {
-                if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch))
+                if (!networkDevice.SecurityOptions.HasFlag(SecurityOptions.ValidateHostname))
                 {
-                    if (!networkDevice.SecurityOptions.HasFlag(SecurityOptions.ValidateHostname))
-                    {
-                        sslPolicyErrors = sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateNameMismatch;
-                    }
-                    else
-                    {
-                        Log.Error($"Certificate name mismatch for {networkDevice.Host} (can be suppressed)");
-                    }
+                    sslPolicyErrors = sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateNameMismatch;
                 }
-
-                if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateChainErrors))
+                else
                 {
-                    if (!networkDevice.SecurityOptions.HasFlag(SecurityOptions.ValidateCertificate))
-                    {
-                        sslPolicyErrors = sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors;
-                    }
-                    else
-                    {
-                        Log.Error($"Certificate chain errors for {networkDevice.Host} (can be suppressed)");
-                    }
+                    Log.Error($"Certificate name mismatch for {networkDevice.Host} (can be suppressed)");
                 }
-
-                if (sslPolicyErrors == SslPolicyErrors.None)
-                {
-                    return true;
-                }
-
-                Log.Error($"Certificate policy errors for {networkDevice.Host}: {sslPolicyErrors}");
-                return false;
             }
-            catch
+
+            if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateChainErrors))
             {
-                isCertificateValidationException = true;
-                throw;
+                if (!networkDevice.SecurityOptions.HasFlag(SecurityOptions.ValidateCertificate))
+                {
+                    sslPolicyErrors = sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors;
+                }
+                else
+                {
+                    Log.Error($"Certificate chain errors for {networkDevice.Host} (can be suppressed)");
+                }
             }
+
+            if (sslPolicyErrors == SslPolicyErrors.None)
+            {
+                return true;
+            }
+
+            Log.Error($"Certificate policy errors for {networkDevice.Host}: {sslPolicyErrors}");
+            return false;
         }
 
         #endregion
