@@ -38,11 +38,7 @@ namespace Telvonex.BodyWornCameraService.Transfer
                                 catch (Exception ex)
                                 {
                                     Log.Debug("Could not delete recording folder " + recordingFolder.FullName + ": " + ex.Message);
-                                    if (!tracked)
-                                    {
-                                        TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", ex);
-                                        tracked = true;
-                                    }
+                                    TrackErrorOnce(ex);
                                 }
                             }
                         }
@@ -57,13 +53,22 @@ namespace Telvonex.BodyWornCameraService.Transfer
             catch (Exception e)
             {
                 Log.Debug("Error when cleaning up transferred files: " + e.Message);
-                if (!tracked)
-                {
-                    TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", e);
-                    tracked = true;
-                }
+                TrackErrorOnce(e);
             }
 
+        }
+
+        /// <summary>
+        /// Only the first cleanup failure of the process is tracked, so a folder that can never be
+        /// deleted is not reported on every daily run.
+        /// </summary>
+        private static void TrackErrorOnce(Exception e)
+        {
+            if (!tracked)
+            {
+                TrackerFactory.Instance.TrackError("Error when cleaning up transferred files", e);
+                tracked = true;
+            }
         }
     }
 }
