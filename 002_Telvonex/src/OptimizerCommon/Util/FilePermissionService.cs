@@ -24,7 +24,7 @@ namespace Telvonex.OptimizerCommon.Util
                 new SecurityIdentifier(wellKnownSidType, null),
                 FileSystemRights.FullControl,
                 InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
-                PropagationFlags.NoPropagateInherit,
+                PropagationFlags.None,
                 AccessControlType.Allow);
 
             directorySecurity.AddAccessRule(rule);
