@@ -89,7 +89,7 @@ namespace Telvonex.BodyWornCameraService.Persistence
             {
                 if (!isExistingFile)
                 {
-                    FilePermissionService.SetFullControlForLocalUserGroup(ConnectionFile);
+                    FilePermissionService.SetFullControlForAdministrators(ConnectionFile);
                 }
             }
             catch (Exception ex)

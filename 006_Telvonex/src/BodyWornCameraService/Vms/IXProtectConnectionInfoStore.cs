@@ -81,7 +81,7 @@ namespace Telvonex.BodyWornCameraService.Vms
             {
                 if (!exists)
                 {
-                    FilePermissionService.SetFullControlForLocalUserGroup(ConnectionFile);
+                    FilePermissionService.SetFullControlForAdministrators(ConnectionFile);
                 }
             }
             catch (Exception e)
