@@ -72,6 +72,9 @@ namespace Telvonex.BodyWornCameraService.Service
         {
             Log.Info("Core service started");
 
+            // Clears any leftover signal so that an earlier Set does not end the loop at once.
+            abortEvent.Reset();
+
             // This will kick off the worker thread
             monitorThread.Start();
         }
@@ -117,9 +120,6 @@ namespace Telvonex.BodyWornCameraService.Service
 
         private void Main()
         {
-            // Clears any leftover signal so that an earlier Set does not end the loop at once.
-            abortEvent.Reset();
-            
             performanceMonitor.Init(new List<string>
             {
                 "BodyWornCameraService",
