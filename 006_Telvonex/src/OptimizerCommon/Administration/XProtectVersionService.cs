@@ -71,7 +71,7 @@ namespace Telvonex.OptimizerCommon.Administration
                         int v = int.Parse(s);
                         if (mainVersion == 0)
                         {
-                            mainVersion = v - 2006;
+                            mainVersion = v >= 2020 ? v - 2000 : v - 2006;
                             continue;
                         }
                     }
