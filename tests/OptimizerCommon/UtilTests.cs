@@ -33,6 +33,19 @@ namespace Telvonex.Tests.OptimizerCommon
             Settings.IsUpdating = false;
             Assert.False(Settings.IsUpdating);
             Assert.Null(new RegistryService(@"SOFTWARE\Telvonex Communications\TELVONEX Optimizer for Milestone XProtect").ReadString("Updating", null, true));
+
+            // A value that can't be written is an error its caller sees, as InstallationId's fallback needs.
+            var userStore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".mono", "registry", "CurrentUser");
+            var blocked = Path.Combine(Directory.CreateDirectory(userStore).FullName, "blocked" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(blocked, "a file where the key's folder goes");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => new RegistryService(Path.GetFileName(blocked) + @"\App").WriteString("Name", "value", true));
+            }
+            finally
+            {
+                File.Delete(blocked);
+            }
         }
 
         [Fact]

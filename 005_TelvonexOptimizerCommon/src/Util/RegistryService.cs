@@ -55,6 +55,7 @@ namespace Telvonex.OptimizerCommon.Util
             catch (Exception ex)
             {
                 LoggerRegistryConfig.Log.Error(string.Format("Failed to write {0} value", name), ex);
+                throw;
             }
         }
 
