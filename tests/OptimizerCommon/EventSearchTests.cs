@@ -85,6 +85,22 @@ namespace Telvonex.Tests.OptimizerCommon
         }
 
         [Fact]
+        public async Task AnEntryWhoseDeviceIsNotResolvedIsLeftOutOfTheRead()
+        {
+            var start = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+            var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Hall metadata");
+            MetadataRecording.Record(device.FQID.ObjectId, start, Packet("tns1:Device/Door", "Hall", ("State", "open")));
+
+            var ranges = await new MetadataPlaybackReader().StartAsync(new SearchParameters(new List<DeviceParameters>
+            {
+                new DeviceParameters(new DeviceId(Guid.NewGuid().ToString()), new TimeRangeCollection(start, start.AddMinutes(1))),
+                new DeviceParameters(device, new TimeRange(start, start.AddMinutes(1))),
+            }, true));
+
+            Assert.Equal(start.AddMinutes(1), Assert.Single(ranges).Value.To);
+        }
+
+        [Fact]
         public async Task LiveMetadataIsSearchedUntilCancelled()
         {
             var device = new Item(new FQID(null, Guid.Empty, Guid.NewGuid(), FolderType.No, Kind.Metadata), "Door metadata");

@@ -90,13 +90,13 @@ namespace Telvonex.OptimizerCommon.Metadata.Source
             isAscending = searchParameters.AscendingOrder;
 
             deviceTimeRanges.Clear();
-            foreach (DeviceParameters deviceParams in searchParameters.DeviceParameters.Where(p => !p.TimeRanges.IsEmpty))
+            foreach (DeviceParameters deviceParams in searchParameters.DeviceParameters.Where(p => p.Device != null && !p.TimeRanges.IsEmpty))
             {
                 deviceTimeRanges.TryAdd(deviceParams.Device, deviceParams.TimeRanges);
             }
 
             deviceProgressValues.Clear();
-            foreach (DeviceParameters deviceParams in searchParameters.DeviceParameters)
+            foreach (DeviceParameters deviceParams in searchParameters.DeviceParameters.Where(p => p.Device != null))
             {
                 deviceProgressValues.TryAdd(deviceParams.Device, 0);
             }
