@@ -67,21 +67,7 @@ namespace Telvonex.OptimizerCommon.Util
             {
                 try
                 {
-                    IEnumerable<Folder> newFolderList = new List<Folder>();
-                    IEnumerable<Device> newDeviceList = new List<Device>();
-                    foreach (ConfigurationItem subItem in GetItemChildren(item))
-                    {
-                        if (IsGroupFolder(subItem.ItemType))
-                        {
-                            newFolderList = GetFoldersAndDevices(subItem, depth, folder, ct);
-                        }
-                        else if (IsDeviceFolder(subItem.ItemType))
-                        {
-                            newDeviceList = GetDevices(subItem, folder, ct);
-                        }
-                    }
-                    folder.FolderList = newFolderList;
-                    folder.DeviceList = newDeviceList;
+                    (folder.FolderList, folder.DeviceList) = GetChildFoldersAndDevices(item, depth, folder, ct);
                     folder.IsLoaded = true;
                 }
                 // If for example in standalone mode the user switches to a remote server the find action will be cancelled
@@ -204,18 +190,7 @@ namespace Telvonex.OptimizerCommon.Util
                 if (depth > 0)
                 {
                     folder.IsLoaded = true;
-
-                    foreach (ConfigurationItem subItem in GetItemChildren(item))
-                    {
-                        if (IsGroupFolder(subItem.ItemType))
-                        {
-                            folder.FolderList = GetFoldersAndDevices(subItem, depth, folder, ct);
-                        }
-                        else if (IsDeviceFolder(subItem.ItemType))
-                        {
-                            folder.DeviceList = GetDevices(subItem, folder, ct);
-                        }
-                    }
+                    (folder.FolderList, folder.DeviceList) = GetChildFoldersAndDevices(item, depth, folder, ct);
                 }
             }
             else if (IsGroupFolder(item.ItemType))
@@ -229,6 +204,29 @@ namespace Telvonex.OptimizerCommon.Util
             folderList.Sort((a, b) => a.Name.CompareTo(b.Name));
 
             return folderList;
+        }
+
+        /// <summary>
+        /// The sub-folders and devices under a group's folder children, with <paramref name="parent"/> as
+        /// their parent; a group without such children gets empty lists.
+        /// </summary>
+        private (IEnumerable<Folder>, IEnumerable<Device>) GetChildFoldersAndDevices(ConfigurationItem item, int depth, Folder parent, CancellationToken ct)
+        {
+            IEnumerable<Folder> folderList = new List<Folder>();
+            IEnumerable<Device> deviceList = new List<Device>();
+            foreach (ConfigurationItem subItem in GetItemChildren(item))
+            {
+                if (IsGroupFolder(subItem.ItemType))
+                {
+                    folderList = GetFoldersAndDevices(subItem, depth, parent, ct);
+                }
+                else if (IsDeviceFolder(subItem.ItemType))
+                {
+                    deviceList = GetDevices(subItem, parent, ct);
+                }
+            }
+
+            return (folderList, deviceList);
         }
 
         private IEnumerable<Device> GetDevices(ConfigurationItem deviceFolderItem, Folder parentFolder, CancellationToken ct)
